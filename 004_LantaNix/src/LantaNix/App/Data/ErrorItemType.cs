@@ -1,0 +1,12 @@
+namespace LantaNix.App.Data
+{
+    /// <summary>
+    /// Kind of element an error list refers to.
+    /// </summary>
+    public enum ErrorItemType
+    {
+        Undefined,
+        Pipe,
+        Family
+    }
+}

@@ -1,0 +1,71 @@
+using Microsoft.Win32;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using LantaNix.Utilities.GUI;
+using LantaNix.PipeData.Data;
+using LantaNix.PipeData.ViewModel;
+using System.Linq;
+using LantaNix.Config;
+
+namespace LantaNix.PipeData.GUI
+{
+    /// <summary>
+    /// Interaction logic for PipeInfoUpdateWindow.xaml
+    /// </summary>
+    public partial class PipeInfoUpdateWindow : Window
+    {
+        public PipeInfoUpdateViewModel PipeInfoUpdateViewModel { get; set; }
+        public List<PipeTypeInfo> PipeTypes { get; set; }
+        public bool CanProceed { get; set; }
+
+        public PipeInfoUpdateWindow(IEnumerable<PipeTypeInfo> pipeTypes)
+        {
+            // The owner is set before InitializeComponent so that CenterOwner places the window
+            // over the Revit main window.
+            SetWindowOwner();
+            PipeTypes = pipeTypes.ToList();
+            PipeInfoUpdateViewModel = new PipeInfoUpdateViewModel(PipeTypes);
+            DataContext = PipeInfoUpdateViewModel;
+            InitializeComponent();
+        }
+
+        private void SetWindowOwner()
+        {
+            WindowHandleSearch.MainWindowHandle.SetAsOwner(this);
+        }
+
+        public static bool ShowPipeInfoUpdateWindow(List<PipeTypeInfo> pipeTypes)
+        {
+            if (pipeTypes == null) pipeTypes = new List<PipeTypeInfo>();
+            PipeInfoUpdateWindow window = new PipeInfoUpdateWindow(pipeTypes);
+            window.ShowDialog();
+            // This always returns true, whether the user pressed OK or Cancel; the caller can read
+            // CanProceed on the window to tell them apart.
+            return true;
+        }
+
+        private void selectAll_chk_Checked(object sender, RoutedEventArgs e)
+        {
+            CheckBox cbox = sender as CheckBox;
+            foreach (PipeTypeInfo pipeInfo in PipeTypes)
+            {
+                // Only the Checked event is wired, so unticking "Select all" leaves the items
+                // selected.
+                pipeInfo.IsSelected = cbox.IsChecked.Value;
+            }
+        }
+        private void ok_btn_Click(object sender, RoutedEventArgs e)
+        {
+            DoChanges();
+            CanProceed = true;
+            Close();
+        }
+
+        private void DoChanges()
+        {
+            // PipeTypes is replaced with only the selected items, and this happens only on OK.
+            PipeTypes = PipeInfoUpdateViewModel.PipeTypes.Where(x => x.IsSelected).ToList();
+        }
+    }
+}

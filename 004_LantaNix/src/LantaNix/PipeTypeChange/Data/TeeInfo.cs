@@ -1,0 +1,9 @@
+namespace LantaNix.PipeTypeChange.Data
+{
+	/// <summary>
+	/// Marks an ElementInfo that describes a tee.
+	/// </summary>
+	public class TeeInfo : ElementInfo
+	{
+	}
+}

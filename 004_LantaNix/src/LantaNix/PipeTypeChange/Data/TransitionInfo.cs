@@ -1,0 +1,9 @@
+namespace LantaNix.PipeTypeChange.Data
+{
+	/// <summary>
+	/// Marks an ElementInfo that describes a transition.
+	/// </summary>
+	public class TransitionInfo : ElementInfo
+	{
+	}
+}
