@@ -7,27 +7,14 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using LantaNix.Statistics;
-using LantaNix.DevTools;
-using LantaNix.Logo;
-using LantaNix.Purge.Logic;
-using LantaNix.Updater;
-using LantaNix.ExportData.PipeToXML;
-using LantaNix.ExportData.SchedulesToCSV;
-using LantaNix.ProductData;
 using LantaNix.PipeData.Logic;
-using LantaNix.PipeData.Manipulation;
 using LantaNix.PipeTypeChange.Logic;
 using LantaNix.Hangers.Logic;
 using LantaNix.Utilities;
-using View = LantaNix.Projects.View;
 using Autodesk.Revit.UI;
 using LantaNix.ErrorManagement;
-using LantaNix.Projects;
-using static LantaNix.Utilities.Constants;
 using Path = System.IO.Path;
-using LantaNix.ColourReplace;
 using LantaNix.Communication;
-using LantaNix.Metadata;
 using LantaNix.Ribbon;
 using LantaNix.Utilities.GUI;
 using LantaNix.App;
@@ -75,7 +62,7 @@ namespace LantaNix
         }
 
         //Path to the file with shared parameters
-        public static string ExtDefFilePath => AddInFilesDirectory + @"\shared_parameters.txt";
+        public static string ExtDefFilePath => Path.Combine(AddInFilesDirectory, "shared_parameters.txt");
 
         //Version of the plugin for comparison purposes and ribbon
         public static string PlugInVersion => $"{AssemblyYear}.{AssemblyMinorVersion}.{AssemblyBuildVersion}.{AssemblyRevisionVersion}";

@@ -13,7 +13,7 @@ namespace LantaNix.Utilities
     /// Utility class for easy interfacing with Wavins Extensible Storage
     /// v3: Dynamic Object implemented
     /// </summary>
-    public class BelvodorEStorageManager
+    public static class BelvodorEStorageManager
     {
         // Change this GUID when the schema changes.
         public static Guid SchemaGuid { get { return new Guid("b69675b8-1375-4182-9adf-e66b9a721a87"); } }
@@ -80,7 +80,7 @@ namespace LantaNix.Utilities
         /// <param name="el"></param>
         /// <param name="subField"></param>
         /// <param name="value"></param>
-        public static void StoreBoolInElement(Element el, SchemaBoolFields subField, bool value)
+        public static void StoreBoolInElement(this Element el, SchemaBoolFields subField, bool value)
         {
             Entity ent = el.GetEntity(BelvodorSchema);
             Field dictionaryField = BelvodorSchema.GetField("bools");
@@ -139,7 +139,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="el"></param>
         /// <param name="obj"></param>
-        public static void StoreObjectInElement(Element el, object obj)
+        public static void StoreObjectInElement(this Element el, object obj)
         {
             var value = GetJsonValue(el);
             // The stored JSON is merged with the object's properties instead of being replaced.
@@ -209,7 +209,7 @@ namespace LantaNix.Utilities
         /// <typeparam name="T"></typeparam>
         /// <param name="el"></param>
         /// <returns></returns>
-        public static T GetJsonValue<T>(Element el)
+        public static T GetJsonValue<T>(this Element el)
         {
             var json = GetJsonValue(el);
             // No stored data gives a null string here, which JsonConvert rejects.
@@ -221,7 +221,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="el"></param>
         /// <returns></returns>
-        public static string GetJsonValue(Element el)
+        public static string GetJsonValue(this Element el)
         {
             if (BelvodorSchema == null) return null;
 
@@ -242,7 +242,7 @@ namespace LantaNix.Utilities
         /// <param name="el"></param>
         /// <param name="subField"></param>
         /// <returns></returns>
-        public static bool? GetBoolValue(Element el, SchemaBoolFields subField)
+        public static bool? GetBoolValue(this Element el, SchemaBoolFields subField)
         {
             Entity ent = el.GetEntity(BelvodorSchema);
             // A missing entity gives null, which tells it apart from a stored false.

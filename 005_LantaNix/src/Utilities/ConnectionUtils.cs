@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace LantaNix.Utilities
 {
-    public class ConnectionUtils
+    public static class ConnectionUtils
     {
         #region Get 'MEP' connector methods
 
@@ -18,7 +18,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="connectorsIn">An unordered list of three Connectors</param>
         /// <returns>A Connector array of ordered connectors, or null if no two connectors face each other.</returns>
-        public static Autodesk.Revit.DB.Connector[] GetTeeConnectorsInOrder(List<Autodesk.Revit.DB.Connector> connectorsIn)
+        public static Autodesk.Revit.DB.Connector[] GetTeeConnectorsInOrder(this List<Autodesk.Revit.DB.Connector> connectorsIn)
         {
             Connector[] outResults = new Connector[3];
             // Assumes exactly three connectors; fewer throws an index error, and any beyond the
@@ -60,7 +60,7 @@ namespace LantaNix.Utilities
         /// <param name="pipe1">First MEP Curve.</param>
         /// <param name="pipe2">Second MEP Curve.</param>
         /// <returns>An Connector array with closest connectors from two MEP Curves.</returns>
-        public static Autodesk.Revit.DB.Connector[] GetClosestConnectors(MEPCurve pipe1, MEPCurve pipe2)
+        public static Autodesk.Revit.DB.Connector[] GetClosestConnectors(this MEPCurve pipe1, MEPCurve pipe2)
         {
             Dictionary<Autodesk.Revit.DB.Connector[], double> distList = new Dictionary<Autodesk.Revit.DB.Connector[], double>();
             foreach (var conPipe1 in pipe1.ConnectorManager.UnusedConnectors.Cast<Autodesk.Revit.DB.Connector>())
@@ -86,7 +86,7 @@ namespace LantaNix.Utilities
         /// <param name="pipe2">The second pipe.</param>
         /// <param name="pipe3">The third pipe.</param>
         /// <returns>An array with the 3 closest connectors</returns>
-        public static Autodesk.Revit.DB.Connector[] GetClosestConnectors(MEPCurve pipe1, MEPCurve pipe2, MEPCurve pipe3)
+        public static Autodesk.Revit.DB.Connector[] GetClosestConnectors(this MEPCurve pipe1, MEPCurve pipe2, MEPCurve pipe3)
         {
             Dictionary<Autodesk.Revit.DB.Connector[], double> distList = new Dictionary<Autodesk.Revit.DB.Connector[], double>();
             foreach (var conPipe1 in pipe1.ConnectorManager.UnusedConnectors.Cast<Autodesk.Revit.DB.Connector>())
@@ -111,7 +111,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="fi">The <see cref="FamilyInstance"/> to get connectors from.</param>
         /// <returns>A list of the <see cref="Connector"/>s to which the connectors of the parameter are connected to</returns>
-        public static List<Autodesk.Revit.DB.Connector> GetInterConnectedConnectors(FamilyInstance fi)
+        public static List<Autodesk.Revit.DB.Connector> GetInterConnectedConnectors(this FamilyInstance fi)
         {
             // Returns null rather than an empty list when the instance has no MEP model, so
             // callers must handle both.
@@ -134,7 +134,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="pipeInstance">The <see cref="Pipe"/> instance.</param>
         /// <returns>A collection with the connectors of the pipes connected to the parameter</returns>
-        public static List<Autodesk.Revit.DB.Connector> GetInterConnectedConnectorsFromPipes(Autodesk.Revit.DB.Plumbing.Pipe pipeInstance)
+        public static List<Autodesk.Revit.DB.Connector> GetInterConnectedConnectorsFromPipes(this Autodesk.Revit.DB.Plumbing.Pipe pipeInstance)
         {
             List<Autodesk.Revit.DB.Connector> result = new List<Autodesk.Revit.DB.Connector>();
             IEnumerable<Autodesk.Revit.DB.Connector> pipeConnectors = pipeInstance.ConnectorManager.Connectors.Cast<Autodesk.Revit.DB.Connector>();
@@ -152,7 +152,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="fi">The fi.</param>
         /// <returns>List&lt;ElementId&gt;.</returns>
-        public static List<ElementId> GetInterconnectedPipesFrom(FamilyInstance fi)
+        public static List<ElementId> GetInterconnectedPipesFrom(this FamilyInstance fi)
         {
             if (fi.MEPModel is null) return null;
             List<ElementId> result = new List<ElementId>();
@@ -201,7 +201,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="fi">The <see cref="FamilyInstance"/> to get connectors from.</param>
         /// <returns>A list of the <see cref="ElementId"/>s of the components connected to the parameter</returns>
-        public static List<ElementId> GetInterconnectedFamiliesFrom(FamilyInstance fi)
+        public static List<ElementId> GetInterconnectedFamiliesFrom(this FamilyInstance fi)
         {
             if (fi.MEPModel is null) return null;
             List<ElementId> result = new List<ElementId>();
@@ -224,7 +224,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="pipeInstance">The <see cref="MEPCurve"/> instance.</param>
         /// <returns>A list of the <see cref="ElementId"/>s of the Family Instances connected to the parameter</returns>
-        public static List<ElementId> GetInterconnectedFamiliesFromPipe(MEPCurve pipeInstance)
+        public static List<ElementId> GetInterconnectedFamiliesFromPipe(this MEPCurve pipeInstance)
         {
             List<ElementId> result = new List<ElementId>();
             IEnumerable<Autodesk.Revit.DB.Connector> pipeConnectors = pipeInstance.ConnectorManager.Connectors.Cast<Autodesk.Revit.DB.Connector>();
@@ -282,7 +282,7 @@ namespace LantaNix.Utilities
         /// <param name="p1">The first point for the <see cref="MEPCurve"/>.</param>
         /// <param name="p2">The second point for the <see cref="MEPCurve"/>.</param>
         /// <param name="disconnect">if set to <c>true</c> disconnect the connected elements of parameter.</param>
-        public static void AdjustMepCurve(Element mepCurve, XYZ p1, XYZ p2, bool disconnect)
+        public static void AdjustMepCurve(this Element mepCurve, XYZ p1, XYZ p2, bool disconnect)
         {
             // Disconnecting before the curve is reassigned lets the ends move freely instead of
             // dragging connected parts along.
@@ -351,7 +351,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="doc">The document instance.</param>
         /// <param name="unionId">The element to delete.</param>
-        public static bool DeleteUnion(Document doc, ElementId unionId)
+        public static bool DeleteUnion(this Document doc, ElementId unionId)
         {
             var union = doc.GetElement(unionId) as FamilyInstance;
             // Only a union with exactly two connected, non-skipped MEP curves gets its pipes
@@ -445,7 +445,7 @@ namespace LantaNix.Utilities
         /// <param name="el1">The first element.</param>
         /// <param name="el2">The second element.</param>
         /// <returns>A tuple with the closest connectors </returns>
-        public static Tuple<Connector, Connector> GetClosestConnectorsFrom(Element el1, Element el2, bool? used = false)
+        public static Tuple<Connector, Connector> GetClosestConnectorsFrom(this Element el1, Element el2, bool? used = false)
         {
             // With the default false only unused connectors are paired, true gives only connected
             // ones, and null gives all of them.
@@ -496,7 +496,7 @@ namespace LantaNix.Utilities
         /// <param name="el">The element.</param>
         /// <param name="used">If set to <c>true</c> [used].</param>
         /// <returns>A collection with the connectors.</returns>
-        public static IEnumerable<Connector> GetConnectors(Element el, bool? used = null)
+        public static IEnumerable<Connector> GetConnectors(this Element el, bool? used = null)
         {
             var cm = GetConnectorManager(el);
             // Elements without MEP connectors yield an empty sequence instead of null.
@@ -529,7 +529,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="mepCurve">The MEP Curve to adjust.</param>
         /// <param name="e">The element whose closest connector will be chosen.</param>
-        public static void AdjustMepCurve(Element mepCurve, Element e, XYZ newEnd)
+        public static void AdjustMepCurve(this Element mepCurve, Element e, XYZ newEnd)
         {
             var closestCons = GetClosestConnectorsFrom(mepCurve, e);
             var oppositeCon = GetOppositeConnector(mepCurve, closestCons);
@@ -822,7 +822,7 @@ namespace LantaNix.Utilities
             return cnt == 2;
         }
 
-        public static Tuple<Connector, Connector> GetFarthestConnectors(IEnumerable<Connector> connectors)
+        public static Tuple<Connector, Connector> GetFarthestConnectors(this IEnumerable<Connector> connectors)
         {
             Dictionary<Autodesk.Revit.DB.Connector[], double> distList = new Dictionary<Autodesk.Revit.DB.Connector[], double>();
             foreach (var connector in connectors)
@@ -852,7 +852,7 @@ namespace LantaNix.Utilities
         /// </summary>
         /// <param name="connector">The connector.</param>
         /// <returns>The connected <see cref="Connector"/>, or null if there is none.</returns>
-        public static Connector GetConnectorConnectedWith(Connector connector)
+        public static Connector GetConnectorConnectedWith(this Connector connector)
         {
             // Skips the connector's own owner and any MEP system references, leaving the physical
             // partner.

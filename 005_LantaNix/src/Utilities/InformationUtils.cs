@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 namespace LantaNix.Utilities
 {
-    public class InformationUtils
+    public static class InformationUtils
     {
         /// <summary>
         /// The key is the connector diameter in millimeters, the value the outside diameter.
@@ -62,7 +62,7 @@ namespace LantaNix.Utilities
             return (new XYZ(p1.X, p1.Y, 0) - new XYZ(p2.X, p2.Y, 0)).GetLength();
         }
 
-        public static PartType GetPartTypeFrom(Element el)
+        public static PartType GetPartTypeFrom(this Element el)
         {
             var fi = el as FamilyInstance;
             if (fi == null) return PartType.Undefined;
@@ -72,7 +72,7 @@ namespace LantaNix.Utilities
             // through unchecked.
             return (PartType)ptParam.AsInteger();
         }
-        public static Dictionary<ElementId, bool> GetPipeTypeIsHiddenStates(IEnumerable<Element> pipes)
+        public static Dictionary<ElementId, bool> GetPipeTypeIsHiddenStates(this IEnumerable<Element> pipes)
         {
             //Pipes type
             Dictionary<ElementId, bool> pipesTypeIsHidden = new Dictionary<ElementId, bool>();
@@ -221,7 +221,7 @@ namespace LantaNix.Utilities
             if (string.IsNullOrEmpty(manufactVal) || manufactVal.ToUpper() != "BELVODOR") return false;
             return true;
         }
-        public static ElementId ValidateLevelId(ImportInstance importInstance)
+        public static ElementId ValidateLevelId(this ImportInstance importInstance)
         {
             ElementId levelId = importInstance.LevelId;
             var level = importInstance.Document.GetElement(levelId) as Level;
@@ -244,7 +244,7 @@ namespace LantaNix.Utilities
             }
             return levelId;
         }
-        public static ElementId ValidateLevelId(Element element)
+        public static ElementId ValidateLevelId(this Element element)
         {
             ElementId levelId = element.LevelId;
             var level = element.Document.GetElement(levelId) as Level;
@@ -342,7 +342,7 @@ namespace LantaNix.Utilities
             // Both the Length parameter and the guid parameter must exist and hold values.
             return (curveIsCurrentParam == null || !curveIsCurrentParam.HasValue || lengthParam == null || !lengthParam.HasValue) ? false : true;
         }
-        public static ElementId GetSegmentId(Element pipe)
+        public static ElementId GetSegmentId(this Element pipe)
         {
             // A pipe is keyed by its segment, which may be null, and every other element by its
             // type.

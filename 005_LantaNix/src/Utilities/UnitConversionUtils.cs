@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace LantaNix.Utilities
 {
-    public class UnitConversionUtils
+    public static class UnitConversionUtils
     {
         /// <summary>
         /// Only units listed here can go to or from internal units; area and volume units work only
@@ -29,7 +29,7 @@ namespace LantaNix.Utilities
         /// Meters throw instead of returning the input. Example: 1.5 m to mm gives 1500; 3048 mm to
         /// feet gives 10.
         /// </summary>
-        public static double Convert(double unit, BelvodorUnit from, BelvodorUnit to)
+        public static double Convert(this double unit, BelvodorUnit from, BelvodorUnit to)
         {
             //internal metric units Feet
             switch (from)
@@ -134,7 +134,7 @@ namespace LantaNix.Utilities
         /// Internal length is in feet and angles in radians, so 1 internal unit with Millimeters
         /// gives 304.8.
         /// </summary>
-        public static double ConvertFromInternalUnits(double fromRevit, BelvodorUnit belvodorUnit)
+        public static double ConvertFromInternalUnits(this double fromRevit, BelvodorUnit belvodorUnit)
         {
             if (UnitMapping.TryGetValue(belvodorUnit, out ForgeTypeId ftype))
                 return UnitUtils.ConvertFromInternalUnits(fromRevit, ftype);
@@ -145,7 +145,7 @@ namespace LantaNix.Utilities
         /// <summary>
         /// Unmapped units throw instead of passing the value through.
         /// </summary>
-        public static double ConvertToInternalUnits(double toRevit, BelvodorUnit belvodorUnit)
+        public static double ConvertToInternalUnits(this double toRevit, BelvodorUnit belvodorUnit)
         {
             if (UnitMapping.TryGetValue(belvodorUnit, out ForgeTypeId ftype))
                 return UnitUtils.ConvertToInternalUnits(toRevit, ftype);

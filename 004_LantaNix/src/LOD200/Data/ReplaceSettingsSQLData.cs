@@ -14,7 +14,7 @@ namespace LOD200.Data
         /// The database sits next to the add-in assembly and is opened read-only, so nothing here
         /// can change the mappings.
         /// </summary>
-        public static string ConnectionString { get; set; } = "Data Source=" + GetRootFolder() + "ReplaceSettings.db3;Version=3;Read Only=True;";
+        public static string ConnectionString { get; set; } = "Data Source=" + Path.Combine(GetRootFolder(), "ReplaceSettings.db3") + ";Version=3;Read Only=True;";
 
         public static IEnumerable<ReplaceSetting> GetAllDataFromTable()
         {
@@ -62,7 +62,7 @@ namespace LOD200.Data
 
         private static string GetRootFolder()
         {
-            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\";
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
     }
 }

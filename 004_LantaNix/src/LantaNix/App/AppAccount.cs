@@ -89,7 +89,7 @@ internal static class AppAccount
 [Serializable]
 internal class AppAccountDefinition
 {
-    public static string AccountInfoFilePath => BelvodorApp.AddInLocalFilesDirectory + "\\AccountInfo.wvn";
+    public static string AccountInfoFilePath => Path.Combine(BelvodorApp.AddInLocalFilesDirectory, "AccountInfo.wvn");
 
     public DateTime LastSuccessfulCheckDate { get; set; }
     public DateTime ExpirationDate { get; set; }

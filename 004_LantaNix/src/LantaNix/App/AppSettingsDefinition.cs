@@ -9,7 +9,7 @@ namespace LantaNix.App;
 
 public class AppSettingsDefinition
 {
-    [JsonIgnore]       public static string SettingsFilePath => BelvodorApp.AddInLocalFilesDirectory + @"\settings.json";
+    [JsonIgnore]       public static string SettingsFilePath => Path.Combine(BelvodorApp.AddInLocalFilesDirectory, "settings.json");
     public string EMailAddress { get; set; } = string.Empty;
     private string appLanguage = "English";
     public string AppLanguage

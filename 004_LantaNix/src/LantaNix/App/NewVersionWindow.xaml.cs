@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using LantaNix.App;
 using LantaNix.Communication;
 using LantaNix.ErrorManagement;
-using LantaNix.Controls.GUI;
 using System;
 using System.IO;
 using System.Diagnostics;

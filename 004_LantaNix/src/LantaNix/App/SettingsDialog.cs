@@ -5,10 +5,9 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using LantaNix.Utilities;
-using LantaNix.Utilities.GUILibrary;
 using LantaNix.ErrorManagement;
 using LantaNix.Utilities.GUI;
-using LantaNix.Utilities.GUI.WindowHandleSearch;
+using static LantaNix.Utilities.GUI.WindowHandleSearch;
 
 #endregion
 

@@ -12,7 +12,7 @@ namespace LantaNix.Tutorials
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    class TutorialsCmd : AbstractCommand
+    public class TutorialsCmd : AbstractCommand
     {
         public override Result RealExecute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {

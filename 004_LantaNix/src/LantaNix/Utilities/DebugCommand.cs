@@ -1,11 +1,9 @@
 using Autodesk.Revit.DB;
 using System.Threading;
 using System.Threading.Tasks;
-using LantaNix.ExportData.PipeToXML;
 using LantaNix.Utilities;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
-using LantaNix.ColourReplace;
 using LantaNix.Communication;
 using LantaNix.ErrorManagement;
 using LantaNix.PipeTypeChange.Logic;

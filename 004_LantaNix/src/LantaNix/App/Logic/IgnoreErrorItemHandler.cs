@@ -29,7 +29,7 @@ namespace LantaNix.App.Logic
 
         public string GetName()
         {
-            return LantaNix.SimpleText.RemoveElementFromJsonListEventHandler;
+            return LantaNix.App.simpleText.RemoveElementFromJsonListEventHandler;
         }
     }
 }

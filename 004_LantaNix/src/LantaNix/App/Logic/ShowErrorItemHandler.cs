@@ -30,7 +30,7 @@ namespace LantaNix.App.Logic
 
         public string GetName()
         {
-            return  LantaNix.SimpleText.ShowAndHighlightElementEventHandler;
+            return  LantaNix.App.simpleText.ShowAndHighlightElementEventHandler;
         }
     }
 }

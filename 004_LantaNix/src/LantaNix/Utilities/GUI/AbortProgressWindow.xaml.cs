@@ -35,6 +35,14 @@ namespace LantaNix.Utilities.GUI
             DataContext = VModel = new ProgressVModel();
         }
 
+        /// <summary>
+        /// Without abort the Abort button is hidden, for work that does not poll AbortFlag.
+        /// </summary>
+        public ProgressWindowAbort(bool abortable) : this()
+        {
+            AbortButton.Visibility = abortable ? Visibility.Visible : Visibility.Collapsed;
+        }
+
         private void SetWindowOwner()
         {
             WindowHandleSearch MainWindowHandle = WindowHandleSearch.MainWindowHandle;

@@ -39,7 +39,7 @@ namespace LantaNix.Utilities.GUI
         System.Threading.ManualResetEventSlim _signalEvent2 = new System.Threading.ManualResetEventSlim(false);
         private ProgWindowWrapper() { }
 
-        public static IProgressDialogAbort DisplayProgWindow(String initProcInfo)
+        public static IProgressDialogAbort DisplayProgWindow(String initProcInfo, bool abortable = true)
         {
             var wrapper = new ProgWindowWrapper();
 
@@ -47,7 +47,7 @@ namespace LantaNix.Utilities.GUI
             (
                 () =>
                 {
-                    wrapper.Window = new ProgressWindowAbort();
+                    wrapper.Window = new ProgressWindowAbort(abortable);
                     // Called on the helper thread itself, where Dispatcher.Invoke runs the action
                     // directly.
                     wrapper.UpdateProgressInfo(initProcInfo);
