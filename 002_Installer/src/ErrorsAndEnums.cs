@@ -1,6 +1,3 @@
-using System.Windows.Controls;
-using Installer.Views;
-
 namespace Installer
 {
     /// <summary>
@@ -8,6 +5,11 @@ namespace Installer
     /// </summary>
     public enum TargetFolderType
     {
+        /// <summary>
+        /// Not chosen yet.
+        /// </summary>
+        None = -1,
+
         /// <summary>
         /// All users on this PC.
         /// </summary>
@@ -17,13 +19,20 @@ namespace Installer
         /// Current user on this PC.
         /// </summary>
         CurrentUserFolder = 1,
+
+        /// <summary>
+        /// The system-wide folder, the same as AllUserFolder.
+        /// </summary>
+        SystemFolder = AllUserFolder,
     };
 
     public  enum BelvodorGroupLocation
     {
         Emea = 0,
         Latam,
-        Apac
+        Apac,
+        Europe = Emea,
+        SouthAmeria = Latam
     };
 
     public enum InstallationAction

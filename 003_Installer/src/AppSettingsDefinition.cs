@@ -2,14 +2,19 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
-using System.Windows;
 using System.Text;
 
 namespace Installer
 {
     [DataContract]
-    class AppSettingsDefinition
+    class AppSettingsDefinition : IExtensibleDataObject
     {
+        /// <summary>
+        /// Members the add-in writes and this class doesn't define, such as FillPipeData; kept so a
+        /// rewrite of settings.json doesn't drop them.
+        /// </summary>
+        public ExtensionDataObject ExtensionData { get; set; }
+
         [DataMember]
         public string EMailAddress { get; set; } = string.Empty;
 

@@ -20,8 +20,6 @@ namespace Installer
     /// </summary>
     public partial class MainWindow : Window
     {
-        Debugger DebugWindow;
-
         #region Properties
 
         /// <summary>
@@ -227,9 +225,9 @@ namespace Installer
                 return false;
             }
 
-            // If a current-user copy exists, SystemFolder is chosen and the check below then looks
-            // there; the choice is stored in TargetFolder because GetSettingsFilePath reads it.
-            TargetFolderType targetFolder = (IsPlugInInstalledIn(TargetFolderType.CurrentUserFolder) ? TargetFolderType.SystemFolder : TargetFolderType.CurrentUserFolder);
+            // A current-user copy is removed first, otherwise the system copy; the choice is stored
+            // in TargetFolder because GetSettingsFilePath reads it.
+            TargetFolderType targetFolder = (IsPlugInInstalledIn(TargetFolderType.CurrentUserFolder) ? TargetFolderType.CurrentUserFolder : TargetFolderType.SystemFolder);
             TargetFolder = targetFolder;
             if (IsPlugInInstalledIn(targetFolder) == false)
             {

@@ -1,6 +1,6 @@
 using System;
-using System.Linq;
 using Microsoft.Win32;
+using static System.Web.HttpUtility;
 
 namespace Installer.Communication
 {
@@ -67,14 +67,10 @@ namespace Installer.Communication
         {
             // Stamped at serialisation time, so each call gives a new time.
             TimeCreated = DateTime.Now.ToString("O");
-            // Backslashes are doubled first so the line-break escapes added next are not doubled
-            // again. A null LogContents throws here.
-            var logMessageReplaced = LogContents.Replace(@"\", @"\\");
-            logMessageReplaced = logMessageReplaced.Replace(Environment.NewLine, "\\\\\\n");
-            // Only the log text is escaped; the other fields are inserted as they are, so a quote
-            // in them changes the JSON.
-            var resultString = "{ \"logContents\": \"" + logMessageReplaced + "\", " +
-                "\"email\": \"" + EMail + "\", " +
+            // The log and the typed e-mail are escaped as JSON strings, so quotes, backslashes and
+            // line breaks in them keep the JSON valid; the other fields are set by the program.
+            var resultString = "{ \"logContents\": \"" + JavaScriptStringEncode(LogContents) + "\", " +
+                "\"email\": \"" + JavaScriptStringEncode(EMail) + "\", " +
                 "\"timeCreated\": \"" + TimeCreated + "\", " +
                 "\"commandName\": \"" + CommandName + "\", " +
                 "\"pluginVersion\": \"" + PlugInVersion + "\", " +

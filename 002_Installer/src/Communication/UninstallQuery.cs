@@ -60,7 +60,7 @@ namespace Installer.Communication
                 {
                     if (sentence.Contains("EMailAddress"))
                     {
-                        var WordsOnlySentence = string.Concat(sentence.Replace("\"", "").Replace("EMailAddress", "").Replace(":", "").Where(c => !Char.IsWhiteSpace(c)));
+                        var WordsOnlySentence = string.Concat(sentence.Replace("\"", "").Replace("EMailAddress", "").Replace(":", "").Replace("{", "").Where(c => !Char.IsWhiteSpace(c)));
                         return WordsOnlySentence;
                         
                     }

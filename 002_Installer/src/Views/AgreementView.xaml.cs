@@ -17,6 +17,7 @@ namespace Installer.Views
     public partial class AgreementView : UserControl, INotifyPropertyChanged
     {
         public event EventHandler Next;
+        public event EventHandler Previous;
         public event PropertyChangedEventHandler PropertyChanged;
         Dictionary<string, string> _languageUrl;
         string _categoryName;
@@ -61,6 +62,11 @@ namespace Installer.Views
         private void nextBtn_Click(object sender, RoutedEventArgs e)
         {
             Next?.Invoke(this, new EventArgs());
+        }
+
+        private void previousBtn_Click(object sender, RoutedEventArgs e)
+        {
+            Previous?.Invoke(this, new EventArgs());
         }
 
         /// <summary>
@@ -138,7 +144,7 @@ namespace Installer.Views
         /// </summary>
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start(_languageUrl[_categoryName]);
+            Process.Start(new ProcessStartInfo(_languageUrl[_categoryName]) { UseShellExecute = true });
             LicenseClicked = true;
         }
 

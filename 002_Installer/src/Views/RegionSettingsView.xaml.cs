@@ -18,6 +18,7 @@ namespace Installer.Views
         /// Raised only after BelvodorGroupLocation has been assigned, so handlers can read it.
         /// </summary>
         public event EventHandler Next;
+        public event EventHandler Previous;
         public BelvodorGroupLocation BelvodorGroupLocation { get; set; }
 
         private bool _europeChecked;
@@ -272,6 +273,11 @@ namespace Installer.Views
         {
             BelvodorGroupLocation = SouthAmericaChecked ? BelvodorGroupLocation.SouthAmeria : BelvodorGroupLocation.Europe;
             Next?.Invoke(this, new EventArgs());
+        }
+
+        private void previousBtn_Click(object sender, RoutedEventArgs e)
+        {
+            Previous?.Invoke(this, new EventArgs());
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

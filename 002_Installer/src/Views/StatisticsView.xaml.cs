@@ -12,6 +12,7 @@ namespace Installer.Views
     public partial class StatisticsView : UserControl
     {
         public event EventHandler Next;
+        public event EventHandler Previous;
 
         public bool SendStats { get; set; }
 
@@ -44,13 +45,18 @@ namespace Installer.Views
             Next?.Invoke(this, new EventArgs());
         }
 
+        private void previousBtn_Click(object sender, RoutedEventArgs e)
+        {
+            Previous?.Invoke(this, new EventArgs());
+        }
+
         /// <summary>
         /// A Hyperlink outside a navigation host does not open its target by itself, so the URI is
         /// handed to the shell. Handled stops further routing.
         /// </summary>
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
     }

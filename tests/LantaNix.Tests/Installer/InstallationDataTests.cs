@@ -1,0 +1,47 @@
+using Installer;
+
+namespace LantaNix.Tests.Installer;
+
+public class InstallationDataTests
+{
+    const string AllUsers = @"C:\ProgramData\Autodesk\Revit\Addins\2025";
+
+    [Fact]
+    public void TargetPathsFollowTheFolderType()
+    {
+        string currentUser = InstallationData.CurrentUserPlugInFolder + @"\2025";
+
+        Assert.Equal(AllUsers + @"\LantaNix\M_View Title_2025.rfa", InstallationData.GetTargetPath(@"LantaNix\M_View Title_XXXX.rfa", TargetFolderType.AllUserFolder));
+        Assert.Equal(AllUsers + @"\LantaNix.addin", InstallationData.GetTargetPath("LantaNix.addin", TargetFolderType.SystemFolder));
+        Assert.Equal(currentUser + @"\LantaNix.addin", InstallationData.GetTargetPath("LantaNix.addin", TargetFolderType.CurrentUserFolder));
+        Assert.Equal(AllUsers + @"\LantaNix", InstallationData.GetPlugInFolderPath(TargetFolderType.SystemFolder));
+        Assert.Equal(currentUser + @"\LantaNix", InstallationData.GetPlugInFolderPath(TargetFolderType.CurrentUserFolder));
+        Assert.Equal(AllUsers, InstallationData.GetUserAddinsRoot(TargetFolderType.SystemFolder));
+        Assert.Equal(currentUser, InstallationData.GetUserAddinsRoot(TargetFolderType.CurrentUserFolder));
+    }
+
+    [Fact]
+    public void NoFolderTypeHasNoPlugInFolder()
+    {
+        Assert.Throws<ApplicationException>(() => InstallationData.GetPlugInFolderPath(TargetFolderType.None));
+    }
+
+    [Fact]
+    public void ResourceNamesFollowTheEmbeddedLayout()
+    {
+        Assert.Equal("Installer.Resources.Files._2025.LantaNix.en_GB.LantaNix.resources.dll", InstallationData.GetResourcePath(@"LantaNix\en-GB\LantaNix.resources.dll"));
+        Assert.Equal("Installer.Resources.Files._2025.LantaNix.M_View Title_2025.rfa", InstallationData.GetResourcePath(@"LantaNix\M_View Title_XXXX.rfa"));
+    }
+
+    /// <summary>
+    /// Passes only when the installer is built with the add-in's payload (EmbedPayload=true).
+    /// </summary>
+    [Fact]
+    public void PayloadHoldsEveryListedFile()
+    {
+        var embedded = typeof(InstallationData).Assembly.GetManifestResourceNames();
+        var missing = InstallationData.Files.Select(InstallationData.GetResourcePath).Except(embedded);
+
+        Assert.Empty(missing);
+    }
+}
