@@ -1,3 +1,6 @@
+using System.Windows.Controls;
+using Installer.Views;
+
 namespace Installer
 {
     /// <summary>
