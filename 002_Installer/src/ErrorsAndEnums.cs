@@ -9,6 +9,11 @@ namespace Installer
     public enum TargetFolderType
     {
         /// <summary>
+        /// Not chosen yet.
+        /// </summary>
+        None = -1,
+
+        /// <summary>
         /// All users on this PC.
         /// </summary>
         AllUserFolder = 0,
@@ -17,13 +22,20 @@ namespace Installer
         /// Current user on this PC.
         /// </summary>
         CurrentUserFolder = 1,
+
+        /// <summary>
+        /// The system-wide folder, the same as AllUserFolder.
+        /// </summary>
+        SystemFolder = AllUserFolder,
     };
 
     public  enum BelvodorGroupLocation
     {
         Emea = 0,
         Latam,
-        Apac
+        Apac,
+        Europe = Emea,
+        SouthAmeria = Latam
     };
 
     public enum InstallationAction
