@@ -1,0 +1,368 @@
+// Stand-in for Autodesk Revit's API (units, shared parameter files, parameter bindings): Revit is a CAD host and is not rebuilt; only the members the add-in calls.
+using System.Collections;
+using System.Globalization;
+
+namespace Autodesk.Revit.DB
+{
+    public class ForgeTypeId : IEquatable<ForgeTypeId>
+    {
+        public ForgeTypeId() : this("") { }
+        public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
+        public string TypeId { get; }
+        public bool Empty() => TypeId.Length == 0;
+        public bool Equals(ForgeTypeId other) => other is not null && other.TypeId == TypeId;
+        public override bool Equals(object obj) => Equals(obj as ForgeTypeId);
+        public override int GetHashCode() => TypeId.GetHashCode();
+        public static bool operator ==(ForgeTypeId a, ForgeTypeId b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(ForgeTypeId a, ForgeTypeId b) => !(a == b);
+        public override string ToString() => TypeId;
+    }
+
+    public static class UnitTypeId
+    {
+        private static ForgeTypeId U(string name) => new("autodesk.unit.unit:" + name);
+        public static ForgeTypeId Feet { get; } = U("feet");
+        public static ForgeTypeId Inches { get; } = U("inches");
+        public static ForgeTypeId Millimeters { get; } = U("millimeters");
+        public static ForgeTypeId Centimeters { get; } = U("centimeters");
+        public static ForgeTypeId Meters { get; } = U("meters");
+        public static ForgeTypeId SquareMillimeters { get; } = U("squareMillimeters");
+        public static ForgeTypeId SquareMeters { get; } = U("squareMeters");
+        public static ForgeTypeId SquareFeet { get; } = U("squareFeet");
+        public static ForgeTypeId CubicMillimeters { get; } = U("cubicMillimeters");
+        public static ForgeTypeId CubicMeters { get; } = U("cubicMeters");
+        public static ForgeTypeId CubicFeet { get; } = U("cubicFeet");
+        public static ForgeTypeId Liters { get; } = U("liters");
+        public static ForgeTypeId Degrees { get; } = U("degrees");
+        public static ForgeTypeId Radians { get; } = U("radians");
+        public static ForgeTypeId General { get; } = U("general");
+        public static ForgeTypeId Custom { get; } = U("custom");
+    }
+
+    public static class SpecTypeId
+    {
+        private static ForgeTypeId S(string name) => new("autodesk.spec.aec:" + name);
+        public static ForgeTypeId Custom { get; } = new("autodesk.spec:custom");
+        public static ForgeTypeId Length { get; } = S("length");
+        public static ForgeTypeId Area { get; } = S("area");
+        public static ForgeTypeId Volume { get; } = S("volume");
+        public static ForgeTypeId Angle { get; } = S("angle");
+        public static ForgeTypeId Number { get; } = S("number");
+        public static ForgeTypeId PipeSize { get; } = new("autodesk.spec.aec.piping:pipeSize");
+        public static ForgeTypeId DuctSize { get; } = new("autodesk.spec.aec.hvac:ductSize");
+        public static ForgeTypeId Currency { get; } = S("currency");
+        public static class String
+        {
+            public static ForgeTypeId Text { get; } = new("autodesk.spec:spec.string");
+            public static ForgeTypeId Url { get; } = new("autodesk.spec.string:url");
+        }
+        public static class Int
+        {
+            public static ForgeTypeId Integer { get; } = new("autodesk.spec:spec.int64");
+        }
+        public static class Boolean
+        {
+            public static ForgeTypeId YesNo { get; } = new("autodesk.spec:spec.bool");
+        }
+        internal static ForgeTypeId Reference { get; } = new("autodesk.spec:spec.reference");
+
+        /// <summary>The spec of a shared parameter file's DATATYPE column.</summary>
+        internal static ForgeTypeId FromFileType(string dataType) => dataType switch
+        {
+            "TEXT" => String.Text, "URL" => String.Url, "INTEGER" => Int.Integer, "YESNO" => Boolean.YesNo, "NUMBER" => Number,
+            "LENGTH" or "PIPE_SIZE" or "DUCT_SIZE" => Length, "AREA" => Area, "VOLUME" => Volume, "ANGLE" => Angle, "CURRENCY" => Currency,
+            "FAMILYTYPE" => Reference, _ => String.Text
+        };
+        internal static string ToFileType(ForgeTypeId spec) =>
+            new[] { "TEXT", "URL", "INTEGER", "YESNO", "NUMBER", "LENGTH", "AREA", "VOLUME", "ANGLE", "CURRENCY", "FAMILYTYPE" }.FirstOrDefault(t => FromFileType(t) == spec) ?? "TEXT";
+
+        internal static StorageType StorageOf(ForgeTypeId spec) =>
+            spec == String.Text || spec == String.Url || spec.Empty() ? StorageType.String
+            : spec == Int.Integer || spec == Boolean.YesNo ? StorageType.Integer
+            : spec == Reference ? StorageType.ElementId : StorageType.Double;
+
+        internal static ForgeTypeId DefaultUnitOf(ForgeTypeId spec) =>
+            spec == Length || spec == PipeSize || spec == DuctSize || spec.Empty() ? UnitTypeId.Feet : spec == Area ? UnitTypeId.SquareFeet
+            : spec == Volume ? UnitTypeId.CubicFeet : spec == Angle ? UnitTypeId.Radians : UnitTypeId.General;
+    }
+
+    public static class GroupTypeId
+    {
+        private static ForgeTypeId G(string name) => new("autodesk.parameter.group:" + name);
+        public static ForgeTypeId Construction { get; } = G("construction");
+        public static ForgeTypeId IdentityData { get; } = G("identityData");
+        public static ForgeTypeId Data { get; } = G("data");
+        public static ForgeTypeId General { get; } = G("general");
+        public static ForgeTypeId Text { get; } = G("text");
+        public static ForgeTypeId Mechanical { get; } = G("mechanical");
+        public static ForgeTypeId Plumbing { get; } = G("plumbing");
+        public static ForgeTypeId Geometry { get; } = G("geometry");
+    }
+
+    public static class UnitUtils
+    {
+        /// <summary>How many internal units (feet, radians, square and cubic feet) one unit is.</summary>
+        private static double Factor(ForgeTypeId unit)
+        {
+            const double mm = 1 / 304.8;
+            if (unit == UnitTypeId.Feet || unit == UnitTypeId.Radians || unit == UnitTypeId.SquareFeet || unit == UnitTypeId.CubicFeet
+                || unit == UnitTypeId.General || unit == UnitTypeId.Custom) return 1;
+            if (unit == UnitTypeId.Inches) return 1.0 / 12;
+            if (unit == UnitTypeId.Millimeters) return mm;
+            if (unit == UnitTypeId.Centimeters) return 10 * mm;
+            if (unit == UnitTypeId.Meters) return 1000 * mm;
+            if (unit == UnitTypeId.SquareMillimeters) return mm * mm;
+            if (unit == UnitTypeId.SquareMeters) return 1e6 * mm * mm;
+            if (unit == UnitTypeId.CubicMillimeters) return mm * mm * mm;
+            if (unit == UnitTypeId.CubicMeters) return 1e9 * mm * mm * mm;
+            if (unit == UnitTypeId.Liters) return 1e6 * mm * mm * mm;
+            if (unit == UnitTypeId.Degrees) return Math.PI / 180;
+            throw new Exceptions.ArgumentException("The unit is not known to the stand-in: " + unit);
+        }
+        public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId) => value * Factor(unitTypeId);
+        public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value / Factor(unitTypeId);
+        public static double Convert(double value, ForgeTypeId currentUnitTypeId, ForgeTypeId desiredUnitTypeId) =>
+            ConvertFromInternalUnits(ConvertToInternalUnits(value, currentUnitTypeId), desiredUnitTypeId);
+        public static bool IsUnit(ForgeTypeId id) => id.TypeId.StartsWith("autodesk.unit.unit:");
+    }
+
+    public class ExternalDefinition : Definition
+    {
+        internal ExternalDefinition(string name, ForgeTypeId dataType, Guid guid, DefinitionGroup owner, bool visible, string description, bool userModifiable)
+            : base(name, dataType)
+        {
+            GUID = guid; OwnerGroup = owner; Visible = visible; Description = description; UserModifiable = userModifiable;
+        }
+        public Guid GUID { get; }
+        public DefinitionGroup OwnerGroup { get; }
+        public bool Visible { get; }
+        public string Description { get; }
+        public bool UserModifiable { get; }
+        public bool HideWhenNoValue { get; internal set; }
+    }
+
+    public class ExternalDefinitionCreationOptions
+    {
+        public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType) { Name = name; Type = dataType; }
+        public string Name { get; set; }
+        public ForgeTypeId Type { get; set; }
+        public Guid? GUID { get; set; }
+        public bool Visible { get; set; } = true;
+        public bool UserModifiable { get; set; } = true;
+        public string Description { get; set; } = "";
+        public bool HideWhenNoValue { get; set; }
+    }
+
+    public class Definitions : IEnumerable<Definition>
+    {
+        private readonly List<Definition> items = new();
+        private readonly DefinitionGroup group;
+        internal Definitions(DefinitionGroup group) { this.group = group; }
+        internal void Add(Definition d) => items.Add(d);
+        public int Size => items.Count;
+        public Definition this[string name] => items.FirstOrDefault(d => d.Name == name);
+        public bool Contains(Definition d) => items.Contains(d);
+        public Definition Create(ExternalDefinitionCreationOptions options)
+        {
+            if (this[options.Name] != null) throw new Exceptions.ArgumentException("A definition with this name already exists in the group.");
+            var d = new ExternalDefinition(options.Name, options.Type, options.GUID ?? Guid.NewGuid(), group, options.Visible, options.Description, options.UserModifiable)
+            { HideWhenNoValue = options.HideWhenNoValue };
+            items.Add(d);
+            group.File.Save();
+            return d;
+        }
+        public IEnumerator<Definition> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class DefinitionGroup
+    {
+        internal DefinitionGroup(DefinitionFile file, int id, string name) { File = file; Id = id; Name = name; Definitions = new Definitions(this); }
+        internal DefinitionFile File { get; }
+        internal int Id { get; }
+        public string Name { get; }
+        public Definitions Definitions { get; }
+    }
+
+    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    {
+        private readonly List<DefinitionGroup> items = new();
+        private readonly DefinitionFile file;
+        internal DefinitionGroups(DefinitionFile file) { this.file = file; }
+        internal void Add(DefinitionGroup g) => items.Add(g);
+        public int Size => items.Count;
+        public DefinitionGroup this[string name] => items.FirstOrDefault(g => g.Name == name);
+        public DefinitionGroup Create(string name)
+        {
+            var g = new DefinitionGroup(file, items.Count == 0 ? 1 : items.Max(x => x.Id) + 1, name);
+            items.Add(g);
+            file.Save();
+            return g;
+        }
+        public IEnumerator<DefinitionGroup> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>A shared parameter file in Revit's text format: *META, *GROUP and *PARAM header lines, tab-separated rows.</summary>
+    public class DefinitionFile
+    {
+        internal DefinitionFile(string filename)
+        {
+            Filename = filename;
+            Groups = new DefinitionGroups(this);
+            var groupsById = new Dictionary<string, DefinitionGroup>();
+            string[] paramColumns = null;
+            foreach (var line in File.ReadAllLines(filename))
+            {
+                var cells = line.Split('\t');
+                if (cells[0] == "*PARAM") paramColumns = cells;
+                else if (cells[0] == "GROUP" && cells.Length >= 3)
+                {
+                    var g = new DefinitionGroup(this, int.Parse(cells[1], CultureInfo.InvariantCulture), cells[2]);
+                    groupsById[cells[1]] = g;
+                    Groups.Add(g);
+                }
+                else if (cells[0] == "PARAM" && paramColumns != null)
+                {
+                    string Col(string name, string fallback = "")
+                    {
+                        var i = Array.IndexOf(paramColumns, name);
+                        return i >= 0 && i < cells.Length ? cells[i] : fallback;
+                    }
+                    if (!groupsById.TryGetValue(Col("GROUP"), out var group)) continue;
+                    group.Definitions.Add(new ExternalDefinition(Col("NAME"), SpecTypeId.FromFileType(Col("DATATYPE")), Guid.Parse(Col("GUID")), group,
+                        Col("VISIBLE", "1") == "1", Col("DESCRIPTION"), Col("USERMODIFIABLE", "1") == "1") { HideWhenNoValue = Col("HIDEWHENNOVALUE") == "1" });
+                }
+            }
+        }
+        public string Filename { get; }
+        public DefinitionGroups Groups { get; }
+
+        internal void Save()
+        {
+            var lines = new List<string>
+            {
+                "# This is a Revit shared parameter file.", "# Do not edit manually.", "*META\tVERSION\tMINVERSION", "META\t2\t1", "*GROUP\tID\tNAME"
+            };
+            lines.AddRange(Groups.Select(g => $"GROUP\t{g.Id}\t{g.Name}"));
+            lines.Add("*PARAM\tGUID\tNAME\tDATATYPE\tDATACATEGORY\tGROUP\tVISIBLE\tDESCRIPTION\tUSERMODIFIABLE\tHIDEWHENNOVALUE");
+            foreach (var g in Groups)
+                foreach (ExternalDefinition d in g.Definitions)
+                    lines.Add($"PARAM\t{d.GUID}\t{d.Name}\t{SpecTypeId.ToFileType(d.GetDataType())}\t\t{g.Id}\t{(d.Visible ? 1 : 0)}\t{d.Description}\t{(d.UserModifiable ? 1 : 0)}\t{(d.HideWhenNoValue ? 1 : 0)}");
+            File.WriteAllLines(Filename, lines);
+        }
+    }
+
+    public abstract class Binding { }
+
+    public abstract class ElementBinding : Binding
+    {
+        protected ElementBinding(CategorySet categories) { Categories = categories ?? new CategorySet(); }
+        public CategorySet Categories { get; set; }
+    }
+
+    public class InstanceBinding : ElementBinding
+    {
+        public InstanceBinding() : base(null) { }
+        public InstanceBinding(CategorySet categories) : base(categories) { }
+    }
+
+    public class TypeBinding : ElementBinding
+    {
+        public TypeBinding() : base(null) { }
+        public TypeBinding(CategorySet categories) : base(categories) { }
+    }
+
+    public abstract class BindingMap : IEnumerable
+    {
+        protected readonly List<(Definition definition, Binding binding)> items = new();
+        internal Document Document { get; set; }
+        public int Size => items.Count;
+        public bool IsEmpty => items.Count == 0;
+        private int IndexOf(Definition d) => items.FindIndex(x => Same(x.definition, d));
+        private static bool Same(Definition a, Definition b) =>
+            a == b || (a is ExternalDefinition ea && b is ExternalDefinition eb ? ea.GUID == eb.GUID : a?.Name == b?.Name && a is not ExternalDefinition && b is not ExternalDefinition);
+        public bool Contains(Definition key) => IndexOf(key) >= 0;
+        public Binding this[Definition key] { get { var i = IndexOf(key); return i >= 0 ? items[i].binding : null; } }
+        public bool Insert(Definition key, Binding item) => Insert(key, item, GroupTypeId.Data);
+        public bool Insert(Definition key, Binding item, ForgeTypeId groupTypeId)
+        {
+            if (Contains(key) || !Allowed(item)) return false;
+            key.Group = groupTypeId;
+            Set(-1, key, item);
+            return true;
+        }
+        public bool ReInsert(Definition key, Binding item) => ReInsert(key, item, key.GetGroupTypeId());
+        public bool ReInsert(Definition key, Binding item, ForgeTypeId groupTypeId)
+        {
+            if (!Allowed(item)) return false;
+            var i = IndexOf(key);
+            key.Group = groupTypeId;
+            Set(i, key, item);
+            return true;
+        }
+        public bool Remove(Definition key)
+        {
+            var i = IndexOf(key);
+            if (i < 0) return false;
+            var old = items[i];
+            Document?.Record(() => items.Insert(i, old), null);
+            items.RemoveAt(i);
+            return true;
+        }
+        public void Clear() { foreach (var x in items.ToList()) Remove(x.definition); }
+        private static bool Allowed(Binding item) => item is ElementBinding eb && !eb.Categories.IsEmpty && eb.Categories.Cast<Category>().All(c => c.AllowsBoundParameters);
+
+        private void Set(int index, Definition key, Binding item)
+        {
+            if (index >= 0)
+            {
+                var old = items[index];
+                Document?.Record(() => items[index] = old, null);
+                items[index] = (key, item);
+            }
+            else
+            {
+                Document?.Record(() => items.RemoveAll(x => x.definition == key), null);
+                items.Add((key, item));
+                if (key is ExternalDefinition e && Document != null && SharedParameterElement.Lookup(Document, e.GUID) == null)
+                    new SharedParameterElement(Document, e);
+            }
+        }
+
+        internal IEnumerable<Definition> DefinitionsFor(Category category, bool forType) =>
+            items.Where(x => (forType ? x.binding is TypeBinding : x.binding is InstanceBinding) && ((ElementBinding)x.binding).Categories.Contains(category)).Select(x => x.definition);
+
+        public DefinitionBindingMapIterator ForwardIterator() => new(items.ToList());
+        public IEnumerator GetEnumerator() => items.Select(x => x.binding).ToList().GetEnumerator();
+    }
+
+    public class DefinitionBindingMap : BindingMap { }
+
+    public class DefinitionBindingMapIterator : IEnumerator
+    {
+        private readonly List<(Definition definition, Binding binding)> items;
+        private int index = -1;
+        internal DefinitionBindingMapIterator(List<(Definition, Binding)> items) { this.items = items; }
+        public Definition Key => items[index].definition;
+        public object Current => items[index].binding;
+        public bool MoveNext() => ++index < items.Count;
+        public void Reset() => index = -1;
+    }
+
+    public class ParameterElement : Element
+    {
+        private readonly Definition definition;
+        internal ParameterElement(Document document, Definition definition) : base(document, BuiltInCategory.INVALID, definition.Name) { this.definition = definition; }
+        public Definition GetDefinition() => definition;
+    }
+
+    public class SharedParameterElement : ParameterElement
+    {
+        /// <summary>Stand-in: added to a document when a shared parameter is bound to it.</summary>
+        public SharedParameterElement(Document document, ExternalDefinition definition) : base(document, definition) { GuidValue = definition.GUID; }
+        public Guid GuidValue { get; }
+        public static SharedParameterElement Lookup(Document document, Guid guid) => document.Elements.OfType<SharedParameterElement>().FirstOrDefault(e => e.GuidValue == guid);
+        public static SharedParameterElement Create(Document document, ExternalDefinition definition) => Lookup(document, definition.GUID) ?? new SharedParameterElement(document, definition);
+    }
+}

@@ -1,0 +1,150 @@
+// Stand-in for Autodesk Revit's API (dynamic model updaters, add-in ids, document events): Revit is a CAD host and is not rebuilt; only the members the add-in calls.
+namespace Autodesk.Revit.DB
+{
+    public enum ChangePriority { Annotations, DetailComponents, FloorsRoofsStructuralWalls, FreeFormElements, GridsLevelsReferencePlanes, InteriorWalls, MassingAndSite, MEPAccessoriesFittingsSegmentsWires, MEPFixtures, MEPSystems, Rooms, RoomsSpacesZones, Structure, Views, GraphicsElements }
+
+    public class ChangeType
+    {
+        internal static readonly ChangeType Any = new(), Addition = new(), Deletion = new(), Geometry = new(), Parameter = new();
+        private ChangeType() { }
+    }
+
+    public class AddInId
+    {
+        public AddInId(Guid val) { Guid = val; }
+        public Guid Guid { get; }
+        public Guid GetGUID() => Guid;
+        public string GetAddInName() => "LantaNix";
+    }
+
+    public class UpdaterId
+    {
+        public UpdaterId(AddInId addInId, Guid updaterGuid) { AddInId = addInId; Guid = updaterGuid; }
+        public AddInId AddInId { get; }
+        public Guid Guid { get; }
+        public Guid GetGUID() => Guid;
+        public AddInId GetAddInId() => AddInId;
+        public override bool Equals(object obj) => obj is UpdaterId u && u.Guid == Guid && u.AddInId.Guid == AddInId.Guid;
+        public override int GetHashCode() => Guid.GetHashCode();
+    }
+
+    public interface IUpdater
+    {
+        void Execute(UpdaterData data);
+        UpdaterId GetUpdaterId();
+        ChangePriority GetChangePriority();
+        string GetUpdaterName();
+        string GetAdditionalInformation();
+    }
+
+    public class UpdaterData
+    {
+        private readonly Document document;
+        private readonly ICollection<ElementId> added, deleted, modified;
+        internal UpdaterData(Document document, ICollection<ElementId> added, ICollection<ElementId> deleted, ICollection<ElementId> modified)
+        {
+            this.document = document; this.added = added; this.deleted = deleted; this.modified = modified;
+        }
+        public Document GetDocument() => document;
+        public ICollection<ElementId> GetAddedElementIds() => added;
+        public ICollection<ElementId> GetDeletedElementIds() => deleted;
+        public ICollection<ElementId> GetModifiedElementIds() => modified;
+        public bool IsChangeTriggered(ElementId id, ChangeType type) => (type == ChangeType.Addition ? added : type == ChangeType.Deletion ? deleted : modified).Contains(id);
+    }
+
+    /// <summary>Records registered updaters and runs the enabled ones when a document's outermost transaction commits.</summary>
+    public static class UpdaterRegistry
+    {
+        private class Entry
+        {
+            public IUpdater Updater;
+            public bool Enabled = true;
+            public readonly List<(ElementFilter filter, ChangeType change)> Triggers = new();
+        }
+        private static readonly Dictionary<Guid, Entry> entries = new();
+        private static bool running;
+
+        private static Entry Get(UpdaterId id) => entries.TryGetValue(id.Guid, out var e) ? e : throw new Exceptions.ArgumentException("The updater is not registered.");
+        public static void RegisterUpdater(IUpdater updater) => RegisterUpdater(updater, false);
+        public static void RegisterUpdater(IUpdater updater, bool isOptional)
+        {
+            if (entries.ContainsKey(updater.GetUpdaterId().Guid)) throw new Exceptions.ArgumentException("The updater is already registered.");
+            entries[updater.GetUpdaterId().Guid] = new Entry { Updater = updater };
+        }
+        public static void RegisterUpdater(IUpdater updater, Document document, bool isOptional) => RegisterUpdater(updater, isOptional);
+        public static void UnregisterUpdater(UpdaterId id)
+        {
+            if (!entries.Remove(id.Guid)) throw new Exceptions.ArgumentException("The updater is not registered.");
+        }
+        public static void UnregisterUpdater(UpdaterId id, Document document) => UnregisterUpdater(id);
+        public static bool IsUpdaterRegistered(UpdaterId id) => entries.ContainsKey(id.Guid);
+        public static bool IsUpdaterRegistered(UpdaterId id, Document document) => IsUpdaterRegistered(id);
+        public static bool IsUpdaterEnabled(UpdaterId id) => Get(id).Enabled;
+        public static void EnableUpdater(UpdaterId id) => Get(id).Enabled = true;
+        public static void DisableUpdater(UpdaterId id) => Get(id).Enabled = false;
+        public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change) => Get(id).Triggers.Add((filter, change));
+        public static void AddTrigger(UpdaterId id, Document document, ElementFilter filter, ChangeType change) => AddTrigger(id, filter, change);
+        public static void RemoveAllTriggers(UpdaterId id) => Get(id).Triggers.Clear();
+        public static IList<UpdaterInfo> GetRegisteredUpdaterInfos() => entries.Values.Select(e => new UpdaterInfo(e.Updater.GetUpdaterName(), e.Updater.GetAdditionalInformation())).ToList();
+
+        internal static void RunUpdaters(Document document)
+        {
+            if (running) return;
+            running = true;
+            try
+            {
+                foreach (var entry in entries.Values.Where(e => e.Enabled).OrderBy(e => e.Updater.GetChangePriority()).ToList())
+                {
+                    List<ElementId> Matching(IEnumerable<KeyValuePair<ElementId, Element>> elements, params ChangeType[] changes) => elements
+                        .Where(kv => entry.Triggers.Any(t => changes.Contains(t.change) && t.filter.PassesFilter(kv.Value))).Select(kv => kv.Key).ToList();
+                    var added = Matching(document.added.Select(id => KeyValuePair.Create(id, document.GetElement(id))).Where(kv => kv.Value != null), ChangeType.Addition, ChangeType.Any);
+                    var deleted = Matching(document.deleted.Where(kv => !document.added.Contains(kv.Key)), ChangeType.Deletion, ChangeType.Any);
+                    var modified = Matching(document.modified.Select(id => KeyValuePair.Create(id, document.GetElement(id))).Where(kv => kv.Value != null),
+                        ChangeType.Geometry, ChangeType.Parameter, ChangeType.Any);
+                    if (added.Count + deleted.Count + modified.Count > 0)
+                        entry.Updater.Execute(new UpdaterData(document, added, deleted, modified));
+                }
+            }
+            finally { running = false; }
+        }
+    }
+
+    public class UpdaterInfo
+    {
+        internal UpdaterInfo(string name, string info) { UpdaterName = name; AdditionalInformation = info; }
+        public string UpdaterName { get; }
+        public string AdditionalInformation { get; }
+    }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+    public class RevitAPIEventArgs : EventArgs { }
+
+    public class DocumentChangedEventArgs : RevitAPIEventArgs
+    {
+        private readonly Document document;
+        private readonly ICollection<ElementId> added, deleted, modified;
+        public DocumentChangedEventArgs(Document document, ICollection<ElementId> added, ICollection<ElementId> deleted, ICollection<ElementId> modified)
+        {
+            this.document = document; this.added = added; this.deleted = deleted; this.modified = modified;
+        }
+        public Document GetDocument() => document;
+        public ICollection<ElementId> GetAddedElementIds() => added;
+        public ICollection<ElementId> GetDeletedElementIds() => deleted;
+        public ICollection<ElementId> GetModifiedElementIds() => modified;
+        public IList<string> GetTransactionNames() => new List<string>();
+    }
+
+    public class DocumentOpenedEventArgs : RevitAPIEventArgs
+    {
+        public DocumentOpenedEventArgs(Document document) { Document = document; }
+        public Document Document { get; }
+    }
+
+    public class DocumentClosingEventArgs : RevitAPIEventArgs
+    {
+        public DocumentClosingEventArgs(Document document) { Document = document; }
+        public Document Document { get; }
+    }
+}

@@ -1,0 +1,246 @@
+// Stand-in for Autodesk Revit's API (references, views, schedules, sketch planes, model lines, imports, creation): Revit is a CAD host and is not rebuilt; only the members the add-in calls.
+using System.Collections;
+
+namespace Autodesk.Revit.DB
+{
+    public class Reference
+    {
+        /// <summary>Stand-in: a reference to a whole element, optionally at the point where it was picked.</summary>
+        public Reference(Element element, XYZ globalPoint = null)
+        {
+            ElementId = element.Id;
+            GlobalPoint = globalPoint ?? (element.Location as LocationPoint)?.Point ?? ((element.Location as LocationCurve)?.Curve.Evaluate(0.5, true));
+        }
+        public ElementId ElementId { get; }
+        public ElementId LinkedElementId => ElementId.InvalidElementId;
+        public XYZ GlobalPoint { get; }
+        public string ConvertToStableRepresentation(Document document) => document.GetElement(ElementId)?.UniqueId ?? "";
+    }
+
+    public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, ProjectBrowser, Report, DraftingView, Legend, EngineeringPlan, AreaPlan, Section, Detail, CostReport, LoadsReport, PresureLossReport, ColumnSchedule, PanelSchedule, Walkthrough, Rendering, SystemBrowser, Internal }
+    public enum ViewDiscipline { Architectural = 1, Structural = 2, Mechanical = 4, Electrical = 8, Plumbing = 16, Coordination = 4095 }
+    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
+
+    public class View : Element
+    {
+        /// <summary>Stand-in: a view of the document; it draws nothing.</summary>
+        public View(Document document, ViewType viewType, string name) : base(document, BuiltInCategory.OST_Views, name) { ViewType = viewType; }
+        public ViewType ViewType { get; }
+        public bool IsTemplate { get; set; }
+        public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
+        public int Scale { get; set; } = 100;
+        public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
+        public Level GenLevel { get; set; }
+        public SketchPlane SketchPlane { get; set; }
+        public XYZ ViewDirection { get; set; } = XYZ.BasisZ.Negate();
+        public XYZ UpDirection { get; set; } = XYZ.BasisY;
+        public XYZ RightDirection { get; set; } = XYZ.BasisX;
+        public XYZ Origin { get; set; } = XYZ.Zero;
+        public bool CanBePrinted => true;
+        private readonly HashSet<ElementId> hidden = new();
+        private readonly Dictionary<ElementId, OverrideGraphicSettings> overrides = new();
+        public void HideElements(ICollection<ElementId> ids) { foreach (var id in ids) hidden.Add(id); }
+        public void UnhideElements(ICollection<ElementId> ids) { foreach (var id in ids) hidden.Remove(id); }
+        public bool IsElementVisibleInTemporaryViewMode(TemporaryViewMode mode, ElementId id) => !hidden.Contains(id);
+        public void SetElementOverrides(ElementId id, OverrideGraphicSettings settings) => overrides[id] = settings;
+        public OverrideGraphicSettings GetElementOverrides(ElementId id) => overrides.TryGetValue(id, out var o) ? o : new OverrideGraphicSettings();
+        public bool IsCategoryOverridable(ElementId categoryId) => true;
+        public bool CanCategoryBeHidden(ElementId categoryId) => true;
+        public void SetCategoryHidden(ElementId categoryId, bool hide) { if (hide) hidden.Add(categoryId); else hidden.Remove(categoryId); }
+        public bool GetCategoryHidden(ElementId categoryId) => hidden.Contains(categoryId);
+    }
+
+    public enum TemporaryViewMode { TemporaryHideIsolate, RevealHiddenElements, WorksharingDisplay }
+
+    public class Color
+    {
+        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
+        public byte Red { get; }
+        public byte Green { get; }
+        public byte Blue { get; }
+        public bool IsValid => true;
+    }
+
+    public class OverrideGraphicSettings
+    {
+        public Color ProjectionLineColor { get; private set; }
+        public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
+        public OverrideGraphicSettings SetHalftone(bool halftone) => this;
+        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) => this;
+        public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) => this;
+    }
+
+    public class ViewPlan : View
+    {
+        public ViewPlan(Document document, string name, Level level) : base(document, ViewType.FloorPlan, name) { GenLevel = level; }
+    }
+
+    public class ViewSheet : View
+    {
+        public ViewSheet(Document document, string name) : base(document, ViewType.DrawingSheet, name) { }
+        public string SheetNumber { get; set; } = "";
+        public static ViewSheet Create(Document document, ElementId titleBlockTypeId) => new(document, "Sheet");
+    }
+
+    public class SketchPlane : Element
+    {
+        private SketchPlane(Document document, Plane plane) : base(document) { this.plane = plane; }
+        private readonly Plane plane;
+        public Plane GetPlane() => plane;
+        public static SketchPlane Create(Document document, Plane plane) => new(document, plane);
+    }
+
+    public abstract class CurveElement : Element
+    {
+        protected CurveElement(Document document, Curve curve, SketchPlane sketchPlane) : base(document, BuiltInCategory.OST_Lines)
+        {
+            Location = new LocationCurve(curve); SketchPlane = sketchPlane;
+        }
+        public Curve GeometryCurve => ((LocationCurve)Location).Curve;
+        public SketchPlane SketchPlane { get; }
+        public Element LineStyle { get; set; }
+    }
+
+    public class ModelCurve : CurveElement
+    {
+        internal ModelCurve(Document document, Curve curve, SketchPlane sketchPlane) : base(document, curve, sketchPlane) { }
+    }
+
+    public class ModelLine : ModelCurve
+    {
+        /// <summary>Stand-in: a model line; Document.Create.NewModelCurve makes one for a line.</summary>
+        public ModelLine(Document document, Line line, SketchPlane sketchPlane) : base(document, line, sketchPlane) { }
+    }
+
+    public class ModelArc : ModelCurve
+    {
+        internal ModelArc(Document document, Arc arc, SketchPlane sketchPlane) : base(document, arc, sketchPlane) { }
+    }
+
+    public class Options
+    {
+        public bool ComputeReferences { get; set; }
+        public bool IncludeNonVisibleObjects { get; set; }
+        public ViewDetailLevel DetailLevel { get; set; }
+        public View View { get; set; }
+    }
+
+    public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
+    {
+        private readonly List<GeometryObject> items;
+        public GeometryElement(IEnumerable<GeometryObject> items) { this.items = items.ToList(); }
+        public IEnumerator<GeometryObject> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        public GeometryElement GetTransformed(Transform transform) =>
+            new(items.Select(g => g is Curve c ? c.CreateTransformed(transform) : g));
+    }
+
+    public class ImportInstance : Instance
+    {
+        /// <summary>Stand-in: an imported CAD drawing with its curves (in its own coordinates).</summary>
+        public ImportInstance(Document document, IEnumerable<GeometryObject> geometry, Transform transform = null) : base(document, BuiltInCategory.OST_ImportObjectStyles, "Import")
+        {
+            this.geometry = geometry.ToList(); this.transform = transform ?? Transform.Identity;
+        }
+        private readonly List<GeometryObject> geometry;
+        private readonly Transform transform;
+        public bool IsLinked { get; set; }
+        public override Transform GetTransform() => new(transform);
+        public GeometryElement get_Geometry(Options options) => new(new GeometryObject[] { new GeometryInstance(new GeometryElement(geometry), transform) });
+    }
+
+    public class GeometryInstance : GeometryObject
+    {
+        private readonly GeometryElement symbolGeometry;
+        private readonly Transform transform;
+        internal GeometryInstance(GeometryElement symbolGeometry, Transform transform) { this.symbolGeometry = symbolGeometry; this.transform = transform; }
+        public Transform Transform => new(transform);
+        public GeometryElement GetSymbolGeometry() => symbolGeometry;
+        public GeometryElement GetInstanceGeometry() => symbolGeometry.GetTransformed(transform);
+    }
+}
+
+namespace Autodesk.Revit.Creation
+{
+    using Autodesk.Revit.DB;
+
+    public class Document
+    {
+        private readonly DB.Document document;
+        internal Document(DB.Document document) { this.document = document; }
+
+        public ModelCurve NewModelCurve(Curve curve, SketchPlane sketchPlane) => curve switch
+        {
+            Line l => new ModelLine(document, l, sketchPlane),
+            Arc a => new ModelArc(document, a, sketchPlane),
+            _ => throw new Exceptions.ArgumentException("The stand-in draws lines and arcs only.")
+        };
+
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, DB.Structure.StructuralType structuralType) => Place(symbol, location, null, null);
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, DB.Structure.StructuralType structuralType) => Place(symbol, location, null, level);
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, DB.Structure.StructuralType structuralType) => Place(symbol, location, host, null);
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, DB.Structure.StructuralType structuralType) => Place(symbol, location, host, level);
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, XYZ referenceDirection, Element host, DB.Structure.StructuralType structuralType)
+        {
+            var fi = Place(symbol, location, host, null);
+            var angle = XYZ.BasisX.AngleOnPlaneTo(referenceDirection, XYZ.BasisZ);
+            if (Math.Abs(angle) > 1e-9) fi.Location.Rotate(Line.CreateUnbound(location, XYZ.BasisZ), angle);
+            return fi;
+        }
+        public FamilyInstance NewFamilyInstance(Reference reference, XYZ location, XYZ referenceDirection, FamilySymbol symbol)
+        {
+            var fi = NewFamilyInstance(location, symbol, referenceDirection, document.GetElement(reference), DB.Structure.StructuralType.NonStructural);
+            fi.HostFace = reference;
+            return fi;
+        }
+
+        private FamilyInstance Place(FamilySymbol symbol, XYZ location, Element host, Level level)
+        {
+            if (!symbol.IsActive) throw new Exceptions.ArgumentException("The symbol is not active.");
+            var fi = new FamilyInstance(symbol, location, host);
+            if (level != null) fi.LevelId = level.Id;
+            return fi;
+        }
+
+        public FamilyInstance NewElbowFitting(Connector connector1, Connector connector2) =>
+            Fitting(RoutingPreferenceRuleGroupType.Elbows, Meeting(connector1, connector2), connector1, connector2);
+        public FamilyInstance NewTeeFitting(Connector connector1, Connector connector2, Connector connector3) =>
+            Fitting(RoutingPreferenceRuleGroupType.Junctions, Meeting(connector1, connector3), connector1, connector2, connector3);
+        public FamilyInstance NewCrossFitting(Connector connector1, Connector connector2, Connector connector3, Connector connector4) =>
+            Fitting(RoutingPreferenceRuleGroupType.Crosses, Meeting(connector1, connector3), connector1, connector2, connector3, connector4);
+        public FamilyInstance NewTransitionFitting(Connector connector1, Connector connector2) =>
+            Fitting(RoutingPreferenceRuleGroupType.Transitions, (connector1.Origin + connector2.Origin) / 2, connector1, connector2);
+        public FamilyInstance NewUnionFitting(Connector connector1, Connector connector2) =>
+            Fitting(RoutingPreferenceRuleGroupType.Unions, (connector1.Origin + connector2.Origin) / 2, connector1, connector2);
+
+        /// <summary>Where the axes through two connectors meet (their midpoint when the axes are parallel).</summary>
+        private static XYZ Meeting(Connector a, Connector b)
+        {
+            var la = Line.CreateUnbound(a.Origin, a.CoordinateSystem.BasisZ);
+            var lb = Line.CreateUnbound(b.Origin, b.CoordinateSystem.BasisZ);
+            la.ComputeClosestPoints(lb, false, false, false, out var points);
+            var p = points.FirstOrDefault();
+            return p == null || a.CoordinateSystem.BasisZ.CrossProduct(b.CoordinateSystem.BasisZ).IsZeroLength()
+                ? (a.Origin + b.Origin) / 2 : (p.XYZPointOnFirstCurve + p.XYZPointOnSecondCurve) / 2;
+        }
+
+        /// <summary>Places the fitting that the first curve's routing preferences name; its connectors sit on the given ones and join them.</summary>
+        private FamilyInstance Fitting(RoutingPreferenceRuleGroupType group, XYZ origin, params Connector[] connectors)
+        {
+            if (connectors.Any(c => c == null || c.IsConnected)) throw new Exceptions.InvalidOperationException("A connector is missing or already connected.");
+            var type = connectors.Select(c => c.Owner).OfType<MEPCurve>().Select(c => document.GetElement(c.GetTypeId())).OfType<MEPCurveType>().FirstOrDefault()
+                ?? throw new Exceptions.InvalidOperationException("No MEP curve to take routing preferences from.");
+            var rules = type.RoutingPreferenceManager;
+            var symbol = Enumerable.Range(0, rules.GetNumberOfRules(group)).Select(i => document.GetElement(rules.GetRule(group, i).MEPPartId)).OfType<FamilySymbol>().FirstOrDefault()
+                ?? throw new Exceptions.InvalidOperationException($"The routing preferences of {type.Name} have no {group} fitting.");
+            symbol.Activate();
+            var fitting = new FamilyInstance(symbol, origin) { LevelId = connectors[0].Owner.LevelId };
+            foreach (var c in connectors)
+            {
+                var own = fitting.MEPModel.ConnectorManager.AddConnector(c.Origin - origin, c.CoordinateSystem.BasisZ.Negate(), c.Domain, c.Radius * 2, c.Shape);
+                own.ConnectTo(c);
+            }
+            return fitting;
+        }
+    }
+}
