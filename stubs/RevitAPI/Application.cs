@@ -15,6 +15,7 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
+        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
 
         /// <summary>Reads the file named by SharedParametersFilename; null when it is not set or does not exist, as in Revit.</summary>
         public DefinitionFile OpenSharedParameterFile()

@@ -103,14 +103,27 @@ namespace Autodesk.Revit.DB
         private static XYZ Min(XYZ a, XYZ b) => new(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
         private static XYZ Max(XYZ a, XYZ b) => new(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z));
 
+        /// <summary>Stand-in: extra geometry a test gives the element (solids and faces of walls, floors, families).</summary>
+        public List<GeometryObject> Geometry { get; } = new();
+        public virtual GeometryElement get_Geometry(Options options)
+        {
+            var items = Geometry.ToList();
+            if (this is MEPCurve m && Location is LocationCurve lc && lc.Curve is Line axis)
+                try { items.Add(new Solid(new Face[] { new CylindricalFace(this, axis, m.Diameter / 2) })); } catch (Exceptions.InvalidOperationException) { }
+            return new GeometryElement(items);
+        }
+
         public ParameterSet Parameters { get { var s = new ParameterSet(); foreach (var p in AllParameters()) s.Insert(p); return s; } }
         public IList<Parameter> GetOrderedParameters() => AllParameters().ToList();
         public IList<Parameter> GetParameters(string name) => AllParameters().Where(p => p.Definition.Name == name).ToList();
         public Parameter LookupParameter(string name) => AllParameters().FirstOrDefault(p => p.Definition.Name == name);
         public Parameter get_Parameter(BuiltInParameter parameterId) => parameters.FirstOrDefault(p => p.Definition.BuiltInParameter == parameterId && parameterId != BuiltInParameter.INVALID);
         public Parameter get_Parameter(Guid guid) => AllParameters().FirstOrDefault(p => p.IsShared && p.GUID == guid);
-        public Parameter get_Parameter(Definition definition) => AllParameters().FirstOrDefault(p => p.Definition == definition
-            || (definition is ExternalDefinition e && p.IsShared && p.GUID == e.GUID) || (p.Definition.Name == definition?.Name && p.Definition is InternalDefinition));
+        public Parameter get_Parameter(Definition definition)
+        {
+            var guid = (definition as ExternalDefinition)?.GUID ?? (definition as InternalDefinition)?.SharedGuid;
+            return AllParameters().FirstOrDefault(p => guid != null ? p.IsShared && p.GUID == guid : p.Definition == definition || (!p.IsShared && p.Definition.Name == definition?.Name));
+        }
 
         private IEnumerable<Parameter> AllParameters()
         {
@@ -189,6 +202,8 @@ namespace Autodesk.Revit.DB
         public ElementType(Document document, BuiltInCategory category = BuiltInCategory.INVALID, string name = "") : base(document, category, name) { }
         public virtual string FamilyName { get; set; } = "";
         public bool CanBeDeleted => true;
+        /// <summary>Revit renders a preview; the stand-in draws nothing and gives none.</summary>
+        public System.Drawing.Bitmap GetPreviewImage(System.Drawing.Size size) => null;
         public ElementType Duplicate(string name)
         {
             var dup = (ElementType)MemberwiseClone();
@@ -375,6 +390,14 @@ namespace Autodesk.Revit.DB
             (e is MEPCurve m ? m.ConnectorManager : (e as FamilyInstance)?.MEPModel?.ConnectorManager)?.Connectors.Cast<Connector>() ?? Enumerable.Empty<Connector>();
 
         public void Regenerate() { }
+
+        /// <summary>Opens the family as a family document; its manager lists the family's own parameters.</summary>
+        public Document EditFamily(Family family)
+        {
+            if (IsFamilyDocument) throw new Exceptions.InvalidOperationException("A family document cannot edit families here.");
+            return new Document(Application) { IsFamilyDocument = true, Title = family.Name, FamilyManager = new FamilyManager(family) };
+        }
+        public FamilyManager FamilyManager { get; private init; }
         public void Dispose() { }
         public bool Close(bool saveModified = false) => true;
         public override int GetHashCode() => base.GetHashCode();
@@ -403,6 +426,7 @@ namespace Autodesk.Revit.DB
         internal override BuiltInParameter BuiltInParameter => builtIn;
         internal override StorageType StorageType => storage;
         public ElementId Id => new(builtIn);
+        internal Guid? SharedGuid { get; init; }
         public bool VariesAcrossGroups => false;
     }
 
@@ -592,6 +616,7 @@ namespace Autodesk.Revit.DB
 
     public class FailureMessageAccessor
     {
+        public FailureDefinitionId GetFailureDefinitionId() => new(Guid.Empty);
         public FailureSeverity GetSeverity() => FailureSeverity.Warning;
         public string GetDescriptionText() => "";
         public ICollection<ElementId> GetFailingElementIds() => new List<ElementId>();
@@ -601,6 +626,8 @@ namespace Autodesk.Revit.DB
     {
         public IList<FailureMessageAccessor> GetFailureMessages() => new List<FailureMessageAccessor>();
         public void DeleteWarning(FailureMessageAccessor failure) { }
+        public FailureHandlingOptions GetFailureHandlingOptions() => new();
+        public void SetFailureHandlingOptions(FailureHandlingOptions options) { }
         public void DeleteAllWarnings() { }
         public void ResolveFailure(FailureMessageAccessor failure) { }
         public FailureSeverity GetSeverity() => FailureSeverity.None;

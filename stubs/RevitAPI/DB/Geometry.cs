@@ -60,7 +60,12 @@ namespace Autodesk.Revit.DB
         public double V { get; }
     }
 
-    public class GeometryObject { public bool IsElementGeometry => true; }
+    public class GeometryObject
+    {
+        public bool IsElementGeometry => true;
+        /// <summary>The line style or CAD layer the object draws with (a stand-in may set it when building imports).</summary>
+        public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
+    }
 
     public enum SetComparisonResult { Disjoint, Overlap, Subset, Superset, Equal, BothEmpty, LeftEmpty, RightEmpty }
 

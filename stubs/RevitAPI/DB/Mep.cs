@@ -170,11 +170,27 @@ namespace Autodesk.Revit.DB
             AddParameter(BuiltInParameter.FAMILY_CONTENT_PART_TYPE, (int)partType);
         }
         public Category FamilyCategory { get; }
+        public ElementId FamilyCategoryId => FamilyCategory.Id;
         /// <summary>Stand-in: names of the family's size (lookup) tables.</summary>
         public List<string> SizeTableNames { get; } = new();
         public bool IsEditable => true;
         public bool IsInPlace => false;
         public ISet<ElementId> GetFamilySymbolIds() => new SortedSet<ElementId>(Document.Elements.OfType<FamilySymbol>().Where(s => s.Family == this).Select(s => s.Id));
+    }
+
+    public class FamilyParameter
+    {
+        internal FamilyParameter(Parameter source) { Definition = source.Definition; }
+        public Definition Definition { get; }
+        public StorageType StorageType => Definition.StorageType;
+    }
+
+    public class FamilyManager
+    {
+        private readonly Family family;
+        internal FamilyManager(Family family) { this.family = family; }
+        public FamilyParameter get_Parameter(string name) => family.LookupParameter(name) is Parameter p ? new FamilyParameter(p) : null;
+        public IList<FamilyParameter> GetParameters() => family.GetOrderedParameters().Select(p => new FamilyParameter(p)).ToList();
     }
 
     public class FamilySizeTableManager
@@ -344,6 +360,22 @@ namespace Autodesk.Revit.DB
         public ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
         public string Description { get; set; } = "";
         public double Roughness { get; set; }
+        private readonly List<MEPSize> sizes = new();
+        public ICollection<MEPSize> GetSizes() => sizes.OrderBy(s => s.NominalDiameter).ToList();
+        public void AddSize(MEPSize size) { sizes.RemoveAll(s => Math.Abs(s.NominalDiameter - size.NominalDiameter) < 1e-9); sizes.Add(size); }
+    }
+
+    public class MEPSize
+    {
+        public MEPSize(double nominalDiameter, double innerDiameter, double outerDiameter, bool usedInSizeLists, bool usedInSizing)
+        {
+            NominalDiameter = nominalDiameter; InnerDiameter = innerDiameter; OuterDiameter = outerDiameter; UsedInSizeLists = usedInSizeLists; UsedInSizing = usedInSizing;
+        }
+        public double NominalDiameter { get; }
+        public double InnerDiameter { get; }
+        public double OuterDiameter { get; }
+        public bool UsedInSizeLists { get; }
+        public bool UsedInSizing { get; }
     }
 
     public class MEPSystem : Element
@@ -358,17 +390,34 @@ namespace Autodesk.Revit.DB
         public MEPSystemType(Document document, BuiltInCategory category, string name) : base(document, category, name) { }
         public MEPSystemClassification SystemClassification { get; set; } = MEPSystemClassification.OtherPipe;
         public string Abbreviation { get; set; } = "";
+        public Color LineColor { get; set; } = new(0, 0, 0);
+        public int LineWeight { get; set; } = 1;
+        public ElementId LinePatternId { get; set; } = ElementId.InvalidElementId;
     }
 
     public enum MEPSystemClassification { UndefinedSystemClassification, SupplyAir, ReturnAir, ExhaustAir, SupplyHydronic, ReturnHydronic, DomesticHotWater, DomesticColdWater, Sanitary, Vent, Storm, FireProtectWet, OtherPipe }
 
     public enum RoutingPreferenceRuleGroupType { Undefined = -1, Segments, Elbows, Junctions, Crosses, Transitions, Unions, MechanicalJoints, TransitionsRectangularToRound, TransitionsRectangularToOval, TransitionsOvalToRound, Caps }
 
+    public abstract class RoutingCriterionBase { }
+
+    public class PrimarySizeCriterion : RoutingCriterionBase
+    {
+        public PrimarySizeCriterion(double minimumSize, double maximumSize) { MinimumSize = minimumSize; MaximumSize = maximumSize; }
+        public double MinimumSize { get; set; }
+        public double MaximumSize { get; set; }
+        public static PrimarySizeCriterion All() => new(0, double.MaxValue);
+    }
+
     public class RoutingPreferenceRule
     {
+        private readonly List<RoutingCriterionBase> criteria = new();
         public RoutingPreferenceRule(ElementId partId, string description) { MEPPartId = partId; Description = description; }
         public ElementId MEPPartId { get; }
         public string Description { get; }
+        public int NumberOfCriteria => criteria.Count;
+        public void AddCriterion(RoutingCriterionBase criterion) => criteria.Add(criterion);
+        public RoutingCriterionBase GetCriterion(int index) => criteria[index];
     }
 
     public class RoutingPreferenceManager

@@ -352,9 +352,12 @@ namespace Autodesk.Revit.DB
 
     public class ParameterElement : Element
     {
-        private readonly Definition definition;
-        internal ParameterElement(Document document, Definition definition) : base(document, BuiltInCategory.INVALID, definition.Name) { this.definition = definition; }
-        public Definition GetDefinition() => definition;
+        private readonly InternalDefinition definition;
+        internal ParameterElement(Document document, Definition definition) : base(document, BuiltInCategory.INVALID, definition.Name)
+        {
+            this.definition = new InternalDefinition(definition.Name, BuiltInParameter.INVALID, definition.StorageType) { SharedGuid = (definition as ExternalDefinition)?.GUID };
+        }
+        public InternalDefinition GetDefinition() => definition;
     }
 
     public class SharedParameterElement : ParameterElement

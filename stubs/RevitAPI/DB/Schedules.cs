@@ -43,6 +43,7 @@ namespace Autodesk.Revit.DB
         public bool HasSchedulableField => true;
         public SchedulableField GetSchedulableField() => schedulable;
         public string ColumnHeading { get; set; }
+        public double SheetColumnWidth { get; set; } = 0.1;
         public bool IsHidden { get; set; }
         public string GetName() => schedulable.GetName(definition.Document);
     }

@@ -26,6 +26,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Stand-in: a view of the document; it draws nothing.</summary>
         public View(Document document, ViewType viewType, string name) : base(document, BuiltInCategory.OST_Views, name) { ViewType = viewType; }
         public ViewType ViewType { get; }
+        public ElementId AssociatedAssemblyInstanceId { get; internal set; } = ElementId.InvalidElementId;
         public bool IsTemplate { get; set; }
         public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
         public int Scale { get; set; } = 100;
@@ -66,6 +67,10 @@ namespace Autodesk.Revit.DB
         public Color ProjectionLineColor { get; private set; }
         public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
         public OverrideGraphicSettings SetHalftone(bool halftone) => this;
+        public int ProjectionLineWeight { get; private set; } = -1;
+        public ElementId ProjectionLinePatternId { get; private set; } = ElementId.InvalidElementId;
+        public OverrideGraphicSettings SetProjectionLineWeight(int weight) { ProjectionLineWeight = weight; return this; }
+        public OverrideGraphicSettings SetProjectionLinePatternId(ElementId id) { ProjectionLinePatternId = id; return this; }
         public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) => this;
         public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) => this;
     }
@@ -80,6 +85,8 @@ namespace Autodesk.Revit.DB
         public ViewSheet(Document document, string name) : base(document, ViewType.DrawingSheet, name) { }
         public string SheetNumber { get; set; } = "";
         public static ViewSheet Create(Document document, ElementId titleBlockTypeId) => new(document, "Sheet");
+        public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(Document.Elements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
+        public ICollection<ElementId> GetAllViewports() => Document.Elements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.Id).ToList();
     }
 
     public class SketchPlane : Element
@@ -146,7 +153,7 @@ namespace Autodesk.Revit.DB
         private readonly Transform transform;
         public bool IsLinked { get; set; }
         public override Transform GetTransform() => new(transform);
-        public GeometryElement get_Geometry(Options options) => new(new GeometryObject[] { new GeometryInstance(new GeometryElement(geometry), transform) });
+        public override GeometryElement get_Geometry(Options options) => new(new GeometryObject[] { new GeometryInstance(new GeometryElement(geometry), transform) });
     }
 
     public class GeometryInstance : GeometryObject
@@ -156,6 +163,7 @@ namespace Autodesk.Revit.DB
         internal GeometryInstance(GeometryElement symbolGeometry, Transform transform) { this.symbolGeometry = symbolGeometry; this.transform = transform; }
         public Transform Transform => new(transform);
         public GeometryElement GetSymbolGeometry() => symbolGeometry;
+        public GeometryElement SymbolGeometry => symbolGeometry;
         public GeometryElement GetInstanceGeometry() => symbolGeometry.GetTransformed(transform);
     }
 }
@@ -193,6 +201,15 @@ namespace Autodesk.Revit.Creation
             fi.HostFace = reference;
             return fi;
         }
+
+        public FamilyInstance NewFamilyInstance(Face face, XYZ location, XYZ referenceDirection, FamilySymbol symbol)
+        {
+            var fi = NewFamilyInstance(location, symbol, referenceDirection, document.GetElement(face.Reference), DB.Structure.StructuralType.NonStructural);
+            fi.HostFace = face.Reference;
+            return fi;
+        }
+
+        public Group NewGroup(ICollection<ElementId> elementIds) => new(document, elementIds);
 
         private FamilyInstance Place(FamilySymbol symbol, XYZ location, Element host, Level level)
         {

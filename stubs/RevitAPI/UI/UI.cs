@@ -83,6 +83,7 @@ namespace Autodesk.Revit.UI
         internal UIView(ElementId viewId) { ViewId = viewId; }
         public ElementId ViewId { get; }
         public void ZoomToFit() { }
+        public void Close() { }
         public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2) { }
         public IList<XYZ> GetZoomCorners() => new List<XYZ> { XYZ.Zero, XYZ.Zero };
     }
