@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
 using System.IO;
-using LantaNix.PipeData.Logic;
 
 namespace LantaNix.App;
 

@@ -6,7 +6,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.UI;
 using LantaNix.Communication;
 using LantaNix.ErrorManagement;
-using LantaNix.PipeTypeChange.Logic;
 using LantaNix.Utilities.GUI;
 
 namespace LantaNix.Utilities

@@ -5,7 +5,6 @@ using LantaNix.App;
 using LantaNix.Utilities;
 using LantaNix.Utilities.GUI;
 using LantaNix.PipeData.Data;
-using LantaNix.PipeData.ViewModel;
 using System.Collections.Generic;
 using System;
 using System.Globalization;
