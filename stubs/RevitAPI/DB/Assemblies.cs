@@ -34,7 +34,6 @@ namespace Autodesk.Revit.DB
 
     public class DirectShape : Element
     {
-        /// <summary>Stand-in: an imported (e.g. IFC) shape of a category, with its geometry in Geometry.</summary>
         public DirectShape(Document document, BuiltInCategory category, IEnumerable<GeometryObject> shape) : base(document, category, "DirectShape") { Geometry.AddRange(shape); }
     }
 
@@ -49,9 +48,7 @@ namespace Autodesk.Revit.DB
     {
         internal View3D(Document document, string name) : base(document, ViewType.ThreeD, name) { }
         public bool IsLocked { get; private set; }
-        public bool IsPerspective => false;
         public void SaveOrientationAndLock() => IsLocked = true;
-        public void Unlock() => IsLocked = false;
     }
 
     public static class AssemblyViewUtils
@@ -97,9 +94,9 @@ namespace Autodesk.Revit.DB
         public XYZ MaximumPoint { get; set; }
     }
 
-    public enum TagMode { TM_ADDBY_CATEGORY, TM_ADDBY_MULTICATEGORY, TM_ADDBY_MATERIAL }
-    public enum TagOrientation { Horizontal, Vertical, AnyModelDirection }
-    public enum LeaderEndCondition { Attached, Free }
+    public enum TagMode { TM_ADDBY_MULTICATEGORY }
+    public enum TagOrientation { Horizontal }
+    public enum LeaderEndCondition { Free }
 
     public class IndependentTag : Element
     {
@@ -119,7 +116,6 @@ namespace Autodesk.Revit.DB
         public XYZ GetLeaderEnd(Reference reference) => LeaderEnd ?? reference.GlobalPoint;
         public void SetLeaderElbow(Reference reference, XYZ point) => LeaderElbow = point;
         public ICollection<Element> GetTaggedLocalElements() => new[] { Document.GetElement(tagged.ElementId) }.Where(e => e != null).ToList();
-        public ICollection<ElementId> GetTaggedLocalElementIds() => GetTaggedLocalElements().Select(e => e.Id).ToList();
         public static IndependentTag Create(Document document, ElementId ownerDBViewId, Reference referenceToTag, bool addLeader, TagMode tagMode, TagOrientation tagOrientation, XYZ pnt)
         {
             var tag = new IndependentTag(document, ownerDBViewId, referenceToTag, addLeader, tagMode, pnt);
@@ -138,7 +134,6 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(FailureDefinitionId a, FailureDefinitionId b) => !(a == b);
     }
 
-    /// <summary>Failure ids the add-in compares with; the stand-in's own GUIDs, as it raises no failures of its own.</summary>
     public static class BuiltInFailures
     {
         private static FailureDefinitionId Id(int n) => new(new Guid(n, 0, 0, new byte[8]));
@@ -149,7 +144,6 @@ namespace Autodesk.Revit.DB
         }
         public static class PipingFailures
         {
-            public static FailureDefinitionId PipeSizeChanged { get; } = Id(3);
             public static FailureDefinitionId DuctPipeModified { get; } = Id(5);
         }
         public static class InaccurateFailures
@@ -180,11 +174,9 @@ namespace Autodesk.Revit.DB
 
     public class PlanarFace : Face
     {
-        /// <summary>Stand-in: an unbounded plane face of an element's geometry.</summary>
         public PlanarFace(Element owner, XYZ origin, XYZ normal, params CurveLoop[] edges) : base(owner, origin, normal, edges) { }
         public XYZ FaceNormal => ComputeNormal(null);
         public new XYZ Origin => base.Origin;
-        /// <summary>Area inside the first edge loop (its curves' end points as a polygon).</summary>
         public double Area
         {
             get
@@ -201,7 +193,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly Line axis;
         private readonly double radius;
-        /// <summary>Stand-in: the mantle of a round MEP curve.</summary>
         public CylindricalFace(Element owner, Line axis, double radius) : base(owner, axis.Origin, axis.Direction, axis.IsBound ? Rims(axis, radius) : null)
         {
             this.axis = axis; this.radius = radius;
@@ -211,7 +202,6 @@ namespace Autodesk.Revit.DB
             var frame = Connector.Frame(axis.GetEndPoint(i), axis.Direction);
             return new CurveLoop(new[] { Arc.Create(frame.Origin, radius, 0, 2 * Math.PI, frame.BasisX, frame.BasisY) });
         });
-        public XYZ Axis => axis.Direction;
         public override XYZ ComputeNormal(UV point) => Connector.Frame(axis.Origin, axis.Direction).BasisX;
         public override IntersectionResult Project(XYZ point)
         {
@@ -229,8 +219,6 @@ namespace Autodesk.Revit.DB
         public CurveLoop() { curves = new(); }
         public CurveLoop(IEnumerable<Curve> curves) { this.curves = curves.ToList(); }
         public void Append(Curve curve) => curves.Add(curve);
-        public int NumberOfCurves() => curves.Count;
-        public double GetExactLength() => curves.Sum(c => c.Length);
         public IEnumerator<Curve> GetEnumerator() => curves.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -244,7 +232,6 @@ namespace Autodesk.Revit.DB
 
     public class Solid : GeometryObject
     {
-        /// <summary>Stand-in: a solid given by its faces.</summary>
         public Solid(IEnumerable<Face> faces) { Faces = faces.ToList(); }
         public IList<Face> Faces { get; }
         public double Volume { get; set; }
@@ -255,14 +242,11 @@ namespace Autodesk.Revit.DB
         private readonly List<XYZ> points;
         private PolyLine(IEnumerable<XYZ> points) { this.points = points.ToList(); }
         public static PolyLine Create(IList<XYZ> coordinates) => new(coordinates);
-        public int NumberOfCoordinates => points.Count;
-        public XYZ GetCoordinate(int index) => points[index];
         public IList<XYZ> GetCoordinates() => points.ToList();
     }
 
     public class GraphicsStyle : Element
     {
-        /// <summary>Stand-in: a line style or CAD layer, in the category it draws with.</summary>
         public GraphicsStyle(Document document, Category category) : base(document, BuiltInCategory.INVALID, category.Name) { GraphicsStyleCategory = category; }
         public Category GraphicsStyleCategory { get; }
     }

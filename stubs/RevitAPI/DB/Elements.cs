@@ -4,31 +4,13 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 
 namespace Autodesk.Revit.DB
 {
-    public enum BuiltInCategory
-    {
-        INVALID = -1, OST_Assemblies = -2000001, OST_Columns, OST_Conduit, OST_ConduitFitting, OST_DuctCurves, OST_DuctFitting,
-        OST_DuctTerminal, OST_ElectricalFixtures, OST_Floors, OST_Levels, OST_MechanicalEquipment, OST_PipeAccessory,
-        OST_PipeCurves, OST_PipeFitting, OST_PlumbingFixtures, OST_ProjectInformation, OST_Roofs, OST_TitleBlocks, OST_Walls,
-        OST_Views, OST_Schedules, OST_Lines, OST_PipeInsulations, OST_GenericModel, OST_Sheets, OST_ImportObjectStyles,
-        OST_PipingSystem, OST_DuctSystem, OST_SharedBasePoint, OST_StructuralFraming, OST_Ceilings,
-    }
+    public enum BuiltInCategory { INVALID = -1, OST_Assemblies = -2000001, OST_Columns, OST_Conduit, OST_ConduitFitting, OST_DuctCurves, OST_DuctFitting, OST_DuctTerminal, OST_ElectricalFixtures, OST_Floors, OST_Levels, OST_MechanicalEquipment, OST_PipeAccessory, OST_PipeCurves, OST_PipeFitting, OST_PlumbingFixtures, OST_ProjectInformation, OST_Roofs, OST_TitleBlocks, OST_Walls, OST_Views, OST_Schedules, OST_Lines, OST_Sheets, OST_ImportObjectStyles, OST_PipingSystem, OST_DuctSystem }
 
-    public enum BuiltInParameter
-    {
-        INVALID = -1, ALL_MODEL_INSTANCE_COMMENTS = -1000001, ALL_MODEL_MANUFACTURER, ALL_MODEL_TYPE_COMMENTS, ALL_MODEL_URL,
-        CONNECTOR_ANGLE, CONNECTOR_DIAMETER, CONNECTOR_RADIUS, CURVE_ELEM_LENGTH, ELEM_FAMILY_AND_TYPE_PARAM, FAMILY_CONTENT_PART_TYPE,
-        RBS_CONDUIT_DIAMETER_PARAM, RBS_CONDUIT_OUTER_DIAMETER_PARAM, RBS_CONDUIT_OUTER_DIAM_PARAM, RBS_CONDUIT_STANDARD_PARAM,
-        RBS_CURVE_DIAMETER_PARAM, RBS_CURVE_HEIGHT_PARAM, RBS_CURVE_WIDTH_PARAM, RBS_DUCT_SYSTEM_TYPE_PARAM, RBS_END_OFFSET_PARAM,
-        RBS_PIPE_DIAMETER_PARAM, RBS_PIPE_OUTER_DIAMETER, RBS_PIPE_SEGMENT_DESCRIPTION_PARAM, RBS_PIPE_SYSTEM_TYPE_PARAM,
-        RBS_PIPING_SYSTEM_TYPE_PARAM, RBS_REFERENCE_INSULATION_THICKNESS, RBS_START_OFFSET_PARAM, RBS_SYSTEM_CLASSIFICATION_PARAM,
-        RBS_SYSTEM_NAME_PARAM, RBS_SYSTEM_TYPE_PARAM, RIBBON_COVERING_HEIGHT, RIBBON_COVERING_WIDTH, VIEWPORT_ATTR_LABEL_TAG,
-        VIEW_DISCIPLINE, ALL_MODEL_TYPE_NAME, SYMBOL_NAME_PARAM, ELEM_TYPE_PARAM, RBS_PIPE_SEGMENT_PARAM, RBS_START_LEVEL_PARAM,
-        RBS_OFFSET_PARAM, ALL_MODEL_MARK, ALL_MODEL_DESCRIPTION, ALL_MODEL_MODEL,
-    }
+    public enum BuiltInParameter { INVALID = -1, ALL_MODEL_INSTANCE_COMMENTS = -1000001, ALL_MODEL_MANUFACTURER, ALL_MODEL_TYPE_COMMENTS, ALL_MODEL_URL, CONNECTOR_ANGLE, CONNECTOR_DIAMETER, CONNECTOR_RADIUS, CURVE_ELEM_LENGTH, ELEM_FAMILY_AND_TYPE_PARAM, FAMILY_CONTENT_PART_TYPE, RBS_CONDUIT_DIAMETER_PARAM, RBS_CONDUIT_OUTER_DIAMETER_PARAM, RBS_CONDUIT_OUTER_DIAM_PARAM, RBS_CONDUIT_STANDARD_PARAM, RBS_CURVE_DIAMETER_PARAM, RBS_CURVE_HEIGHT_PARAM, RBS_CURVE_WIDTH_PARAM, RBS_DUCT_SYSTEM_TYPE_PARAM, RBS_END_OFFSET_PARAM, RBS_PIPE_DIAMETER_PARAM, RBS_PIPE_OUTER_DIAMETER, RBS_PIPE_SEGMENT_DESCRIPTION_PARAM, RBS_PIPE_SYSTEM_TYPE_PARAM, RBS_PIPING_SYSTEM_TYPE_PARAM, RBS_REFERENCE_INSULATION_THICKNESS, RBS_START_OFFSET_PARAM, RBS_SYSTEM_CLASSIFICATION_PARAM, RBS_SYSTEM_NAME_PARAM, RBS_SYSTEM_TYPE_PARAM, RIBBON_COVERING_HEIGHT, RIBBON_COVERING_WIDTH, VIEWPORT_ATTR_LABEL_TAG, VIEW_DISCIPLINE, ELEM_TYPE_PARAM, RBS_PIPE_SEGMENT_PARAM, RBS_START_LEVEL_PARAM }
 
     public enum StorageType { None, Integer, Double, String, ElementId }
     public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
-    public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
+    public enum CategoryType { Model, Annotation, Internal }
 
     public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
     {
@@ -47,14 +29,13 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
     }
 
-    public class Element : IDisposable
+    public class Element
     {
         internal List<Parameter> parameters = new();
         internal Dictionary<Guid, Entity> entities = new();
         private string name;
         private Location location;
 
-        /// <summary>Adds the element to the document (stand-in constructor for building test models).</summary>
         public Element(Document document, BuiltInCategory category = BuiltInCategory.INVALID, string name = "")
         {
             Document = document;
@@ -73,7 +54,6 @@ namespace Autodesk.Revit.DB
 
         public Document Document { get; }
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
-        public string UniqueId => "stand-in-" + Id.Value;
         public virtual string Name { get => name; set { var old = name; Document?.Record(() => name = old, this); name = value; } }
         public Category Category { get; set; }
         public ElementId LevelId { get; set; } = ElementId.InvalidElementId;
@@ -103,7 +83,6 @@ namespace Autodesk.Revit.DB
         private static XYZ Min(XYZ a, XYZ b) => new(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
         private static XYZ Max(XYZ a, XYZ b) => new(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z));
 
-        /// <summary>Stand-in: extra geometry a test gives the element (solids and faces of walls, floors, families).</summary>
         public List<GeometryObject> Geometry { get; } = new();
         public virtual GeometryElement get_Geometry(Options options)
         {
@@ -113,9 +92,6 @@ namespace Autodesk.Revit.DB
             return new GeometryElement(items);
         }
 
-        public ParameterSet Parameters { get { var s = new ParameterSet(); foreach (var p in AllParameters()) s.Insert(p); return s; } }
-        public IList<Parameter> GetOrderedParameters() => AllParameters().ToList();
-        public IList<Parameter> GetParameters(string name) => AllParameters().Where(p => p.Definition.Name == name).ToList();
         public Parameter LookupParameter(string name) => AllParameters().FirstOrDefault(p => p.Definition.Name == name);
         public Parameter get_Parameter(BuiltInParameter parameterId) => parameters.FirstOrDefault(p => p.Definition.BuiltInParameter == parameterId && parameterId != BuiltInParameter.INVALID);
         public Parameter get_Parameter(Guid guid) => AllParameters().FirstOrDefault(p => p.IsShared && p.GUID == guid);
@@ -134,7 +110,6 @@ namespace Autodesk.Revit.DB
             return parameters;
         }
 
-        /// <summary>Stand-in: gives the element a built-in parameter with a value (as a Revit family or type would have).</summary>
         public Parameter AddParameter(BuiltInParameter builtIn, object value, bool readOnly = false)
         {
             var p = new Parameter(this, new InternalDefinition(builtIn.ToString(), builtIn, StorageOf(value))) { IsReadOnly = readOnly };
@@ -144,7 +119,6 @@ namespace Autodesk.Revit.DB
             return p;
         }
 
-        /// <summary>Stand-in: gives the element a named (family or project) parameter with a value.</summary>
         public Parameter AddParameter(string name, object value, bool readOnly = false)
         {
             var p = new Parameter(this, new InternalDefinition(name, BuiltInParameter.INVALID, StorageOf(value))) { IsReadOnly = readOnly };
@@ -174,26 +148,19 @@ namespace Autodesk.Revit.DB
             Document?.Record(() => entities[schema.GUID] = old, this);
             return entities.Remove(schema.GUID);
         }
-        public IList<Guid> GetEntitySchemaGuids() => entities.Keys.ToList();
 
         internal Dictionary<ElementId, double> materialVolumes = new();
-        /// <summary>Stand-in: how much of a material (cubic feet) the element's geometry holds.</summary>
         public void SetMaterialVolume(ElementId materialId, double volume) => materialVolumes[materialId] = volume;
         public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => materialVolumes.Keys.ToList();
         public double GetMaterialVolume(ElementId materialId) => materialVolumes.TryGetValue(materialId, out var v) ? v : 0;
-        public double GetMaterialArea(ElementId materialId, bool usePaintMaterial) => 0;
 
         public ICollection<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.Elements.Where(e => e != this && (e is FamilyInstance fi && fi.Host == this) && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
 
-        public static ChangeType GetChangeTypeAny() => ChangeType.Any;
         public static ChangeType GetChangeTypeElementAddition() => ChangeType.Addition;
         public static ChangeType GetChangeTypeElementDeletion() => ChangeType.Deletion;
         public static ChangeType GetChangeTypeGeometry() => ChangeType.Geometry;
-        public static ChangeType GetChangeTypeParameter(ElementId parameterId) => ChangeType.Parameter;
-        public static ChangeType GetChangeTypeParameter(Parameter parameter) => ChangeType.Parameter;
 
-        public void Dispose() { }
         public override string ToString() => $"{GetType().Name} {Id} {Name}";
     }
 
@@ -201,22 +168,13 @@ namespace Autodesk.Revit.DB
     {
         public ElementType(Document document, BuiltInCategory category = BuiltInCategory.INVALID, string name = "") : base(document, category, name) { }
         public virtual string FamilyName { get; set; } = "";
-        public bool CanBeDeleted => true;
-        /// <summary>Revit renders a preview; the stand-in draws nothing and gives none.</summary>
         public System.Drawing.Bitmap GetPreviewImage(System.Drawing.Size size) => null;
-        public ElementType Duplicate(string name)
-        {
-            var dup = (ElementType)MemberwiseClone();
-            dup.CopyFrom(this, name);
-            return dup;
-        }
     }
 
     public class ElementSet : IEnumerable
     {
         private readonly List<Element> items = new();
         public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public bool Insert(Element element) { if (items.Contains(element)) return false; items.Add(element); return true; }
         public bool Contains(Element element) => items.Contains(element);
         public void Clear() => items.Clear();
@@ -234,11 +192,6 @@ namespace Autodesk.Revit.DB
         public string Name { get; }
         public CategoryType CategoryType { get; }
         public bool AllowsBoundParameters => CategoryType == CategoryType.Model || BuiltInCategory == BuiltInCategory.OST_ProjectInformation;
-        public bool IsTagCategory => false;
-        public CategoryNameMap SubCategories { get; } = new();
-        public Category Parent => null;
-        public static Category GetCategory(Document document, BuiltInCategory categoryId) => document.Settings.Categories.get_Item(categoryId);
-        public static Category GetCategory(Document document, ElementId categoryId) => document.Settings.Categories.Cast<Category>().FirstOrDefault(c => c.Id == categoryId);
         public override string ToString() => Name;
     }
 
@@ -267,8 +220,6 @@ namespace Autodesk.Revit.DB
         public Category get_Item(BuiltInCategory category) => items.FirstOrDefault(c => c.BuiltInCategory == category);
         [System.Runtime.CompilerServices.IndexerName("Items")]
         public Category this[BuiltInCategory category] => get_Item(category);
-        public Category get_Item(string name) => items.FirstOrDefault(c => c.Name == name);
-        public bool Contains(string name) => items.Any(c => c.Name == name);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -276,9 +227,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Category> items = new();
         public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         public bool Insert(Category category) { if (category == null || Contains(category)) return false; items.Add(category); return true; }
-        public bool Erase(Category category) => items.RemoveAll(c => c.Id == category.Id) > 0;
         public bool Contains(Category category) => category != null && items.Any(c => c.Id == category.Id);
         public void Clear() => items.Clear();
         public IEnumerator GetEnumerator() => items.ToList().GetEnumerator();
@@ -293,19 +242,15 @@ namespace Autodesk.Revit.DB
     {
         public Level(Document document, double elevation, string name = "Level") : base(document, BuiltInCategory.OST_Levels, name) { Elevation = elevation; }
         public double Elevation { get; set; }
-        public double ProjectElevation => Elevation;
         public static Level Create(Document document, double elevation) => new(document, elevation);
     }
 
     public class ProjectInfo : Element
     {
         public ProjectInfo(Document document) : base(document, BuiltInCategory.OST_ProjectInformation, "Project Information") { }
-        public string Number { get; set; } = "";
-        public string ClientName { get; set; } = "";
-        public string Address { get; set; } = "";
     }
 
-    public class Document : IDisposable
+    public class Document
     {
         private readonly Dictionary<ElementId, Element> elements = new();
         private long nextId = 100000;
@@ -313,7 +258,6 @@ namespace Autodesk.Revit.DB
         internal readonly HashSet<ElementId> added = new(), modified = new();
         internal readonly Dictionary<ElementId, Element> deleted = new();
 
-        /// <summary>Stand-in: a new empty project document (a project information element and the categories).</summary>
         public Document(ApplicationServices.Application application = null)
         {
             Application = application ?? new ApplicationServices.Application();
@@ -327,7 +271,6 @@ namespace Autodesk.Revit.DB
         public string PathName { get; set; } = "";
         public bool IsFamilyDocument { get; set; }
         public bool IsReadOnly => false;
-        public bool IsWorkshared => false;
         public bool IsModifiable => OpenTransactions > 0;
         public bool IsValidObject => true;
         internal int OpenTransactions { get; set; }
@@ -364,7 +307,6 @@ namespace Autodesk.Revit.DB
         internal void ClearChanges() { added.Clear(); deleted.Clear(); modified.Clear(); }
 
         public Element GetElement(ElementId id) => id != null && elements.TryGetValue(id, out var e) ? e : null;
-        public Element GetElement(string uniqueId) => elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
         public Element GetElement(Reference reference) => reference == null ? null : GetElement(reference.ElementId);
 
         public ICollection<ElementId> Delete(ElementId elementId)
@@ -391,15 +333,12 @@ namespace Autodesk.Revit.DB
 
         public void Regenerate() { }
 
-        /// <summary>Opens the family as a family document; its manager lists the family's own parameters.</summary>
         public Document EditFamily(Family family)
         {
             if (IsFamilyDocument) throw new Exceptions.InvalidOperationException("A family document cannot edit families here.");
             return new Document(Application) { IsFamilyDocument = true, Title = family.Name, FamilyManager = new FamilyManager(family) };
         }
         public FamilyManager FamilyManager { get; private init; }
-        public void Dispose() { }
-        public bool Close(bool saveModified = false) => true;
         public override int GetHashCode() => base.GetHashCode();
         public override bool Equals(object obj) => ReferenceEquals(this, obj);
     }
@@ -427,7 +366,6 @@ namespace Autodesk.Revit.DB
         internal override StorageType StorageType => storage;
         public ElementId Id => new(builtIn);
         internal Guid? SharedGuid { get; init; }
-        public bool VariesAcrossGroups => false;
     }
 
     public class Parameter
@@ -445,7 +383,6 @@ namespace Autodesk.Revit.DB
         public bool IsShared => Definition is ExternalDefinition;
         public Guid GUID => (Definition as ExternalDefinition)?.GUID ?? throw new Exceptions.InvalidOperationException("The parameter is not shared.");
         public ElementId Id => Definition is ExternalDefinition e ? new ElementId(Math.Abs(e.GUID.GetHashCode())) : new ElementId(Definition.BuiltInParameter);
-        public bool UserModifiable => !IsReadOnly;
         internal object RawValue => value;
         internal Parameter CopyTo(Element element) => new(element, Definition) { IsReadOnly = IsReadOnly, stored = stored };
         public ForgeTypeId GetUnitTypeId() => SpecTypeId.DefaultUnitOf(Definition.DataType);
@@ -469,10 +406,6 @@ namespace Autodesk.Revit.DB
         public bool Set(double v) => SetChecked(v, StorageType.Double);
         public bool Set(int v) => SetChecked(v, StorageType.Integer);
         public bool Set(ElementId v) => SetChecked(v, StorageType.ElementId);
-        public bool SetValueString(string text) =>
-            StorageType == StorageType.Double && double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d)
-                ? Set(UnitUtils.ConvertToInternalUnits(d, GetUnitTypeId())) : StorageType == StorageType.String && Set(text);
-        public bool ClearValue() { Store(null); return true; }
 
         public string AsString() => StorageType == StorageType.String ? value as string : null;
         public double AsDouble() => value is double d ? d : 0;
@@ -491,15 +424,6 @@ namespace Autodesk.Revit.DB
         public override string ToString() => $"{Definition.Name}={value}";
     }
 
-    public class ParameterSet : IEnumerable
-    {
-        private readonly List<Parameter> items = new();
-        public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
-        public bool Insert(Parameter p) { items.Add(p); return true; }
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
-    }
-
     public class Transaction : IDisposable
     {
         private readonly Document document;
@@ -511,7 +435,6 @@ namespace Autodesk.Revit.DB
         public string Name { get; private set; }
         public bool IsValidObject => true;
         public string GetName() => Name;
-        public void SetName(string name) => Name = name;
         public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Start()
         {
@@ -532,6 +455,7 @@ namespace Autodesk.Revit.DB
             {
                 TransactionGroup.Keep(document, document.undoLog);
                 document.undoLog.Clear();
+                document.Application.RaiseDocumentChanged(new Events.DocumentChangedEventArgs(document, document.added.ToList(), document.deleted.Keys.ToList(), document.modified.ToList()));
             }
             return status;
         }
@@ -566,7 +490,6 @@ namespace Autodesk.Revit.DB
         public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
     }
 
-    /// <summary>Groups transactions; a rollback of the group undoes the changes its committed transactions made.</summary>
     public class TransactionGroup : IDisposable
     {
         private readonly Document document;
@@ -601,8 +524,6 @@ namespace Autodesk.Revit.DB
     {
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
         public FailureHandlingOptions SetClearAfterRollback(bool clear) => this;
-        public FailureHandlingOptions SetForcedModalHandling(bool modal) => this;
-        public FailureHandlingOptions SetDelayedMiniWarnings(bool delayed) => this;
         internal IFailuresPreprocessor Preprocessor { get; private set; }
     }
 
@@ -612,14 +533,13 @@ namespace Autodesk.Revit.DB
     }
 
     public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
-    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+    public enum FailureSeverity { None, Warning, Error }
 
     public class FailureMessageAccessor
     {
         public FailureDefinitionId GetFailureDefinitionId() => new(Guid.Empty);
         public FailureSeverity GetSeverity() => FailureSeverity.Warning;
         public string GetDescriptionText() => "";
-        public ICollection<ElementId> GetFailingElementIds() => new List<ElementId>();
     }
 
     public class FailuresAccessor
@@ -628,7 +548,6 @@ namespace Autodesk.Revit.DB
         public void DeleteWarning(FailureMessageAccessor failure) { }
         public FailureHandlingOptions GetFailureHandlingOptions() => new();
         public void SetFailureHandlingOptions(FailureHandlingOptions options) { }
-        public void DeleteAllWarnings() { }
         public void ResolveFailure(FailureMessageAccessor failure) { }
         public FailureSeverity GetSeverity() => FailureSeverity.None;
         public Document GetDocument() => null;

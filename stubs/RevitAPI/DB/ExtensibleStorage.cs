@@ -1,25 +1,19 @@
 // Stand-in for Autodesk Revit's API (extensible storage: schemas, fields, entities): Revit is a CAD host and is not rebuilt; only the members the add-in calls.
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-    public enum AccessLevel { Public, Vendor, Application }
-    public enum ContainerType { Simple, Array, Map }
+    public enum AccessLevel { Public, Vendor }
+    public enum ContainerType { Array, Map }
 
     public class Field
     {
         internal Field(Schema schema, FieldBuilder b)
         {
-            Schema = schema; FieldName = b.Name; ContainerType = b.Container; KeyType = b.KeyType; ValueType = b.ValueType;
-            Documentation = b.Documentation; spec = b.Spec;
+            Schema = schema; FieldName = b.Name; ContainerType = b.Container; spec = b.Spec;
         }
         private readonly ForgeTypeId spec;
         public Schema Schema { get; }
         public string FieldName { get; }
         public ContainerType ContainerType { get; }
-        public Type KeyType { get; }
-        public Type ValueType { get; }
-        public string Documentation { get; }
-        public bool IsValidObject => true;
-        public ForgeTypeId GetSpecTypeId() => spec;
     }
 
     public class FieldBuilder
@@ -49,10 +43,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public SchemaBuilder(Guid guid) { this.guid = guid; }
         public SchemaBuilder SetSchemaName(string schemaName) { name = schemaName; return this; }
         public SchemaBuilder SetVendorId(string id) { vendorId = id; return this; }
-        public SchemaBuilder SetReadAccessLevel(AccessLevel level) { read = level; return this; }
         public SchemaBuilder SetWriteAccessLevel(AccessLevel level) { write = level; return this; }
         public SchemaBuilder SetDocumentation(string text) { documentation = text; return this; }
-        public FieldBuilder AddSimpleField(string fieldName, Type fieldType) => Add(new FieldBuilder(fieldName, ContainerType.Simple, null, fieldType));
         public FieldBuilder AddArrayField(string fieldName, Type fieldType) => Add(new FieldBuilder(fieldName, ContainerType.Array, null, fieldType));
         public FieldBuilder AddMapField(string fieldName, Type keyType, Type valueType) => Add(new FieldBuilder(fieldName, ContainerType.Map, keyType, valueType));
         private FieldBuilder Add(FieldBuilder f)
@@ -66,7 +58,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             if (string.IsNullOrEmpty(name)) throw new Exceptions.InvalidOperationException("The schema has no name.");
             if ((read == AccessLevel.Vendor || write == AccessLevel.Vendor) && string.IsNullOrEmpty(vendorId))
                 throw new Exceptions.InvalidOperationException("A vendor schema needs a vendor id.");
-            var schema = new Schema(guid, name, vendorId, documentation, read, write);
+            var schema = new Schema(guid);
             foreach (var f in fields)
             {
                 if (f.NeedsUnits() && f.Spec.Empty()) throw new Exceptions.InvalidOperationException($"The field {f.Name} needs a spec.");
@@ -85,39 +77,20 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         internal static readonly Dictionary<Guid, Schema> Registry = new();
         private readonly List<Field> fields = new();
-        internal Schema(Guid guid, string name, string vendorId, string documentation, AccessLevel read, AccessLevel write)
-        {
-            GUID = guid; SchemaName = name; VendorId = vendorId; Documentation = documentation; ReadAccessLevel = read; WriteAccessLevel = write;
-        }
+        internal Schema(Guid guid) { GUID = guid; }
         internal void AddField(Field f) => fields.Add(f);
         public Guid GUID { get; }
-        public string SchemaName { get; }
-        public string VendorId { get; }
-        public string Documentation { get; }
-        public AccessLevel ReadAccessLevel { get; }
-        public AccessLevel WriteAccessLevel { get; }
-        public bool IsValidObject => true;
         public Field GetField(string fieldName) => fields.FirstOrDefault(f => f.FieldName == fieldName);
-        public IList<Field> ListFields() => fields.ToList();
-        public bool ReadAccessGranted() => true;
-        public bool WriteAccessGranted() => true;
         public static Schema Lookup(Guid guid) { lock (Registry) return Registry.TryGetValue(guid, out var s) ? s : null; }
-        public static IList<Schema> ListSchemas() { lock (Registry) return Registry.Values.ToList(); }
-        /// <summary>Schemas live for the session, as in Revit; a test may forget them all.</summary>
-        public static void EraseSchemaAndAllEntities(Schema schema) { lock (Registry) Registry.Remove(schema.GUID); }
     }
 
-    /// <summary>Values of one schema's fields; Get gives a copy of a container, so a change counts only once Set and SetEntity store it.</summary>
     public class Entity
     {
         private readonly Dictionary<string, object> values = new();
         public Entity() { }
         public Entity(Schema schema) { Schema = schema ?? throw new Exceptions.ArgumentNullException(nameof(schema)); }
-        public Entity(Guid schemaGuid) : this(Schema.Lookup(schemaGuid)) { }
         public Schema Schema { get; }
-        public Guid SchemaGUID => Schema?.GUID ?? Guid.Empty;
         public bool IsValid() => Schema != null;
-        public bool IsValidObject => true;
 
         internal Entity Copy()
         {

@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         public static XYZ BasisY { get; } = new(0, 1, 0);
         public static XYZ BasisZ { get; } = new(0, 0, 1);
         public bool IsZeroLength() => GetLength() < Tolerance;
-        public bool IsUnitLength() => Math.Abs(GetLength() - 1) < Tolerance;
         public double GetLength() => Math.Sqrt(X * X + Y * Y + Z * Z);
         public XYZ Normalize() { var l = GetLength(); return l < Tolerance ? Zero : new XYZ(X / l, Y / l, Z / l); }
         public XYZ Add(XYZ o) => new(X + o.X, Y + o.Y, Z + o.Z);
@@ -36,7 +35,6 @@ namespace Autodesk.Revit.DB
             var d = GetLength() * o.GetLength();
             return d < Tolerance ? 0 : Math.Acos(Math.Clamp(DotProduct(o) / d, -1, 1));
         }
-        /// <summary>Angle from this vector to the other, counterclockwise around the normal, in [0, 2pi).</summary>
         public double AngleOnPlaneTo(XYZ right, XYZ normal)
         {
             var n = normal.Normalize();
@@ -62,19 +60,16 @@ namespace Autodesk.Revit.DB
 
     public class GeometryObject
     {
-        public bool IsElementGeometry => true;
-        /// <summary>The line style or CAD layer the object draws with (a stand-in may set it when building imports).</summary>
         public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
     }
 
-    public enum SetComparisonResult { Disjoint, Overlap, Subset, Superset, Equal, BothEmpty, LeftEmpty, RightEmpty }
+    public enum SetComparisonResult { Disjoint, Overlap, Equal }
 
     public class IntersectionResult
     {
         public XYZ XYZPoint { get; set; }
         public double Parameter { get; set; }
         public double Distance { get; set; }
-        public UV UVPoint { get; set; }
     }
 
     public class IntersectionResultArray : IEnumerable
@@ -101,18 +96,14 @@ namespace Autodesk.Revit.DB
         public abstract bool IsBound { get; }
         public abstract XYZ Evaluate(double parameter, bool normalized);
         public abstract double Length { get; }
-        public double ApproximateLength => Length;
         public abstract XYZ GetEndPoint(int index);
         public abstract double GetEndParameter(int index);
         public abstract Curve CreateTransformed(Transform transform);
         public abstract IntersectionResult Project(XYZ point);
         public abstract IList<XYZ> Tessellate();
         public double Distance(XYZ point) => Project(point).Distance;
-        public Curve Clone() => (Curve)MemberwiseClone();
         public abstract Curve CreateReversed();
         public virtual void MakeUnbound() => throw new Exceptions.InvalidOperationException("Only lines can be made unbound here.");
-        public virtual void MakeBound(double start, double end) => throw new Exceptions.InvalidOperationException("Only lines can be bound here.");
-        public virtual Transform ComputeDerivatives(double parameter, bool normalized) => throw new NotSupportedException();
         public virtual SetComparisonResult Intersect(Curve other) => Intersect(other, out _);
         public virtual SetComparisonResult Intersect(Curve other, out IntersectionResultArray results)
         {
@@ -184,13 +175,7 @@ namespace Autodesk.Revit.DB
         public override Curve CreateTransformed(Transform t) => new Line(t.OfPoint(start), t.OfPoint(end), bound);
         public override Curve CreateReversed() => new Line(end, start, bound);
         public override void MakeUnbound() => bound = false;
-        public override void MakeBound(double s, double e) { var d = Direction; var o = start; start = o + d * s; end = o + d * e; bound = true; }
-        public override Transform ComputeDerivatives(double parameter, bool normalized)
-        {
-            var t = Transform.Identity; t.Origin = Evaluate(parameter, normalized); t.BasisX = end - start; t.BasisY = XYZ.Zero; t.BasisZ = XYZ.Zero; return t;
-        }
 
-        /// <summary>Closest points of two lines (within their bounds if asked); null if they are parallel.</summary>
         internal static ClosestPointsPairBetweenTwoCurves ClosestPoints(Line a, Line b, bool boundA = true, bool boundB = true)
         {
             XYZ d1 = a.Direction, d2 = b.Direction, r = a.start - b.start;
@@ -216,7 +201,6 @@ namespace Autodesk.Revit.DB
         public static Arc Create(XYZ center, double radius, double startAngle, double endAngle, XYZ xAxis, XYZ yAxis) => new(center, radius, startAngle, endAngle, xAxis, yAxis);
         public XYZ Center => center;
         public double Radius => radius;
-        public XYZ Normal => xAxis.CrossProduct(yAxis);
         public override bool IsBound => true;
         public override double Length => radius * (end - start);
         public override XYZ Evaluate(double parameter, bool normalized)
@@ -251,29 +235,16 @@ namespace Autodesk.Revit.DB
         public XYZ BasisX { get; set; } = XYZ.BasisX;
         public XYZ BasisY { get; set; } = XYZ.BasisY;
         public XYZ BasisZ { get; set; } = XYZ.BasisZ;
-        public XYZ get_Basis(int i) => i == 0 ? BasisX : i == 1 ? BasisY : BasisZ;
         public static Transform Identity => new();
-        public bool IsIdentity => IsTranslation && Origin.IsZeroLength();
-        public bool IsTranslation => BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
         public double Scale => BasisX.GetLength();
         public double Determinant => BasisX.TripleProduct(BasisY, BasisZ);
-        public bool HasReflection => Determinant < 0;
         public static Transform CreateTranslation(XYZ vector) => new() { Origin = vector };
-        public static Transform CreateRotation(XYZ axis, double angle) => CreateRotationAtPoint(axis, angle, XYZ.Zero);
         public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
         {
             var k = axis.Normalize();
             XYZ Rot(XYZ v) => v * Math.Cos(angle) + k.CrossProduct(v) * Math.Sin(angle) + k * (k.DotProduct(v) * (1 - Math.Cos(angle)));
             var t = new Transform { BasisX = Rot(XYZ.BasisX), BasisY = Rot(XYZ.BasisY), BasisZ = Rot(XYZ.BasisZ) };
             t.Origin = origin - t.OfVector(origin);
-            return t;
-        }
-        public static Transform CreateReflection(Plane plane)
-        {
-            var n = plane.Normal.Normalize();
-            XYZ Ref(XYZ v) => v - n * (2 * v.DotProduct(n));
-            var t = new Transform { BasisX = Ref(XYZ.BasisX), BasisY = Ref(XYZ.BasisY), BasisZ = Ref(XYZ.BasisZ) };
-            t.Origin = plane.Origin - t.OfVector(plane.Origin);
             return t;
         }
         public XYZ OfVector(XYZ v) => BasisX * v.X + BasisY * v.Y + BasisZ * v.Z;
@@ -319,7 +290,6 @@ namespace Autodesk.Revit.DB
             if (n.IsZeroLength()) throw new Exceptions.ArgumentException("The points are collinear.");
             return new Plane(point1, n, point2 - point1);
         }
-        public static Plane CreateByOriginAndBasis(XYZ origin, XYZ basisX, XYZ basisY) => new(origin, basisX.CrossProduct(basisY), basisX);
         public void Project(XYZ point, out UV uv, out double distance)
         {
             var v = point - Origin;
@@ -332,8 +302,6 @@ namespace Autodesk.Revit.DB
     {
         public XYZ Min { get; set; } = XYZ.Zero;
         public XYZ Max { get; set; } = XYZ.Zero;
-        public Transform Transform { get; set; } = Transform.Identity;
-        public bool Enabled { get; set; } = true;
     }
 
     public abstract class Location
@@ -389,10 +357,6 @@ namespace Autodesk.Revit.DB
             foreach (var id in elementIds) MoveElement(document, id, translation);
         }
         public static void RotateElement(Document document, ElementId elementId, Line axis, double angle) => document.GetElement(elementId).Location?.Rotate(axis, angle);
-        public static void RotateElements(Document document, ICollection<ElementId> elementIds, Line axis, double angle)
-        {
-            foreach (var id in elementIds) RotateElement(document, id, axis, angle);
-        }
         public static ICollection<ElementId> CopyElement(Document document, ElementId elementId, XYZ translation)
         {
             var source = document.GetElement(elementId);

@@ -6,16 +6,10 @@ using Autodesk.Revit.DB.Plumbing;
 
 namespace Autodesk.Revit.DB
 {
-    public enum PartType
-    {
-        Undefined, Normal, DuctMounted, JunctionBoxTee, AttachesTo, BreaksInto, Elbow, Tee, Transition, Cross, Cap, TapPerpendicular,
-        TapAdjustable, Offset, Union, SpudPerpendicular, SpudAdjustable, Damper, InlineSensor, PipeMechanicalCoupling, MultiPort, ValveNormal,
-        ValveBreaksInto, EndCap, PipeFlange, Wye
-    }
-    public enum Domain { Undefined, DomainHvac, DomainElectrical, DomainPiping, DomainCableTrayConduit }
-    public enum ConnectorType { Invalid = 0, End = 1, Curve = 2, Physical = 3, Reference = 4, Logical = 5, MasterSurface = 6, NodeReference = 7, BlankEnd = 8, AnyEnd = 9 }
-    public enum ConnectorProfileType { Invalid, Round, Rectangular, Oval }
-    public enum FlowDirectionType { Bidirectional, In, Out }
+    public enum PartType { Undefined, Elbow, Tee, Transition, Cross, Cap, TapPerpendicular, TapAdjustable, Offset, Union, PipeMechanicalCoupling, MultiPort }
+    public enum Domain { DomainHvac, DomainPiping, DomainCableTrayConduit }
+    public enum ConnectorType { End = 1 }
+    public enum ConnectorProfileType { Round, Rectangular, Oval }
 
     public class Connector
     {
@@ -34,7 +28,6 @@ namespace Autodesk.Revit.DB
         public ConnectorType ConnectorType { get; set; } = ConnectorType.End;
         public Domain Domain { get; }
         public ConnectorProfileType Shape { get; }
-        public FlowDirectionType Direction { get; set; }
         public string Description { get; set; } = "";
         public double Angle { get; set; }
         public Transform CoordinateSystem => frame();
@@ -64,9 +57,6 @@ namespace Autodesk.Revit.DB
         }
         public bool IsConnected => refs.Count > 0;
         public ConnectorSet AllRefs { get { var s = new ConnectorSet(); foreach (var c in refs) s.Insert(c); return s; } }
-        public bool IsConnectedTo(Connector other) => refs.Contains(other);
-        public MEPSystem MEPSystem => (Owner as MEPCurve)?.MEPSystem;
-        public PipeSystemType PipeSystemType => (Owner.Document?.GetElement(Owner.get_Parameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM)?.AsElementId()) as PipingSystemType)?.SystemClassification ?? PipeSystemType.UndefinedSystemType;
         public MEPConnectorInfo GetMEPConnectorInfo() => new MEPFamilyConnectorInfo(this);
 
         public void ConnectTo(Connector other)
@@ -98,15 +88,12 @@ namespace Autodesk.Revit.DB
 
     public abstract class MEPConnectorInfo
     {
-        public bool IsPrimary { get; protected set; }
-        public bool IsSecondary { get; protected set; }
-        public Connector LinkedConnector { get; protected set; }
     }
 
     public class MEPFamilyConnectorInfo : MEPConnectorInfo
     {
         private readonly Connector connector;
-        internal MEPFamilyConnectorInfo(Connector connector) { this.connector = connector; IsPrimary = connector.Id == 0; IsSecondary = connector.Id == 1; }
+        internal MEPFamilyConnectorInfo(Connector connector) { this.connector = connector; }
         public ElementId GetAssociateFamilyParameterId(ElementId connectorParameterId) =>
             connector.Owner is FamilyInstance fi && fi.Symbol?.Family?.ConnectorParameters.TryGetValue((connector.Id, connectorParameterId), out var id) == true ? id : ElementId.InvalidElementId;
     }
@@ -118,7 +105,6 @@ namespace Autodesk.Revit.DB
         public bool IsEmpty => items.Count == 0;
         public void Insert(Connector c) { if (!items.Contains(c)) items.Add(c); }
         public bool Contains(Connector c) => items.Contains(c);
-        public void Erase(Connector c) => items.Remove(c);
         public IEnumerator<Connector> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public ConnectorSetIterator ForwardIterator() => new(items);
@@ -150,7 +136,6 @@ namespace Autodesk.Revit.DB
             return c;
         }
 
-        /// <summary>Stand-in: gives a family instance a connector at a point of the family, facing out along the direction.</summary>
         public Connector AddConnector(XYZ origin, XYZ direction, Domain domain, double size, ConnectorProfileType shape = ConnectorProfileType.Round)
         {
             var fi = (FamilyInstance)Owner;
@@ -163,7 +148,6 @@ namespace Autodesk.Revit.DB
     {
         internal readonly Dictionary<(int, ElementId), ElementId> ConnectorParameters = new();
 
-        /// <summary>Stand-in: a loaded family of a category; its part type is kept in FAMILY_CONTENT_PART_TYPE.</summary>
         public Family(Document document, string name, BuiltInCategory category, PartType partType = PartType.Undefined) : base(document, BuiltInCategory.INVALID, name)
         {
             FamilyCategory = document.Settings.Categories.get_Item(category);
@@ -171,9 +155,7 @@ namespace Autodesk.Revit.DB
         }
         public Category FamilyCategory { get; }
         public ElementId FamilyCategoryId => FamilyCategory.Id;
-        /// <summary>Stand-in: names of the family's size (lookup) tables.</summary>
         public List<string> SizeTableNames { get; } = new();
-        public bool IsEditable => true;
         public bool IsInPlace => false;
         public ISet<ElementId> GetFamilySymbolIds() => new SortedSet<ElementId>(Document.Elements.OfType<FamilySymbol>().Where(s => s.Family == this).Select(s => s.Id));
     }
@@ -190,7 +172,6 @@ namespace Autodesk.Revit.DB
         private readonly Family family;
         internal FamilyManager(Family family) { this.family = family; }
         public FamilyParameter get_Parameter(string name) => family.LookupParameter(name) is Parameter p ? new FamilyParameter(p) : null;
-        public IList<FamilyParameter> GetParameters() => family.GetOrderedParameters().Select(p => new FamilyParameter(p)).ToList();
     }
 
     public class FamilySizeTableManager
@@ -199,14 +180,11 @@ namespace Autodesk.Revit.DB
         private FamilySizeTableManager(Family family) { this.family = family; }
         public static FamilySizeTableManager GetFamilySizeTableManager(Document document, ElementId familyId) =>
             document.GetElement(familyId) is Family f ? new FamilySizeTableManager(f) : null;
-        public int NumberOfSizeTables => family.SizeTableNames.Count;
         public ICollection<string> GetAllSizeTableNames() => family.SizeTableNames.ToList();
-        public bool HasSizeTable(string name) => family.SizeTableNames.Contains(name);
     }
 
     public class FamilySymbol : ElementType
     {
-        /// <summary>Stand-in: a type of a loaded family.</summary>
         public FamilySymbol(Family family, string name) : base(family.Document, family.FamilyCategory.BuiltInCategory, name) { Family = family; }
         public Family Family { get; }
         public override string FamilyName { get => Family.Name; set { } }
@@ -225,7 +203,6 @@ namespace Autodesk.Revit.DB
     {
         internal MEPModel(FamilyInstance owner) { ConnectorManager = new ConnectorManager(owner); }
         public ConnectorManager ConnectorManager { get; }
-        public ElementSet GetElectricalSystems() => new();
     }
 
     public class MechanicalFitting : MEPModel
@@ -240,7 +217,6 @@ namespace Autodesk.Revit.DB
         private Transform transform;
         private FamilySymbol symbol;
 
-        /// <summary>Stand-in: places a family type at a point (optionally on a host), as Revit's NewFamilyInstance does.</summary>
         public FamilyInstance(FamilySymbol symbol, XYZ origin, Element host = null, Structure.StructuralType structuralType = Structure.StructuralType.NonStructural)
             : base(symbol.Document, symbol.Family.FamilyCategory.BuiltInCategory, symbol.Name)
         {
@@ -270,16 +246,6 @@ namespace Autodesk.Revit.DB
         public MEPModel MEPModel { get; }
         public Structure.StructuralType StructuralType { get; }
         public FamilyInstance SuperComponent { get; set; }
-        public XYZ HandOrientation => transform.BasisX;
-        public XYZ FacingOrientation => transform.BasisY;
-        public bool HandFlipped { get; private set; }
-        public bool FacingFlipped { get; private set; }
-        public bool Mirrored => transform.HasReflection;
-        public bool CanFlipHand => true;
-        public bool CanFlipFacing => true;
-        public bool flipHand() { HandFlipped = !HandFlipped; Transformed(Reflect(transform.BasisX)); return true; }
-        public bool flipFacing() { FacingFlipped = !FacingFlipped; Transformed(Reflect(transform.BasisY)); return true; }
-        private Transform Reflect(XYZ axis) => Transform.CreateReflection(Plane.CreateByNormalAndOrigin(axis, transform.Origin));
         public ICollection<ElementId> GetSubComponentIds() => Document.Elements.OfType<FamilyInstance>().Where(f => f.SuperComponent == this).Select(f => f.Id).ToList();
         public override Transform GetTransform() => new(transform);
 
@@ -324,7 +290,6 @@ namespace Autodesk.Revit.DB
             get => Document.GetElement(LevelId) as Level;
             set { LevelId = value.Id; get_Parameter(BuiltInParameter.RBS_START_LEVEL_PARAM).Store(value.Id); }
         }
-        public MEPSystem MEPSystem => null;
         public virtual double Diameter
         {
             get => (get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM) ?? get_Parameter(BuiltInParameter.RBS_CURVE_DIAMETER_PARAM) ?? get_Parameter(BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM))?.AsDouble()
@@ -357,9 +322,7 @@ namespace Autodesk.Revit.DB
     public class Segment : ElementType
     {
         public Segment(Document document, string name) : base(document, BuiltInCategory.INVALID, name) { }
-        public ElementId MaterialId { get; set; } = ElementId.InvalidElementId;
         public string Description { get; set; } = "";
-        public double Roughness { get; set; }
         private readonly List<MEPSize> sizes = new();
         public ICollection<MEPSize> GetSizes() => sizes.OrderBy(s => s.NominalDiameter).ToList();
         public void AddSize(MEPSize size) { sizes.RemoveAll(s => Math.Abs(s.NominalDiameter - size.NominalDiameter) < 1e-9); sizes.Add(size); }
@@ -381,23 +344,20 @@ namespace Autodesk.Revit.DB
     public class MEPSystem : Element
     {
         public MEPSystem(Document document, BuiltInCategory category, string name) : base(document, category, name) { }
-        public ElementSet Elements { get; } = new();
-        public Connector BaseEquipmentConnector => null;
     }
 
     public class MEPSystemType : ElementType
     {
         public MEPSystemType(Document document, BuiltInCategory category, string name) : base(document, category, name) { }
         public MEPSystemClassification SystemClassification { get; set; } = MEPSystemClassification.OtherPipe;
-        public string Abbreviation { get; set; } = "";
         public Color LineColor { get; set; } = new(0, 0, 0);
         public int LineWeight { get; set; } = 1;
         public ElementId LinePatternId { get; set; } = ElementId.InvalidElementId;
     }
 
-    public enum MEPSystemClassification { UndefinedSystemClassification, SupplyAir, ReturnAir, ExhaustAir, SupplyHydronic, ReturnHydronic, DomesticHotWater, DomesticColdWater, Sanitary, Vent, Storm, FireProtectWet, OtherPipe }
+    public enum MEPSystemClassification { OtherPipe }
 
-    public enum RoutingPreferenceRuleGroupType { Undefined = -1, Segments, Elbows, Junctions, Crosses, Transitions, Unions, MechanicalJoints, TransitionsRectangularToRound, TransitionsRectangularToOval, TransitionsOvalToRound, Caps }
+    public enum RoutingPreferenceRuleGroupType { Undefined = -1, Segments, Elbows, Junctions, Crosses, Transitions, Unions, MechanicalJoints, Caps }
 
     public abstract class RoutingCriterionBase { }
 
@@ -415,7 +375,6 @@ namespace Autodesk.Revit.DB
         public RoutingPreferenceRule(ElementId partId, string description) { MEPPartId = partId; Description = description; }
         public ElementId MEPPartId { get; }
         public string Description { get; }
-        public int NumberOfCriteria => criteria.Count;
         public void AddCriterion(RoutingCriterionBase criterion) => criteria.Add(criterion);
         public RoutingCriterionBase GetCriterion(int index) => criteria[index];
     }
@@ -428,47 +387,37 @@ namespace Autodesk.Revit.DB
         public RoutingPreferenceRule GetRule(RoutingPreferenceRuleGroupType group, int index) => Group(group)[index];
         public void AddRule(RoutingPreferenceRuleGroupType group, RoutingPreferenceRule rule) => Group(group).Add(rule);
         public void AddRule(RoutingPreferenceRuleGroupType group, RoutingPreferenceRule rule, int index) => Group(group).Insert(index, rule);
-        public void RemoveRule(RoutingPreferenceRuleGroupType group, int index) => Group(group).RemoveAt(index);
     }
 }
 
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum StructuralType { NonStructural, Beam, Brace, Column, Footing, UnknownFraming }
+    public enum StructuralType { NonStructural }
 }
 
 namespace Autodesk.Revit.DB.Plumbing
 {
-    public enum PipeSystemType { UndefinedSystemType, SupplyHydronic, ReturnHydronic, DomesticHotWater, DomesticColdWater, Sanitary, Vent, Storm, FireProtectWet, OtherPipe }
+    public enum PipeSystemType { UndefinedSystemType, OtherPipe }
 
     public class PipeType : MEPCurveType
     {
-        /// <summary>Stand-in: a pipe type of the document.</summary>
         public PipeType(Document document, string name) : base(document, BuiltInCategory.OST_PipeCurves, name) { }
     }
 
     public class PipeSegment : Segment
     {
-        /// <summary>Stand-in: a pipe segment (material and schedule) of the document.</summary>
         public PipeSegment(Document document, string name) : base(document, name) { }
     }
 
     public class PipingSystemType : MEPSystemType
     {
-        /// <summary>Stand-in: a piping system type of the document.</summary>
         public PipingSystemType(Document document, string name, PipeSystemType classification = PipeSystemType.OtherPipe) : base(document, BuiltInCategory.OST_PipingSystem, name)
         { SystemClassification = classification; }
         public new PipeSystemType SystemClassification { get; set; }
     }
 
-    public class PipingSystem : MEPSystem
-    {
-        public PipingSystem(Document document, string name) : base(document, BuiltInCategory.OST_PipingSystem, name) { }
-    }
-
     public class Pipe : MEPCurve
     {
-        /// <summary>Default nominal diameter of a new pipe: 50 mm.</summary>
         internal const double DefaultDiameter = 50 / 304.8;
 
         private Pipe(Document document, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ start, XYZ end)
@@ -505,7 +454,6 @@ namespace Autodesk.Revit.DB.Plumbing
             get => Document.GetElement(GetTypeId()) as PipeType;
             set => ChangeTypeId(value.Id);
         }
-        public void SetSystemType(ElementId systemTypeId) => get_Parameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM).Store(systemTypeId);
     }
 
     public static class PlumbingUtils
@@ -516,17 +464,10 @@ namespace Autodesk.Revit.DB.Plumbing
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public enum DuctSystemType { UndefinedSystemType, SupplyAir, ReturnAir, ExhaustAir, OtherAir }
 
     public class DuctType : MEPCurveType
     {
-        /// <summary>Stand-in: a duct type of the document (round, rectangular or oval).</summary>
         public DuctType(Document document, string name, ConnectorProfileType shape = ConnectorProfileType.Round) : base(document, BuiltInCategory.OST_DuctCurves, name) { Shape = shape; }
-    }
-
-    public class MechanicalSystemType : MEPSystemType
-    {
-        public MechanicalSystemType(Document document, string name) : base(document, BuiltInCategory.OST_DuctSystem, name) { }
     }
 
     public class Duct : MEPCurve
@@ -559,7 +500,6 @@ namespace Autodesk.Revit.DB.Electrical
 {
     public class ConduitType : MEPCurveType
     {
-        /// <summary>Stand-in: a conduit type of the document.</summary>
         public ConduitType(Document document, string name) : base(document, BuiltInCategory.OST_Conduit, name) { }
     }
 
@@ -583,7 +523,6 @@ namespace Autodesk.Revit.DB
 {
     internal static class MEPCurveBreaker
     {
-        /// <summary>Splits the curve at the point: the original keeps the start part, the new curve (returned) takes the end part and its connections.</summary>
         internal static ElementId Break(Document document, ElementId curveId, XYZ point)
         {
             var original = document.GetElement(curveId) as MEPCurve ?? throw new Exceptions.ArgumentException("The element is not an MEP curve.");

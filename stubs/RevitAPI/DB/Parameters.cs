@@ -66,7 +66,6 @@ namespace Autodesk.Revit.DB
         }
         internal static ForgeTypeId Reference { get; } = new("autodesk.spec:spec.reference");
 
-        /// <summary>The spec of a shared parameter file's DATATYPE column.</summary>
         internal static ForgeTypeId FromFileType(string dataType) => dataType switch
         {
             "TEXT" => String.Text, "URL" => String.Url, "INTEGER" => Int.Integer, "YESNO" => Boolean.YesNo, "NUMBER" => Number,
@@ -92,16 +91,13 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Construction { get; } = G("construction");
         public static ForgeTypeId IdentityData { get; } = G("identityData");
         public static ForgeTypeId Data { get; } = G("data");
-        public static ForgeTypeId General { get; } = G("general");
         public static ForgeTypeId Text { get; } = G("text");
         public static ForgeTypeId Mechanical { get; } = G("mechanical");
         public static ForgeTypeId Plumbing { get; } = G("plumbing");
-        public static ForgeTypeId Geometry { get; } = G("geometry");
     }
 
     public static class UnitUtils
     {
-        /// <summary>How many internal units (feet, radians, square and cubic feet) one unit is.</summary>
         private static double Factor(ForgeTypeId unit)
         {
             const double mm = 1 / 304.8;
@@ -123,7 +119,6 @@ namespace Autodesk.Revit.DB
         public static double ConvertFromInternalUnits(double value, ForgeTypeId unitTypeId) => value / Factor(unitTypeId);
         public static double Convert(double value, ForgeTypeId currentUnitTypeId, ForgeTypeId desiredUnitTypeId) =>
             ConvertFromInternalUnits(ConvertToInternalUnits(value, currentUnitTypeId), desiredUnitTypeId);
-        public static bool IsUnit(ForgeTypeId id) => id.TypeId.StartsWith("autodesk.unit.unit:");
     }
 
     public class ExternalDefinition : Definition
@@ -141,18 +136,6 @@ namespace Autodesk.Revit.DB
         public bool HideWhenNoValue { get; internal set; }
     }
 
-    public class ExternalDefinitionCreationOptions
-    {
-        public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType) { Name = name; Type = dataType; }
-        public string Name { get; set; }
-        public ForgeTypeId Type { get; set; }
-        public Guid? GUID { get; set; }
-        public bool Visible { get; set; } = true;
-        public bool UserModifiable { get; set; } = true;
-        public string Description { get; set; } = "";
-        public bool HideWhenNoValue { get; set; }
-    }
-
     public class Definitions : IEnumerable<Definition>
     {
         private readonly List<Definition> items = new();
@@ -162,15 +145,6 @@ namespace Autodesk.Revit.DB
         public int Size => items.Count;
         public Definition this[string name] => items.FirstOrDefault(d => d.Name == name);
         public bool Contains(Definition d) => items.Contains(d);
-        public Definition Create(ExternalDefinitionCreationOptions options)
-        {
-            if (this[options.Name] != null) throw new Exceptions.ArgumentException("A definition with this name already exists in the group.");
-            var d = new ExternalDefinition(options.Name, options.Type, options.GUID ?? Guid.NewGuid(), group, options.Visible, options.Description, options.UserModifiable)
-            { HideWhenNoValue = options.HideWhenNoValue };
-            items.Add(d);
-            group.File.Save();
-            return d;
-        }
         public IEnumerator<Definition> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -192,23 +166,14 @@ namespace Autodesk.Revit.DB
         internal void Add(DefinitionGroup g) => items.Add(g);
         public int Size => items.Count;
         public DefinitionGroup this[string name] => items.FirstOrDefault(g => g.Name == name);
-        public DefinitionGroup Create(string name)
-        {
-            var g = new DefinitionGroup(file, items.Count == 0 ? 1 : items.Max(x => x.Id) + 1, name);
-            items.Add(g);
-            file.Save();
-            return g;
-        }
         public IEnumerator<DefinitionGroup> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    /// <summary>A shared parameter file in Revit's text format: *META, *GROUP and *PARAM header lines, tab-separated rows.</summary>
     public class DefinitionFile
     {
         internal DefinitionFile(string filename)
         {
-            Filename = filename;
             Groups = new DefinitionGroups(this);
             var groupsById = new Dictionary<string, DefinitionGroup>();
             string[] paramColumns = null;
@@ -235,22 +200,8 @@ namespace Autodesk.Revit.DB
                 }
             }
         }
-        public string Filename { get; }
         public DefinitionGroups Groups { get; }
 
-        internal void Save()
-        {
-            var lines = new List<string>
-            {
-                "# This is a Revit shared parameter file.", "# Do not edit manually.", "*META\tVERSION\tMINVERSION", "META\t2\t1", "*GROUP\tID\tNAME"
-            };
-            lines.AddRange(Groups.Select(g => $"GROUP\t{g.Id}\t{g.Name}"));
-            lines.Add("*PARAM\tGUID\tNAME\tDATATYPE\tDATACATEGORY\tGROUP\tVISIBLE\tDESCRIPTION\tUSERMODIFIABLE\tHIDEWHENNOVALUE");
-            foreach (var g in Groups)
-                foreach (ExternalDefinition d in g.Definitions)
-                    lines.Add($"PARAM\t{d.GUID}\t{d.Name}\t{SpecTypeId.ToFileType(d.GetDataType())}\t\t{g.Id}\t{(d.Visible ? 1 : 0)}\t{d.Description}\t{(d.UserModifiable ? 1 : 0)}\t{(d.HideWhenNoValue ? 1 : 0)}");
-            File.WriteAllLines(Filename, lines);
-        }
     }
 
     public abstract class Binding { }
@@ -278,7 +229,6 @@ namespace Autodesk.Revit.DB
         protected readonly List<(Definition definition, Binding binding)> items = new();
         internal Document Document { get; set; }
         public int Size => items.Count;
-        public bool IsEmpty => items.Count == 0;
         private int IndexOf(Definition d) => items.FindIndex(x => Same(x.definition, d));
         private static bool Same(Definition a, Definition b) =>
             a == b || (a is ExternalDefinition ea && b is ExternalDefinition eb ? ea.GUID == eb.GUID : a?.Name == b?.Name && a is not ExternalDefinition && b is not ExternalDefinition);
@@ -311,7 +261,7 @@ namespace Autodesk.Revit.DB
             return true;
         }
         public void Clear() { foreach (var x in items.ToList()) Remove(x.definition); }
-        private static bool Allowed(Binding item) => item is ElementBinding eb && !eb.Categories.IsEmpty && eb.Categories.Cast<Category>().All(c => c.AllowsBoundParameters);
+        private static bool Allowed(Binding item) => item is ElementBinding eb && eb.Categories.Size > 0 && eb.Categories.Cast<Category>().All(c => c.AllowsBoundParameters);
 
         private void Set(int index, Definition key, Binding item)
         {
@@ -362,7 +312,6 @@ namespace Autodesk.Revit.DB
 
     public class SharedParameterElement : ParameterElement
     {
-        /// <summary>Stand-in: added to a document when a shared parameter is bound to it.</summary>
         public SharedParameterElement(Document document, ExternalDefinition definition) : base(document, definition) { GuidValue = definition.GUID; }
         public Guid GuidValue { get; }
         public static SharedParameterElement Lookup(Document document, Guid guid) => document.Elements.OfType<SharedParameterElement>().FirstOrDefault(e => e.GuidValue == guid);

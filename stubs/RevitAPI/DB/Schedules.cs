@@ -1,7 +1,7 @@
 // Stand-in for Autodesk Revit's API (schedules: definitions, fields, filters, sorting): Revit is a CAD host and is not rebuilt; only the members the add-in calls.
 namespace Autodesk.Revit.DB
 {
-    public enum ScheduleFieldType { Instance, ElementType, Count, ViewBased, Formula, Percentage, Room, FromRoom, ToRoom, ProjectInfo }
+    public enum ScheduleFieldType { Instance, ElementType, Count }
     public enum ScheduleFilterType { Equal, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual, Contains, NotContains, BeginsWith, NotBeginsWith, EndsWith, NotEndsWith, HasParameter, HasValue, HasNoValue }
     public enum ScheduleSortOrder { Ascending, Descending }
 
@@ -37,9 +37,7 @@ namespace Autodesk.Revit.DB
         }
         private readonly SchedulableField schedulable;
         public ScheduleFieldId FieldId { get; }
-        public int FieldIndex => definition.GetFieldOrder().IndexOf(FieldId);
         public ElementId ParameterId => schedulable.ParameterId;
-        public ScheduleFieldType FieldType => schedulable.FieldType;
         public bool HasSchedulableField => true;
         public SchedulableField GetSchedulableField() => schedulable;
         public string ColumnHeading { get; set; }
@@ -51,7 +49,6 @@ namespace Autodesk.Revit.DB
     public class ScheduleFilter
     {
         private object value;
-        public ScheduleFilter() { }
         public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType) { FieldId = fieldId; FilterType = filterType; }
         public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, string value) : this(fieldId, filterType) { this.value = value; }
         public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType, int value) : this(fieldId, filterType) { this.value = value; }
@@ -63,16 +60,11 @@ namespace Autodesk.Revit.DB
         public bool IsIntegerValue => value is int;
         public bool IsDoubleValue => value is double;
         public bool IsElementIdValue => value is ElementId;
-        public bool IsNullValue => value == null;
         public string GetStringValue() => value as string;
         public int GetIntegerValue() => value is int i ? i : 0;
         public double GetDoubleValue() => value is double d ? d : 0;
         public ElementId GetElementIdValue() => value as ElementId;
         public void SetValue(string v) => value = v;
-        public void SetValue(int v) => value = v;
-        public void SetValue(double v) => value = v;
-        public void SetValue(ElementId v) => value = v;
-        public void SetNullValue() => value = null;
     }
 
     public class ScheduleSortGroupField
@@ -101,11 +93,7 @@ namespace Autodesk.Revit.DB
         internal Document Document { get; }
         public ElementId CategoryId { get; }
         public bool ShowTitle { get; set; } = true;
-        public bool ShowHeaders { get; set; } = true;
-        public bool ShowGrandTotal { get; set; }
-        public bool IsItemized { get; set; } = true;
 
-        /// <summary>The count, the category's own built-in fields, and every shared parameter of the document.</summary>
         public IList<SchedulableField> GetSchedulableFields()
         {
             var list = new List<SchedulableField> { new(ScheduleFieldType.Count, ElementId.InvalidElementId, "Count") };
@@ -116,10 +104,8 @@ namespace Autodesk.Revit.DB
                 list.Add(new SchedulableField(ScheduleFieldType.Instance, p.Id, p.Name));
             return list;
         }
-        public bool IsSchedulableField(SchedulableField field) => GetSchedulableFields().Contains(field);
 
         public ScheduleField AddField(SchedulableField schedulableField) => InsertField(schedulableField, order.Count);
-        public ScheduleField AddField(ScheduleFieldType fieldType, ElementId parameterId) => AddField(new SchedulableField(fieldType, parameterId));
         public ScheduleField InsertField(SchedulableField schedulableField, int index)
         {
             var id = new ScheduleFieldId(nextField++);
@@ -128,37 +114,19 @@ namespace Autodesk.Revit.DB
             order.Insert(index, id);
             return f;
         }
-        public void RemoveField(ScheduleFieldId fieldId)
-        {
-            fields.Remove(fieldId); order.Remove(fieldId);
-            filters.RemoveAll(f => f.FieldId == fieldId); sortGroups.RemoveAll(s => s.FieldId == fieldId);
-        }
-        public int GetFieldCount() => order.Count;
         public IList<ScheduleFieldId> GetFieldOrder() => order.ToList();
-        public void SetFieldOrder(IList<ScheduleFieldId> fieldIds) { order.Clear(); order.AddRange(fieldIds); }
         public ScheduleField GetField(ScheduleFieldId fieldId) => fields.TryGetValue(fieldId, out var f) ? f : throw new Exceptions.ArgumentException("No field with this id.");
-        public ScheduleField GetField(int index) => GetField(order[index]);
-        public ScheduleFieldId GetFieldId(int index) => order[index];
 
         private void CheckField(ScheduleFieldId id) { if (!fields.ContainsKey(id)) throw new Exceptions.ArgumentException("The field is not in the schedule."); }
-        public int GetFilterCount() => filters.Count;
-        public ScheduleFilter GetFilter(int index) => filters[index];
         public IList<ScheduleFilter> GetFilters() => filters.ToList();
         public void AddFilter(ScheduleFilter filter) { CheckField(filter.FieldId); filters.Add(filter); }
-        public void InsertFilter(ScheduleFilter filter, int index) { CheckField(filter.FieldId); filters.Insert(index, filter); }
         public void SetFilter(int index, ScheduleFilter filter) { CheckField(filter.FieldId); filters[index] = filter; }
-        public void SetFilters(IList<ScheduleFilter> newFilters) { filters.Clear(); foreach (var f in newFilters) AddFilter(f); }
-        public void RemoveFilter(int index) => filters.RemoveAt(index);
         public void ClearFilters() => filters.Clear();
 
-        public int GetSortGroupFieldCount() => sortGroups.Count;
-        public ScheduleSortGroupField GetSortGroupField(int index) => sortGroups[index];
         public IList<ScheduleSortGroupField> GetSortGroupFields() => sortGroups.ToList();
         public void AddSortGroupField(ScheduleSortGroupField field) { CheckField(field.FieldId); sortGroups.Add(field); }
-        public void InsertSortGroupField(ScheduleSortGroupField field, int index) { CheckField(field.FieldId); sortGroups.Insert(index, field); }
         public void SetSortGroupField(int index, ScheduleSortGroupField field) { CheckField(field.FieldId); sortGroups[index] = field; }
         public void SetSortGroupFields(IList<ScheduleSortGroupField> fields) { sortGroups.Clear(); foreach (var f in fields) AddSortGroupField(f); }
-        public void RemoveSortGroupField(int index) => sortGroups.RemoveAt(index);
         public void ClearSortGroupFields() => sortGroups.Clear();
     }
 
@@ -170,9 +138,6 @@ namespace Autodesk.Revit.DB
             Definition = new ScheduleDefinition(document, categoryId);
         }
         public ScheduleDefinition Definition { get; }
-        public bool IsTitleblockRevisionSchedule => false;
-        public bool IsInternalKeynoteSchedule => false;
         public static ViewSchedule CreateSchedule(Document document, ElementId categoryId) => new(document, categoryId);
-        public static ViewSchedule CreateSchedule(Document document, ElementId categoryId, ElementId areaSchemeId) => new(document, categoryId);
     }
 }

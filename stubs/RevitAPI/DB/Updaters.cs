@@ -1,7 +1,7 @@
 // Stand-in for Autodesk Revit's API (dynamic model updaters, add-in ids, document events): Revit is a CAD host and is not rebuilt; only the members the add-in calls.
 namespace Autodesk.Revit.DB
 {
-    public enum ChangePriority { Annotations, DetailComponents, FloorsRoofsStructuralWalls, FreeFormElements, GridsLevelsReferencePlanes, InteriorWalls, MassingAndSite, MEPAccessoriesFittingsSegmentsWires, MEPFixtures, MEPSystems, Rooms, RoomsSpacesZones, Structure, Views, GraphicsElements }
+    public enum ChangePriority { MEPAccessoriesFittingsSegmentsWires, GraphicsElements }
 
     public class ChangeType
     {
@@ -14,7 +14,6 @@ namespace Autodesk.Revit.DB
         public AddInId(Guid val) { Guid = val; }
         public Guid Guid { get; }
         public Guid GetGUID() => Guid;
-        public string GetAddInName() => "LantaNix";
     }
 
     public class UpdaterId
@@ -23,7 +22,6 @@ namespace Autodesk.Revit.DB
         public AddInId AddInId { get; }
         public Guid Guid { get; }
         public Guid GetGUID() => Guid;
-        public AddInId GetAddInId() => AddInId;
         public override bool Equals(object obj) => obj is UpdaterId u && u.Guid == Guid && u.AddInId.Guid == AddInId.Guid;
         public override int GetHashCode() => Guid.GetHashCode();
     }
@@ -49,10 +47,8 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetAddedElementIds() => added;
         public ICollection<ElementId> GetDeletedElementIds() => deleted;
         public ICollection<ElementId> GetModifiedElementIds() => modified;
-        public bool IsChangeTriggered(ElementId id, ChangeType type) => (type == ChangeType.Addition ? added : type == ChangeType.Deletion ? deleted : modified).Contains(id);
     }
 
-    /// <summary>Records registered updaters and runs the enabled ones when a document's outermost transaction commits.</summary>
     public static class UpdaterRegistry
     {
         private class Entry
@@ -65,27 +61,20 @@ namespace Autodesk.Revit.DB
         private static bool running;
 
         private static Entry Get(UpdaterId id) => entries.TryGetValue(id.Guid, out var e) ? e : throw new Exceptions.ArgumentException("The updater is not registered.");
-        public static void RegisterUpdater(IUpdater updater) => RegisterUpdater(updater, false);
         public static void RegisterUpdater(IUpdater updater, bool isOptional)
         {
             if (entries.ContainsKey(updater.GetUpdaterId().Guid)) throw new Exceptions.ArgumentException("The updater is already registered.");
             entries[updater.GetUpdaterId().Guid] = new Entry { Updater = updater };
         }
-        public static void RegisterUpdater(IUpdater updater, Document document, bool isOptional) => RegisterUpdater(updater, isOptional);
         public static void UnregisterUpdater(UpdaterId id)
         {
             if (!entries.Remove(id.Guid)) throw new Exceptions.ArgumentException("The updater is not registered.");
         }
-        public static void UnregisterUpdater(UpdaterId id, Document document) => UnregisterUpdater(id);
         public static bool IsUpdaterRegistered(UpdaterId id) => entries.ContainsKey(id.Guid);
-        public static bool IsUpdaterRegistered(UpdaterId id, Document document) => IsUpdaterRegistered(id);
         public static bool IsUpdaterEnabled(UpdaterId id) => Get(id).Enabled;
         public static void EnableUpdater(UpdaterId id) => Get(id).Enabled = true;
         public static void DisableUpdater(UpdaterId id) => Get(id).Enabled = false;
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change) => Get(id).Triggers.Add((filter, change));
-        public static void AddTrigger(UpdaterId id, Document document, ElementFilter filter, ChangeType change) => AddTrigger(id, filter, change);
-        public static void RemoveAllTriggers(UpdaterId id) => Get(id).Triggers.Clear();
-        public static IList<UpdaterInfo> GetRegisteredUpdaterInfos() => entries.Values.Select(e => new UpdaterInfo(e.Updater.GetUpdaterName(), e.Updater.GetAdditionalInformation())).ToList();
 
         internal static void RunUpdaters(Document document)
         {
@@ -133,18 +122,6 @@ namespace Autodesk.Revit.DB.Events
         public ICollection<ElementId> GetAddedElementIds() => added;
         public ICollection<ElementId> GetDeletedElementIds() => deleted;
         public ICollection<ElementId> GetModifiedElementIds() => modified;
-        public IList<string> GetTransactionNames() => new List<string>();
     }
 
-    public class DocumentOpenedEventArgs : RevitAPIEventArgs
-    {
-        public DocumentOpenedEventArgs(Document document) { Document = document; }
-        public Document Document { get; }
-    }
-
-    public class DocumentClosingEventArgs : RevitAPIEventArgs
-    {
-        public DocumentClosingEventArgs(Document document) { Document = document; }
-        public Document Document { get; }
-    }
 }

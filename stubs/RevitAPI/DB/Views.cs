@@ -5,53 +5,37 @@ namespace Autodesk.Revit.DB
 {
     public class Reference
     {
-        /// <summary>Stand-in: a reference to a whole element, optionally at the point where it was picked.</summary>
         public Reference(Element element, XYZ globalPoint = null)
         {
             ElementId = element.Id;
             GlobalPoint = globalPoint ?? (element.Location as LocationPoint)?.Point ?? ((element.Location as LocationCurve)?.Curve.Evaluate(0.5, true));
         }
         public ElementId ElementId { get; }
-        public ElementId LinkedElementId => ElementId.InvalidElementId;
         public XYZ GlobalPoint { get; }
-        public string ConvertToStableRepresentation(Document document) => document.GetElement(ElementId)?.UniqueId ?? "";
     }
 
-    public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, ProjectBrowser, Report, DraftingView, Legend, EngineeringPlan, AreaPlan, Section, Detail, CostReport, LoadsReport, PresureLossReport, ColumnSchedule, PanelSchedule, Walkthrough, Rendering, SystemBrowser, Internal }
-    public enum ViewDiscipline { Architectural = 1, Structural = 2, Mechanical = 4, Electrical = 8, Plumbing = 16, Coordination = 4095 }
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
+    public enum ViewType { FloorPlan, Elevation, ThreeD, Schedule, DrawingSheet, Section, Detail }
+    public enum ViewDetailLevel { Medium }
 
     public class View : Element
     {
-        /// <summary>Stand-in: a view of the document; it draws nothing.</summary>
         public View(Document document, ViewType viewType, string name) : base(document, BuiltInCategory.OST_Views, name) { ViewType = viewType; }
         public ViewType ViewType { get; }
         public ElementId AssociatedAssemblyInstanceId { get; internal set; } = ElementId.InvalidElementId;
         public bool IsTemplate { get; set; }
         public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
         public int Scale { get; set; } = 100;
-        public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
         public Level GenLevel { get; set; }
-        public SketchPlane SketchPlane { get; set; }
-        public XYZ ViewDirection { get; set; } = XYZ.BasisZ.Negate();
         public XYZ UpDirection { get; set; } = XYZ.BasisY;
         public XYZ RightDirection { get; set; } = XYZ.BasisX;
         public XYZ Origin { get; set; } = XYZ.Zero;
-        public bool CanBePrinted => true;
         private readonly HashSet<ElementId> hidden = new();
         private readonly Dictionary<ElementId, OverrideGraphicSettings> overrides = new();
-        public void HideElements(ICollection<ElementId> ids) { foreach (var id in ids) hidden.Add(id); }
-        public void UnhideElements(ICollection<ElementId> ids) { foreach (var id in ids) hidden.Remove(id); }
-        public bool IsElementVisibleInTemporaryViewMode(TemporaryViewMode mode, ElementId id) => !hidden.Contains(id);
         public void SetElementOverrides(ElementId id, OverrideGraphicSettings settings) => overrides[id] = settings;
-        public OverrideGraphicSettings GetElementOverrides(ElementId id) => overrides.TryGetValue(id, out var o) ? o : new OverrideGraphicSettings();
-        public bool IsCategoryOverridable(ElementId categoryId) => true;
         public bool CanCategoryBeHidden(ElementId categoryId) => true;
         public void SetCategoryHidden(ElementId categoryId, bool hide) { if (hide) hidden.Add(categoryId); else hidden.Remove(categoryId); }
-        public bool GetCategoryHidden(ElementId categoryId) => hidden.Contains(categoryId);
     }
 
-    public enum TemporaryViewMode { TemporaryHideIsolate, RevealHiddenElements, WorksharingDisplay }
 
     public class Color
     {
@@ -66,13 +50,10 @@ namespace Autodesk.Revit.DB
     {
         public Color ProjectionLineColor { get; private set; }
         public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
-        public OverrideGraphicSettings SetHalftone(bool halftone) => this;
         public int ProjectionLineWeight { get; private set; } = -1;
         public ElementId ProjectionLinePatternId { get; private set; } = ElementId.InvalidElementId;
         public OverrideGraphicSettings SetProjectionLineWeight(int weight) { ProjectionLineWeight = weight; return this; }
         public OverrideGraphicSettings SetProjectionLinePatternId(ElementId id) { ProjectionLinePatternId = id; return this; }
-        public OverrideGraphicSettings SetSurfaceForegroundPatternColor(Color color) => this;
-        public OverrideGraphicSettings SetSurfaceForegroundPatternId(ElementId id) => this;
     }
 
     public class ViewPlan : View
@@ -82,18 +63,14 @@ namespace Autodesk.Revit.DB
 
     public class ViewSheet : View
     {
-        public ViewSheet(Document document, string name) : base(document, ViewType.DrawingSheet, name) { }
-        public string SheetNumber { get; set; } = "";
-        public static ViewSheet Create(Document document, ElementId titleBlockTypeId) => new(document, "Sheet");
+        internal ViewSheet(Document document, string name) : base(document, ViewType.DrawingSheet, name) { }
         public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(Document.Elements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
-        public ICollection<ElementId> GetAllViewports() => Document.Elements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.Id).ToList();
     }
 
     public class SketchPlane : Element
     {
         private SketchPlane(Document document, Plane plane) : base(document) { this.plane = plane; }
         private readonly Plane plane;
-        public Plane GetPlane() => plane;
         public static SketchPlane Create(Document document, Plane plane) => new(document, plane);
     }
 
@@ -105,7 +82,6 @@ namespace Autodesk.Revit.DB
         }
         public Curve GeometryCurve => ((LocationCurve)Location).Curve;
         public SketchPlane SketchPlane { get; }
-        public Element LineStyle { get; set; }
     }
 
     public class ModelCurve : CurveElement
@@ -115,7 +91,6 @@ namespace Autodesk.Revit.DB
 
     public class ModelLine : ModelCurve
     {
-        /// <summary>Stand-in: a model line; Document.Create.NewModelCurve makes one for a line.</summary>
         public ModelLine(Document document, Line line, SketchPlane sketchPlane) : base(document, line, sketchPlane) { }
     }
 
@@ -127,9 +102,6 @@ namespace Autodesk.Revit.DB
     public class Options
     {
         public bool ComputeReferences { get; set; }
-        public bool IncludeNonVisibleObjects { get; set; }
-        public ViewDetailLevel DetailLevel { get; set; }
-        public View View { get; set; }
     }
 
     public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
@@ -144,14 +116,12 @@ namespace Autodesk.Revit.DB
 
     public class ImportInstance : Instance
     {
-        /// <summary>Stand-in: an imported CAD drawing with its curves (in its own coordinates).</summary>
         public ImportInstance(Document document, IEnumerable<GeometryObject> geometry, Transform transform = null) : base(document, BuiltInCategory.OST_ImportObjectStyles, "Import")
         {
             this.geometry = geometry.ToList(); this.transform = transform ?? Transform.Identity;
         }
         private readonly List<GeometryObject> geometry;
         private readonly Transform transform;
-        public bool IsLinked { get; set; }
         public override Transform GetTransform() => new(transform);
         public override GeometryElement get_Geometry(Options options) => new(new GeometryObject[] { new GeometryInstance(new GeometryElement(geometry), transform) });
     }
@@ -162,7 +132,6 @@ namespace Autodesk.Revit.DB
         private readonly Transform transform;
         internal GeometryInstance(GeometryElement symbolGeometry, Transform transform) { this.symbolGeometry = symbolGeometry; this.transform = transform; }
         public Transform Transform => new(transform);
-        public GeometryElement GetSymbolGeometry() => symbolGeometry;
         public GeometryElement SymbolGeometry => symbolGeometry;
         public GeometryElement GetInstanceGeometry() => symbolGeometry.GetTransformed(transform);
     }
@@ -184,21 +153,13 @@ namespace Autodesk.Revit.Creation
             _ => throw new Exceptions.ArgumentException("The stand-in draws lines and arcs only.")
         };
 
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, DB.Structure.StructuralType structuralType) => Place(symbol, location, null, null);
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Level level, DB.Structure.StructuralType structuralType) => Place(symbol, location, null, level);
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, DB.Structure.StructuralType structuralType) => Place(symbol, location, host, null);
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, DB.Structure.StructuralType structuralType) => Place(symbol, location, host, level);
+        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, DB.Structure.StructuralType structuralType) =>
+            host is Level level ? Place(symbol, location, null, level) : Place(symbol, location, host, null);
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, XYZ referenceDirection, Element host, DB.Structure.StructuralType structuralType)
         {
             var fi = Place(symbol, location, host, null);
             var angle = XYZ.BasisX.AngleOnPlaneTo(referenceDirection, XYZ.BasisZ);
             if (Math.Abs(angle) > 1e-9) fi.Location.Rotate(Line.CreateUnbound(location, XYZ.BasisZ), angle);
-            return fi;
-        }
-        public FamilyInstance NewFamilyInstance(Reference reference, XYZ location, XYZ referenceDirection, FamilySymbol symbol)
-        {
-            var fi = NewFamilyInstance(location, symbol, referenceDirection, document.GetElement(reference), DB.Structure.StructuralType.NonStructural);
-            fi.HostFace = reference;
             return fi;
         }
 
@@ -223,14 +184,11 @@ namespace Autodesk.Revit.Creation
             Fitting(RoutingPreferenceRuleGroupType.Elbows, Meeting(connector1, connector2), connector1, connector2);
         public FamilyInstance NewTeeFitting(Connector connector1, Connector connector2, Connector connector3) =>
             Fitting(RoutingPreferenceRuleGroupType.Junctions, Meeting(connector1, connector3), connector1, connector2, connector3);
-        public FamilyInstance NewCrossFitting(Connector connector1, Connector connector2, Connector connector3, Connector connector4) =>
-            Fitting(RoutingPreferenceRuleGroupType.Crosses, Meeting(connector1, connector3), connector1, connector2, connector3, connector4);
         public FamilyInstance NewTransitionFitting(Connector connector1, Connector connector2) =>
             Fitting(RoutingPreferenceRuleGroupType.Transitions, (connector1.Origin + connector2.Origin) / 2, connector1, connector2);
         public FamilyInstance NewUnionFitting(Connector connector1, Connector connector2) =>
             Fitting(RoutingPreferenceRuleGroupType.Unions, (connector1.Origin + connector2.Origin) / 2, connector1, connector2);
 
-        /// <summary>Where the axes through two connectors meet (their midpoint when the axes are parallel).</summary>
         private static XYZ Meeting(Connector a, Connector b)
         {
             var la = Line.CreateUnbound(a.Origin, a.CoordinateSystem.BasisZ);
@@ -241,7 +199,6 @@ namespace Autodesk.Revit.Creation
                 ? (a.Origin + b.Origin) / 2 : (p.XYZPointOnFirstCurve + p.XYZPointOnSecondCurve) / 2;
         }
 
-        /// <summary>Places the fitting that the first curve's routing preferences name; its connectors sit on the given ones and join them.</summary>
         private FamilyInstance Fitting(RoutingPreferenceRuleGroupType group, XYZ origin, params Connector[] connectors)
         {
             if (connectors.Any(c => c == null || c.IsConnected)) throw new Exceptions.InvalidOperationException("A connector is missing or already connected.");

@@ -31,33 +31,26 @@ namespace Autodesk.Revit.UI
 
     public class ExternalCommandData
     {
-        /// <summary>Stand-in: what Revit hands a command it runs.</summary>
         public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; set; }
-        public View View => Application.ActiveUIDocument?.ActiveView;
-        public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
     }
 
     public class UIApplication
     {
         internal static UIApplication Last { get; private set; }
 
-        /// <summary>Stand-in: a Revit session with one open document.</summary>
         public UIApplication(UIDocument activeDocument)
         {
             ActiveUIDocument = activeDocument;
             Application = activeDocument?.Document.Application ?? new Application();
             Last = this;
         }
-        public UIApplication(Application application) { Application = application; Last = this; }
         public UIDocument ActiveUIDocument { get; set; }
         public Application Application { get; }
-        public IntPtr MainWindowHandle => IntPtr.Zero;
         public AddInId ActiveAddInId { get; set; } = new(Guid.Empty);
         public event EventHandler<IdlingEventArgs> Idling;
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
 
-        /// <summary>Stand-in: lets a test run what Revit does when it is idle.</summary>
         public void RaiseIdling() => Idling?.Invoke(this, new IdlingEventArgs());
         internal void RaiseSelectionChanged(Document d) => SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(d));
     }
@@ -69,12 +62,9 @@ namespace Autodesk.Revit.UI
         public UIApplication Application => UIApplication.Last;
         public Selection.Selection Selection { get; }
         public View ActiveView { get => Document.ActiveView; set => Document.ActiveView = value; }
-        public View ActiveGraphicalView => Document.ActiveView;
         public ICollection<ElementId> LastShownElementIds { get; private set; } = new List<ElementId>();
         public void ShowElements(ElementId elementId) => ShowElements(new List<ElementId> { elementId });
         public void ShowElements(ICollection<ElementId> elementIds) => LastShownElementIds = elementIds.ToList();
-        public void ShowElements(Element element) => ShowElements(element.Id);
-        public void RefreshActiveView() { }
         public IList<UIView> GetOpenUIViews() => Document.ActiveView == null ? new List<UIView>() : new List<UIView> { new UIView(Document.ActiveView.Id) };
     }
 
@@ -82,15 +72,11 @@ namespace Autodesk.Revit.UI
     {
         internal UIView(ElementId viewId) { ViewId = viewId; }
         public ElementId ViewId { get; }
-        public void ZoomToFit() { }
         public void Close() { }
-        public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2) { }
-        public IList<XYZ> GetZoomCorners() => new List<XYZ> { XYZ.Zero, XYZ.Zero };
     }
 
-    public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
+    public enum ExternalEventRequest { Accepted }
 
-    /// <summary>Revit runs a raised event when it is next idle; the stand-in runs it at once with the session's application.</summary>
     public class ExternalEvent : IDisposable
     {
         private readonly IExternalEventHandler handler;
@@ -105,40 +91,30 @@ namespace Autodesk.Revit.UI
         public void Dispose() { }
     }
 
-    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001, CommandLink2, CommandLink3, CommandLink4 }
-    [Flags] public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
-    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation, TaskDialogIconShield }
-    public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2, CommandLink3, CommandLink4 }
-    public enum TaskDialogResultDefault { }
+    public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001 }
+    [Flags] public enum TaskDialogCommonButtons { Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
+    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation }
+    public enum TaskDialogCommandLinkId { CommandLink1 = 1001 }
 
-    /// <summary>Prints itself to the console and answers with its default button.</summary>
     public class TaskDialog
     {
         private readonly SortedDictionary<TaskDialogCommandLinkId, string> links = new();
         public TaskDialog(string title) { Title = title; }
         public string Title { get; set; }
-        public string TitleAutoPrefix { get; set; }
         public string MainInstruction { get; set; } = "";
         public string MainContent { get; set; } = "";
-        public string ExpandedContent { get; set; } = "";
-        public string FooterText { get; set; } = "";
-        public string VerificationText { get; set; } = "";
         public TaskDialogIcon MainIcon { get; set; }
         public TaskDialogCommonButtons CommonButtons { get; set; } = TaskDialogCommonButtons.Ok;
         public TaskDialogResult DefaultButton { get; set; } = TaskDialogResult.None;
         public bool AllowCancellation { get; set; } = true;
-        public bool EnableMarqueeProgressBar { get; set; }
-        public bool WasVerificationChecked() => false;
         public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) => links[id] = mainContent;
-        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent) => links[id] = mainContent + " - " + supportingContent;
 
-        /// <summary>Every dialog shown, newest last, so a test can read what the add-in told the user.</summary>
         public static List<TaskDialog> Shown { get; } = new();
 
         public TaskDialogResult Show()
         {
             Shown.Add(this);
-            var text = string.Join(Environment.NewLine, new[] { MainInstruction, MainContent, ExpandedContent, FooterText }.Where(s => !string.IsNullOrEmpty(s)));
+            var text = string.Join(Environment.NewLine, new[] { MainInstruction, MainContent }.Where(s => !string.IsNullOrEmpty(s)));
             Console.WriteLine($"[TaskDialog] {Title}{(MainIcon == TaskDialogIcon.TaskDialogIconNone ? "" : " (" + MainIcon + ")")}");
             if (text.Length > 0) Console.WriteLine("  " + text.Replace(Environment.NewLine, Environment.NewLine + "  "));
             foreach (var l in links) Console.WriteLine($"  [{l.Key}] {l.Value}");
@@ -161,17 +137,13 @@ namespace Autodesk.Revit.UI
         public static TaskDialogResult Show(string title, string mainInstruction) => new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
         public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons) =>
             new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
-        public static TaskDialogResult Show(string title, string mainInstruction, TaskDialogCommonButtons buttons, TaskDialogResult defaultButton) =>
-            new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons, DefaultButton = defaultButton }.Show();
     }
 
     public class UIControlledApplication
     {
-        /// <summary>Tabs in the order made, each with its panels; the host prints them.</summary>
         public static Dictionary<string, List<RibbonPanel>> Tabs { get; } = new();
         private const string AddInsTab = "Add-Ins";
 
-        /// <summary>Stand-in: the application that a host hands to an add-in's OnStartup.</summary>
         public UIControlledApplication(ControlledApplication application, AddInId addInId = null)
         {
             ControlledApplication = application;
@@ -179,16 +151,11 @@ namespace Autodesk.Revit.UI
         }
         public ControlledApplication ControlledApplication { get; }
         public AddInId ActiveAddInId { get; }
-        public string VersionNumber => ControlledApplication.VersionNumber;
-        public IntPtr MainWindowHandle => IntPtr.Zero;
         public event EventHandler<IdlingEventArgs> Idling;
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
-        public event EventHandler<ViewActivatedEventArgs> ViewActivated;
 
-        /// <summary>Stand-in: lets the host or a test run what Revit does when it is idle.</summary>
         public void RaiseIdling(UIApplication sender) => Idling?.Invoke(sender, new IdlingEventArgs());
         public void RaiseSelectionChanged(UIApplication sender, Document document) => SelectionChanged?.Invoke(sender, new SelectionChangedEventArgs(document));
-        public void RaiseViewActivated(UIApplication sender, View view) => ViewActivated?.Invoke(sender, new ViewActivatedEventArgs(view));
 
         public void CreateRibbonTab(string tabName)
         {
@@ -219,12 +186,9 @@ namespace Autodesk.Revit.UI
         public string Text { get; set; }
         public string ToolTip { get; set; }
         public string LongDescription { get; set; }
-        /// <summary>An image source in Revit; a plain object here, as the stand-in draws nothing.</summary>
         public object ToolTipImage { get; set; }
         public object LargeImage { get; set; }
         public object Image { get; set; }
-        internal ContextualHelp Help { get; private set; }
-        public void SetContextualHelp(ContextualHelp help) => Help = help;
     }
 
     public class PushButtonData : RibbonItemData
@@ -248,14 +212,6 @@ namespace Autodesk.Revit.UI
         public SplitButtonData(string name, string text) : base(name, text) { }
     }
 
-    public enum ContextualHelpType { None, Url, ChmFile, ContextId }
-
-    public class ContextualHelp
-    {
-        public ContextualHelp(ContextualHelpType type, string path) { HelpType = type; HelpPath = path; }
-        public ContextualHelpType HelpType { get; }
-        public string HelpPath { get; }
-    }
 
     public class RibbonItem
     {
@@ -274,7 +230,6 @@ namespace Autodesk.Revit.UI
         public object Image { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
-        public void SetContextualHelp(ContextualHelp help) => Data.SetContextualHelp(help);
     }
 
     public class PushButton : RibbonItem
@@ -297,8 +252,6 @@ namespace Autodesk.Revit.UI
     public class SplitButton : PulldownButton
     {
         internal SplitButton(SplitButtonData data) : base(data) { }
-        public PushButton CurrentButton => GetItems().FirstOrDefault();
-        public bool IsSynchronizedWithCurrentItem { get; set; } = true;
     }
 
     public class RibbonPanel
@@ -326,37 +279,24 @@ namespace Autodesk.Revit.UI
         public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2) => new[] { item1, item2 }.Select(AddItem).ToList();
         public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2, RibbonItemData item3) => new[] { item1, item2, item3 }.Select(AddItem).ToList();
         public void AddSeparator() { }
-        public void AddSlideOut() { }
     }
 }
 
 namespace Autodesk.Revit.UI.Events
 {
-    public class IdlingEventArgs : EventArgs
-    {
-        public void SetRaiseWithoutDelay() { }
-    }
+    public class IdlingEventArgs : EventArgs { }
 
     public class SelectionChangedEventArgs : EventArgs
     {
         private readonly Document document;
         public SelectionChangedEventArgs(Document document) { this.document = document; }
         public Document GetDocument() => document;
-        public ISet<ElementId> GetSelectedElements() => new HashSet<ElementId>();
-    }
-
-    public class ViewActivatedEventArgs : EventArgs
-    {
-        public ViewActivatedEventArgs(View view) { CurrentActiveView = view; Document = view?.Document; }
-        public View CurrentActiveView { get; }
-        public View PreviousActiveView => null;
-        public Document Document { get; }
     }
 }
 
 namespace Autodesk.Revit.UI.Selection
 {
-    public enum ObjectType { Nothing, Element, PointOnElement, Edge, Face, LinkedElement, Subelement }
+    public enum ObjectType { Element }
 
     public interface ISelectionFilter
     {
@@ -364,14 +304,12 @@ namespace Autodesk.Revit.UI.Selection
         bool AllowReference(Reference reference, XYZ position);
     }
 
-    /// <summary>The current selection; picks come from a queue that a test fills (a user's clicks in Revit). An empty queue is the user pressing Esc.</summary>
     public class Selection
     {
         private readonly UIDocument owner;
         private List<ElementId> selected = new();
         internal Selection(UIDocument owner) { this.owner = owner; }
 
-        /// <summary>Stand-in: what the user will pick next, in order.</summary>
         public Queue<Reference> PendingPicks { get; } = new();
 
         public ICollection<ElementId> GetElementIds() => selected.Where(id => owner.Document.GetElement(id) != null).ToList();
@@ -380,8 +318,6 @@ namespace Autodesk.Revit.UI.Selection
             selected = elementIds.ToList();
             UIApplication.Last?.RaiseSelectionChanged(owner.Document);
         }
-        public IList<Reference> GetReferences() => GetElementIds().Select(id => new Reference(owner.Document.GetElement(id))).ToList();
-        public void SetReferences(IList<Reference> references) => SetElementIds(references.Select(r => r.ElementId).ToList());
 
         private bool Allowed(Reference r, ISelectionFilter filter) => filter == null || (filter.AllowElement(owner.Document.GetElement(r.ElementId)) && filter.AllowReference(r, r.GlobalPoint));
 
