@@ -10,7 +10,7 @@ namespace Autodesk.Revit.ApplicationServices
         public double ShortCurveTolerance => 1.0 / 256;
         public Creation.Application Create { get; } = new();
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
-        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
+        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing { add { } remove { } }
 
         public DefinitionFile OpenSharedParameterFile()
         {
