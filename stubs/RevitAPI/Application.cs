@@ -4,7 +4,7 @@ using Autodesk.Revit.DB.Events;
 
 namespace Autodesk.Revit.ApplicationServices
 {
-    public class Application
+    public partial class Application
     {
         public string SharedParametersFilename { get; set; } = "";
         public double ShortCurveTolerance => 1.0 / 256;
@@ -21,7 +21,7 @@ namespace Autodesk.Revit.ApplicationServices
         internal void RaiseDocumentChanged(DocumentChangedEventArgs args) => DocumentChanged?.Invoke(this, args);
     }
 
-    public class ControlledApplication
+    public partial class ControlledApplication
     {
         public ControlledApplication(Application application = null) { Application = application ?? new Application(); }
         public Application Application { get; }
@@ -34,7 +34,7 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.Creation
 {
-    public class Application
+    public partial class Application
     {
         public InstanceBinding NewInstanceBinding(CategorySet categorySet) => new(categorySet);
         public TypeBinding NewTypeBinding(CategorySet categorySet) => new(categorySet);
@@ -47,13 +47,13 @@ namespace Autodesk.Revit.Attributes
     public enum RegenerationOption { Manual }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class TransactionAttribute : Attribute
+    public partial class TransactionAttribute : Attribute
     {
         public TransactionAttribute(TransactionMode mode) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class RegenerationAttribute : Attribute
+    public partial class RegenerationAttribute : Attribute
     {
         public RegenerationAttribute(RegenerationOption option) { }
     }
@@ -61,18 +61,18 @@ namespace Autodesk.Revit.Attributes
 
 namespace Autodesk.Revit.Exceptions
 {
-    public class ApplicationException : System.ApplicationException
+    public partial class ApplicationException : System.ApplicationException
     {
         public ApplicationException() { }
         public ApplicationException(string message) : base(message) { }
     }
-    public class ArgumentException : ApplicationException { public ArgumentException() { } public ArgumentException(string message) : base(message) { } }
-    public class ArgumentNullException : ArgumentException { public ArgumentNullException() { } public ArgumentNullException(string message) : base(message) { } }
-    public class ArgumentOutOfRangeException : ArgumentException { public ArgumentOutOfRangeException() { } public ArgumentOutOfRangeException(string message) : base(message) { } }
-    public class ArgumentsInconsistentException : ArgumentException { public ArgumentsInconsistentException() { } public ArgumentsInconsistentException(string message) : base(message) { } }
-    public class InvalidOperationException : ApplicationException { public InvalidOperationException() { } public InvalidOperationException(string message) : base(message) { } }
-    public class InvalidObjectException : InvalidOperationException { public InvalidObjectException() { } public InvalidObjectException(string message) : base(message) { } }
-    public class ModificationOutsideTransactionException : InvalidOperationException { public ModificationOutsideTransactionException() { } public ModificationOutsideTransactionException(string message) : base(message) { } }
-    public class InternalException : ApplicationException { public InternalException() { } public InternalException(string message) : base(message) { } }
-    public class OperationCanceledException : ApplicationException { public OperationCanceledException() { } public OperationCanceledException(string message) : base(message) { } }
+    public partial class ArgumentException : ApplicationException { public ArgumentException() { } public ArgumentException(string message) : base(message) { } }
+    public partial class ArgumentNullException : ArgumentException { public ArgumentNullException() { } public ArgumentNullException(string message) : base(message) { } }
+    public partial class ArgumentOutOfRangeException : ArgumentException { public ArgumentOutOfRangeException() { } public ArgumentOutOfRangeException(string message) : base(message) { } }
+    public partial class ArgumentsInconsistentException : ArgumentException { public ArgumentsInconsistentException() { } public ArgumentsInconsistentException(string message) : base(message) { } }
+    public partial class InvalidOperationException : ApplicationException { public InvalidOperationException() { } public InvalidOperationException(string message) : base(message) { } }
+    public partial class InvalidObjectException : InvalidOperationException { public InvalidObjectException() { } public InvalidObjectException(string message) : base(message) { } }
+    public partial class ModificationOutsideTransactionException : InvalidOperationException { public ModificationOutsideTransactionException() { } public ModificationOutsideTransactionException(string message) : base(message) { } }
+    public partial class InternalException : ApplicationException { public InternalException() { } public InternalException(string message) : base(message) { } }
+    public partial class OperationCanceledException : ApplicationException { public OperationCanceledException() { } public OperationCanceledException(string message) : base(message) { } }
 }

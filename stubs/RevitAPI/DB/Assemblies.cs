@@ -1,7 +1,7 @@
 // Stand-in for Autodesk Revit's API (assemblies and their views and sheets, tags, failure ids, solids and faces, CAD geometry): Revit is a CAD host and is not rebuilt; only the members the add-in calls.
 namespace Autodesk.Revit.DB
 {
-    public class AssemblyInstance : Instance
+    public partial class AssemblyInstance : Instance
     {
         private readonly List<ElementId> members;
         private AssemblyInstance(Document document, ICollection<ElementId> memberIds, ElementId namingCategoryId) : base(document, BuiltInCategory.OST_Assemblies, "Assembly")
@@ -27,31 +27,31 @@ namespace Autodesk.Revit.DB
                 : throw new Exceptions.ArgumentException("The elements cannot form an assembly.");
     }
 
-    public class AssemblyType : ElementType
+    public partial class AssemblyType : ElementType
     {
         internal AssemblyType(Document document, string name) : base(document, BuiltInCategory.OST_Assemblies, name) { }
     }
 
-    public class DirectShape : Element
+    public partial class DirectShape : Element
     {
         public DirectShape(Document document, BuiltInCategory category, IEnumerable<GeometryObject> shape) : base(document, category, "DirectShape") { Geometry.AddRange(shape); }
     }
 
     public enum AssemblyDetailViewOrientation { ElevationTop, ElevationBottom, ElevationLeft, ElevationRight, ElevationFront, ElevationBack, DetailSectionA, DetailSectionB, HorizontalDetail }
 
-    public class ViewSection : View
+    public partial class ViewSection : View
     {
         internal ViewSection(Document document, string name) : base(document, ViewType.Section, name) { }
     }
 
-    public class View3D : View
+    public partial class View3D : View
     {
         internal View3D(Document document, string name) : base(document, ViewType.ThreeD, name) { }
         public bool IsLocked { get; private set; }
         public void SaveOrientationAndLock() => IsLocked = true;
     }
 
-    public static class AssemblyViewUtils
+    public static partial class AssemblyViewUtils
     {
         private static T Assembly<T>(Document document, ElementId assemblyId, T view) where T : View
         {
@@ -69,7 +69,7 @@ namespace Autodesk.Revit.DB
         public static View3D Create3DOrthographic(Document document, ElementId assemblyInstanceId) => Create3DOrthographic(document, assemblyInstanceId, ElementId.InvalidElementId, false);
     }
 
-    public class Viewport : Element
+    public partial class Viewport : Element
     {
         private Viewport(Document document, ElementId sheetId, ElementId viewId, XYZ point) : base(document, BuiltInCategory.OST_Views, "Viewport")
         {
@@ -87,7 +87,7 @@ namespace Autodesk.Revit.DB
             CanAddViewToSheet(document, viewSheetId, viewId) ? new(document, viewSheetId, viewId, point) : throw new Exceptions.ArgumentException("The view cannot be added to the sheet.");
     }
 
-    public class Outline
+    public partial class Outline
     {
         public Outline(XYZ minimumPoint, XYZ maximumPoint) { MinimumPoint = minimumPoint; MaximumPoint = maximumPoint; }
         public XYZ MinimumPoint { get; set; }
@@ -98,7 +98,7 @@ namespace Autodesk.Revit.DB
     public enum TagOrientation { Horizontal }
     public enum LeaderEndCondition { Free }
 
-    public class IndependentTag : Element
+    public partial class IndependentTag : Element
     {
         private readonly Reference tagged;
         private IndependentTag(Document document, ElementId viewId, Reference reference, bool leader, TagMode mode, XYZ point) : base(document, BuiltInCategory.INVALID, "Tag")
@@ -124,7 +124,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FailureDefinitionId
+    public partial class FailureDefinitionId
     {
         public FailureDefinitionId(Guid guid) { Guid = guid; }
         public Guid Guid { get; }
@@ -134,25 +134,25 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(FailureDefinitionId a, FailureDefinitionId b) => !(a == b);
     }
 
-    public static class BuiltInFailures
+    public static partial class BuiltInFailures
     {
         private static FailureDefinitionId Id(int n) => new(new Guid(n, 0, 0, new byte[8]));
-        public static class FamilyFailures
+        public static partial class FamilyFailures
         {
             public static FailureDefinitionId CustomFittingCreated { get; } = Id(1);
             public static FailureDefinitionId FamilyConnectorDeletedWarning { get; } = Id(2);
         }
-        public static class PipingFailures
+        public static partial class PipingFailures
         {
             public static FailureDefinitionId DuctPipeModified { get; } = Id(5);
         }
-        public static class InaccurateFailures
+        public static partial class InaccurateFailures
         {
             public static FailureDefinitionId InaccurateLine { get; } = Id(4);
         }
     }
 
-    public class Face : GeometryObject
+    public partial class Face : GeometryObject
     {
         internal Face(Element owner, XYZ origin, XYZ normal, IEnumerable<CurveLoop> edges)
         {
@@ -172,7 +172,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class PlanarFace : Face
+    public partial class PlanarFace : Face
     {
         public PlanarFace(Element owner, XYZ origin, XYZ normal, params CurveLoop[] edges) : base(owner, origin, normal, edges) { }
         public XYZ FaceNormal => ComputeNormal(null);
@@ -189,7 +189,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class CylindricalFace : Face
+    public partial class CylindricalFace : Face
     {
         private readonly Line axis;
         private readonly double radius;
@@ -213,7 +213,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class CurveLoop : IEnumerable<Curve>
+    public partial class CurveLoop : IEnumerable<Curve>
     {
         private readonly List<Curve> curves;
         public CurveLoop() { curves = new(); }
@@ -223,21 +223,21 @@ namespace Autodesk.Revit.DB
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class Group : Element
+    public partial class Group : Element
     {
         private readonly List<ElementId> members;
         internal Group(Document document, ICollection<ElementId> ids) : base(document, BuiltInCategory.INVALID, "Group") { members = ids.ToList(); foreach (var id in ids) document.GetElement(id).GroupId = Id; }
         public IList<ElementId> GetMemberIds() => members.ToList();
     }
 
-    public class Solid : GeometryObject
+    public partial class Solid : GeometryObject
     {
         public Solid(IEnumerable<Face> faces) { Faces = faces.ToList(); }
         public IList<Face> Faces { get; }
         public double Volume { get; set; }
     }
 
-    public class PolyLine : GeometryObject
+    public partial class PolyLine : GeometryObject
     {
         private readonly List<XYZ> points;
         private PolyLine(IEnumerable<XYZ> points) { this.points = points.ToList(); }
@@ -245,7 +245,7 @@ namespace Autodesk.Revit.DB
         public IList<XYZ> GetCoordinates() => points.ToList();
     }
 
-    public class GraphicsStyle : Element
+    public partial class GraphicsStyle : Element
     {
         public GraphicsStyle(Document document, Category category) : base(document, BuiltInCategory.INVALID, category.Name) { GraphicsStyleCategory = category; }
         public Category GraphicsStyleCategory { get; }
@@ -254,7 +254,7 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Events
 {
-    public class FailuresProcessingEventArgs : RevitAPIEventArgs
+    public partial class FailuresProcessingEventArgs : RevitAPIEventArgs
     {
         private readonly FailuresAccessor accessor;
         public FailuresProcessingEventArgs(FailuresAccessor accessor) { this.accessor = accessor; }

@@ -3,14 +3,14 @@ using System.Collections;
 
 namespace Autodesk.Revit.DB
 {
-    public abstract class ElementFilter
+    public abstract partial class ElementFilter
     {
         internal bool Inverted { get; set; }
         internal abstract bool Test(Element e);
         public bool PassesFilter(Element element) => Test(element) != Inverted;
     }
 
-    public class ElementCategoryFilter : ElementFilter
+    public partial class ElementCategoryFilter : ElementFilter
     {
         private readonly ElementId category;
         public ElementCategoryFilter(BuiltInCategory category, bool inverted = false) : this(new ElementId(category), inverted) { }
@@ -18,27 +18,27 @@ namespace Autodesk.Revit.DB
         internal override bool Test(Element e) => e.Category?.Id == category;
     }
 
-    public class ElementClassFilter : ElementFilter
+    public partial class ElementClassFilter : ElementFilter
     {
         private readonly Type type;
         public ElementClassFilter(Type type, bool inverted = false) { this.type = type; Inverted = inverted; }
         internal override bool Test(Element e) => type.IsInstanceOfType(e);
     }
 
-    public class ElementIsElementTypeFilter : ElementFilter
+    public partial class ElementIsElementTypeFilter : ElementFilter
     {
         public ElementIsElementTypeFilter(bool inverted = false) { Inverted = inverted; }
         internal override bool Test(Element e) => e is ElementType;
     }
 
-    internal class PredicateFilter : ElementFilter
+    internal partial class PredicateFilter : ElementFilter
     {
         private readonly Func<Element, bool> predicate;
         internal PredicateFilter(Func<Element, bool> predicate) { this.predicate = predicate; }
         internal override bool Test(Element e) => predicate(e);
     }
 
-    public class FilteredElementCollector : IEnumerable<Element>, IDisposable
+    public partial class FilteredElementCollector : IEnumerable<Element>, IDisposable
     {
         private readonly Document document;
         private IEnumerable<Element> source;

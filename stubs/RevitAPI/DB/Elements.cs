@@ -12,7 +12,7 @@ namespace Autodesk.Revit.DB
     public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
     public enum CategoryType { Model, Annotation, Internal }
 
-    public class ElementId : IEquatable<ElementId>, IComparable<ElementId>
+    public partial class ElementId : IEquatable<ElementId>, IComparable<ElementId>
     {
         public ElementId(long id) { Value = id; }
         public ElementId(BuiltInCategory category) : this((long)category) { }
@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
     }
 
-    public class Element
+    public partial class Element
     {
         internal List<Parameter> parameters = new();
         internal Dictionary<Guid, Entity> entities = new();
@@ -164,14 +164,14 @@ namespace Autodesk.Revit.DB
         public override string ToString() => $"{GetType().Name} {Id} {Name}";
     }
 
-    public class ElementType : Element
+    public partial class ElementType : Element
     {
         public ElementType(Document document, BuiltInCategory category = BuiltInCategory.INVALID, string name = "") : base(document, category, name) { }
         public virtual string FamilyName { get; set; } = "";
         public System.Drawing.Bitmap GetPreviewImage(System.Drawing.Size size) => null;
     }
 
-    public class ElementSet : IEnumerable
+    public partial class ElementSet : IEnumerable
     {
         private readonly List<Element> items = new();
         public int Size => items.Count;
@@ -181,7 +181,7 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
-    public class Category
+    public partial class Category
     {
         internal Category(BuiltInCategory builtIn, string name, CategoryType type)
         {
@@ -195,13 +195,13 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Name;
     }
 
-    public class CategoryNameMap : IEnumerable
+    public partial class CategoryNameMap : IEnumerable
     {
         public int Size => 0;
         public IEnumerator GetEnumerator() { yield break; }
     }
 
-    public class Categories : IEnumerable
+    public partial class Categories : IEnumerable
     {
         private readonly List<Category> items = new();
         internal Categories()
@@ -223,7 +223,7 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
-    public class CategorySet : IEnumerable
+    public partial class CategorySet : IEnumerable
     {
         private readonly List<Category> items = new();
         public int Size => items.Count;
@@ -233,24 +233,24 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => items.ToList().GetEnumerator();
     }
 
-    public class Settings
+    public partial class Settings
     {
         public Categories Categories { get; } = new();
     }
 
-    public class Level : Element
+    public partial class Level : Element
     {
         public Level(Document document, double elevation, string name = "Level") : base(document, BuiltInCategory.OST_Levels, name) { Elevation = elevation; }
         public double Elevation { get; set; }
         public static Level Create(Document document, double elevation) => new(document, elevation);
     }
 
-    public class ProjectInfo : Element
+    public partial class ProjectInfo : Element
     {
         public ProjectInfo(Document document) : base(document, BuiltInCategory.OST_ProjectInformation, "Project Information") { }
     }
 
-    public class Document
+    public partial class Document
     {
         private readonly Dictionary<ElementId, Element> elements = new();
         private long nextId = 100000;
@@ -345,7 +345,7 @@ namespace Autodesk.Revit.DB
 
     public enum DisplayUnit { IMPERIAL, METRIC }
 
-    public class Definition
+    public partial class Definition
     {
         protected Definition(string name, ForgeTypeId dataType) { Name = name; DataType = dataType ?? new ForgeTypeId(""); }
         public string Name { get; }
@@ -357,7 +357,7 @@ namespace Autodesk.Revit.DB
         internal virtual StorageType StorageType => SpecTypeId.StorageOf(DataType);
     }
 
-    public class InternalDefinition : Definition
+    public partial class InternalDefinition : Definition
     {
         private readonly BuiltInParameter builtIn;
         private readonly StorageType storage;
@@ -368,7 +368,7 @@ namespace Autodesk.Revit.DB
         internal Guid? SharedGuid { get; init; }
     }
 
-    public class Parameter
+    public partial class Parameter
     {
         private object stored;
         private object value => Computed != null ? Computed() : stored;
@@ -424,7 +424,7 @@ namespace Autodesk.Revit.DB
         public override string ToString() => $"{Definition.Name}={value}";
     }
 
-    public class Transaction : IDisposable
+    public partial class Transaction : IDisposable
     {
         private readonly Document document;
         private int mark;
@@ -475,7 +475,7 @@ namespace Autodesk.Revit.DB
         public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
     }
 
-    public class SubTransaction : IDisposable
+    public partial class SubTransaction : IDisposable
     {
         private readonly Document document;
         private int mark;
@@ -490,7 +490,7 @@ namespace Autodesk.Revit.DB
         public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
     }
 
-    public class TransactionGroup : IDisposable
+    public partial class TransactionGroup : IDisposable
     {
         private readonly Document document;
         private readonly List<(Action, Element)> kept = new();
@@ -520,14 +520,14 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class FailureHandlingOptions
+    public partial class FailureHandlingOptions
     {
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
         public FailureHandlingOptions SetClearAfterRollback(bool clear) => this;
         internal IFailuresPreprocessor Preprocessor { get; private set; }
     }
 
-    public interface IFailuresPreprocessor
+    public partial interface IFailuresPreprocessor
     {
         FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor);
     }
@@ -535,14 +535,14 @@ namespace Autodesk.Revit.DB
     public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
     public enum FailureSeverity { None, Warning, Error }
 
-    public class FailureMessageAccessor
+    public partial class FailureMessageAccessor
     {
         public FailureDefinitionId GetFailureDefinitionId() => new(Guid.Empty);
         public FailureSeverity GetSeverity() => FailureSeverity.Warning;
         public string GetDescriptionText() => "";
     }
 
-    public class FailuresAccessor
+    public partial class FailuresAccessor
     {
         public IList<FailureMessageAccessor> GetFailureMessages() => new List<FailureMessageAccessor>();
         public void DeleteWarning(FailureMessageAccessor failure) { }

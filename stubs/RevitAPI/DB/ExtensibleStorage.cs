@@ -4,7 +4,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public enum AccessLevel { Public, Vendor }
     public enum ContainerType { Array, Map }
 
-    public class Field
+    public partial class Field
     {
         internal Field(Schema schema, FieldBuilder b)
         {
@@ -16,7 +16,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public ContainerType ContainerType { get; }
     }
 
-    public class FieldBuilder
+    public partial class FieldBuilder
     {
         internal FieldBuilder(string name, ContainerType container, Type keyType, Type valueType)
         {
@@ -33,7 +33,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public bool NeedsUnits() => ValueType == typeof(double) || ValueType == typeof(float) || ValueType == typeof(XYZ);
     }
 
-    public class SchemaBuilder
+    public partial class SchemaBuilder
     {
         private readonly Guid guid;
         private readonly List<FieldBuilder> fields = new();
@@ -73,7 +73,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
     }
 
-    public class Schema
+    public partial class Schema
     {
         internal static readonly Dictionary<Guid, Schema> Registry = new();
         private readonly List<Field> fields = new();
@@ -84,7 +84,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public static Schema Lookup(Guid guid) { lock (Registry) return Registry.TryGetValue(guid, out var s) ? s : null; }
     }
 
-    public class Entity
+    public partial class Entity
     {
         private readonly Dictionary<string, object> values = new();
         public Entity() { }

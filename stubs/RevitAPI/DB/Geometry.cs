@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace Autodesk.Revit.DB
 {
-    public class XYZ
+    public partial class XYZ
     {
         private const double Tolerance = 1e-9;
         public XYZ() { }
@@ -51,28 +51,28 @@ namespace Autodesk.Revit.DB
         public override string ToString() => FormattableString.Invariant($"({X:0.000000000}, {Y:0.000000000}, {Z:0.000000000})");
     }
 
-    public class UV
+    public partial class UV
     {
         public UV(double u, double v) { U = u; V = v; }
         public double U { get; }
         public double V { get; }
     }
 
-    public class GeometryObject
+    public partial class GeometryObject
     {
         public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
     }
 
     public enum SetComparisonResult { Disjoint, Overlap, Equal }
 
-    public class IntersectionResult
+    public partial class IntersectionResult
     {
         public XYZ XYZPoint { get; set; }
         public double Parameter { get; set; }
         public double Distance { get; set; }
     }
 
-    public class IntersectionResultArray : IEnumerable
+    public partial class IntersectionResultArray : IEnumerable
     {
         private readonly List<IntersectionResult> items = new();
         internal void Append(IntersectionResult r) => items.Add(r);
@@ -82,7 +82,7 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
-    public class ClosestPointsPairBetweenTwoCurves
+    public partial class ClosestPointsPairBetweenTwoCurves
     {
         public XYZ XYZPointOnFirstCurve { get; set; }
         public XYZ XYZPointOnSecondCurve { get; set; }
@@ -91,7 +91,7 @@ namespace Autodesk.Revit.DB
         public double Distance { get; set; }
     }
 
-    public abstract class Curve : GeometryObject
+    public abstract partial class Curve : GeometryObject
     {
         public abstract bool IsBound { get; }
         public abstract XYZ Evaluate(double parameter, bool normalized);
@@ -142,7 +142,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Line : Curve
+    public partial class Line : Curve
     {
         private XYZ start, end;
         private bool bound;
@@ -189,7 +189,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Arc : Curve
+    public partial class Arc : Curve
     {
         private readonly XYZ center, xAxis, yAxis;
         private readonly double radius, start, end;
@@ -224,7 +224,7 @@ namespace Autodesk.Revit.DB
         public override Curve CreateReversed() => new Arc(center, radius, -end, -start, xAxis, yAxis.Negate());
     }
 
-    public class Transform
+    public partial class Transform
     {
         public Transform(Transform source)
         {
@@ -268,7 +268,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Plane : GeometryObject
+    public partial class Plane : GeometryObject
     {
         private Plane(XYZ origin, XYZ normal, XYZ xVec)
         {
@@ -298,13 +298,13 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class BoundingBoxXYZ
+    public partial class BoundingBoxXYZ
     {
         public XYZ Min { get; set; } = XYZ.Zero;
         public XYZ Max { get; set; } = XYZ.Zero;
     }
 
-    public abstract class Location
+    public abstract partial class Location
     {
         public Element Owner { get; internal set; }
         public bool Move(XYZ translation) { Moved(Transform.CreateTranslation(translation)); return true; }
@@ -313,7 +313,7 @@ namespace Autodesk.Revit.DB
         protected void Changing(Action undo) => Owner?.Document?.Record(undo, Owner);
     }
 
-    public class LocationCurve : Location
+    public partial class LocationCurve : Location
     {
         private Curve curve;
         public LocationCurve(Curve curve) { this.curve = curve; }
@@ -325,7 +325,7 @@ namespace Autodesk.Revit.DB
         internal override void Moved(Transform t) => Curve = curve.CreateTransformed(t);
     }
 
-    public class LocationPoint : Location
+    public partial class LocationPoint : Location
     {
         private XYZ point;
         private double rotation;
@@ -349,7 +349,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public static class ElementTransformUtils
+    public static partial class ElementTransformUtils
     {
         public static void MoveElement(Document document, ElementId elementId, XYZ translation) => document.GetElement(elementId).Location?.Move(translation);
         public static void MoveElements(Document document, ICollection<ElementId> elementIds, XYZ translation)

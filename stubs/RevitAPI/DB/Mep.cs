@@ -11,7 +11,7 @@ namespace Autodesk.Revit.DB
     public enum ConnectorType { End = 1 }
     public enum ConnectorProfileType { Round, Rectangular, Oval }
 
-    public class Connector
+    public partial class Connector
     {
         private readonly Func<Transform> frame;
         private readonly HashSet<Connector> refs = new();
@@ -86,11 +86,11 @@ namespace Autodesk.Revit.DB
         public override string ToString() => $"Connector {Id} of {Owner.Id} at {Origin}";
     }
 
-    public abstract class MEPConnectorInfo
+    public abstract partial class MEPConnectorInfo
     {
     }
 
-    public class MEPFamilyConnectorInfo : MEPConnectorInfo
+    public partial class MEPFamilyConnectorInfo : MEPConnectorInfo
     {
         private readonly Connector connector;
         internal MEPFamilyConnectorInfo(Connector connector) { this.connector = connector; }
@@ -98,7 +98,7 @@ namespace Autodesk.Revit.DB
             connector.Owner is FamilyInstance fi && fi.Symbol?.Family?.ConnectorParameters.TryGetValue((connector.Id, connectorParameterId), out var id) == true ? id : ElementId.InvalidElementId;
     }
 
-    public class ConnectorSet : IEnumerable<Connector>
+    public partial class ConnectorSet : IEnumerable<Connector>
     {
         private readonly List<Connector> items = new();
         public int Size => items.Count;
@@ -110,7 +110,7 @@ namespace Autodesk.Revit.DB
         public ConnectorSetIterator ForwardIterator() => new(items);
     }
 
-    public class ConnectorSetIterator : IEnumerator
+    public partial class ConnectorSetIterator : IEnumerator
     {
         private readonly List<Connector> items;
         private int index = -1;
@@ -120,7 +120,7 @@ namespace Autodesk.Revit.DB
         public void Reset() => index = -1;
     }
 
-    public class ConnectorManager
+    public partial class ConnectorManager
     {
         private readonly List<Connector> connectors = new();
         internal ConnectorManager(Element owner) { Owner = owner; }
@@ -144,7 +144,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class Family : Element
+    public partial class Family : Element
     {
         internal readonly Dictionary<(int, ElementId), ElementId> ConnectorParameters = new();
 
@@ -160,21 +160,21 @@ namespace Autodesk.Revit.DB
         public ISet<ElementId> GetFamilySymbolIds() => new SortedSet<ElementId>(Document.Elements.OfType<FamilySymbol>().Where(s => s.Family == this).Select(s => s.Id));
     }
 
-    public class FamilyParameter
+    public partial class FamilyParameter
     {
         internal FamilyParameter(Parameter source) { Definition = source.Definition; }
         public Definition Definition { get; }
         public StorageType StorageType => Definition.StorageType;
     }
 
-    public class FamilyManager
+    public partial class FamilyManager
     {
         private readonly Family family;
         internal FamilyManager(Family family) { this.family = family; }
         public FamilyParameter get_Parameter(string name) => family.LookupParameter(name) is Parameter p ? new FamilyParameter(p) : null;
     }
 
-    public class FamilySizeTableManager
+    public partial class FamilySizeTableManager
     {
         private readonly Family family;
         private FamilySizeTableManager(Family family) { this.family = family; }
@@ -183,7 +183,7 @@ namespace Autodesk.Revit.DB
         public ICollection<string> GetAllSizeTableNames() => family.SizeTableNames.ToList();
     }
 
-    public class FamilySymbol : ElementType
+    public partial class FamilySymbol : ElementType
     {
         public FamilySymbol(Family family, string name) : base(family.Document, family.FamilyCategory.BuiltInCategory, name) { Family = family; }
         public Family Family { get; }
@@ -192,27 +192,27 @@ namespace Autodesk.Revit.DB
         public void Activate() => IsActive = true;
     }
 
-    public abstract class Instance : Element
+    public abstract partial class Instance : Element
     {
         protected Instance(Document document, BuiltInCategory category, string name) : base(document, category, name) { }
         public abstract Transform GetTransform();
         public Transform GetTotalTransform() => GetTransform();
     }
 
-    public class MEPModel
+    public partial class MEPModel
     {
         internal MEPModel(FamilyInstance owner) { ConnectorManager = new ConnectorManager(owner); }
         public ConnectorManager ConnectorManager { get; }
     }
 
-    public class MechanicalFitting : MEPModel
+    public partial class MechanicalFitting : MEPModel
     {
         private readonly FamilyInstance owner;
         internal MechanicalFitting(FamilyInstance owner) : base(owner) { this.owner = owner; }
         public PartType PartType => (PartType)(owner.Symbol?.Family?.get_Parameter(BuiltInParameter.FAMILY_CONTENT_PART_TYPE)?.AsInteger() ?? 0);
     }
 
-    public class FamilyInstance : Instance
+    public partial class FamilyInstance : Instance
     {
         private Transform transform;
         private FamilySymbol symbol;
@@ -258,7 +258,7 @@ namespace Autodesk.Revit.DB
         internal void CopiedFrom() { }
     }
 
-    public abstract class MEPCurve : Element
+    public abstract partial class MEPCurve : Element
     {
         private readonly Domain domain;
         protected MEPCurve(Document document, BuiltInCategory category, Domain domain, ElementId typeId, ElementId levelId, XYZ start, XYZ end, ConnectorProfileType shape)
@@ -312,14 +312,14 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class MEPCurveType : ElementType
+    public partial class MEPCurveType : ElementType
     {
         public MEPCurveType(Document document, BuiltInCategory category, string name) : base(document, category, name) { }
         public RoutingPreferenceManager RoutingPreferenceManager { get; } = new();
         public ConnectorProfileType Shape { get; set; } = ConnectorProfileType.Round;
     }
 
-    public class Segment : ElementType
+    public partial class Segment : ElementType
     {
         public Segment(Document document, string name) : base(document, BuiltInCategory.INVALID, name) { }
         public string Description { get; set; } = "";
@@ -328,7 +328,7 @@ namespace Autodesk.Revit.DB
         public void AddSize(MEPSize size) { sizes.RemoveAll(s => Math.Abs(s.NominalDiameter - size.NominalDiameter) < 1e-9); sizes.Add(size); }
     }
 
-    public class MEPSize
+    public partial class MEPSize
     {
         public MEPSize(double nominalDiameter, double innerDiameter, double outerDiameter, bool usedInSizeLists, bool usedInSizing)
         {
@@ -341,12 +341,12 @@ namespace Autodesk.Revit.DB
         public bool UsedInSizing { get; }
     }
 
-    public class MEPSystem : Element
+    public partial class MEPSystem : Element
     {
         public MEPSystem(Document document, BuiltInCategory category, string name) : base(document, category, name) { }
     }
 
-    public class MEPSystemType : ElementType
+    public partial class MEPSystemType : ElementType
     {
         public MEPSystemType(Document document, BuiltInCategory category, string name) : base(document, category, name) { }
         public MEPSystemClassification SystemClassification { get; set; } = MEPSystemClassification.OtherPipe;
@@ -359,9 +359,9 @@ namespace Autodesk.Revit.DB
 
     public enum RoutingPreferenceRuleGroupType { Undefined = -1, Segments, Elbows, Junctions, Crosses, Transitions, Unions, MechanicalJoints, Caps }
 
-    public abstract class RoutingCriterionBase { }
+    public abstract partial class RoutingCriterionBase { }
 
-    public class PrimarySizeCriterion : RoutingCriterionBase
+    public partial class PrimarySizeCriterion : RoutingCriterionBase
     {
         public PrimarySizeCriterion(double minimumSize, double maximumSize) { MinimumSize = minimumSize; MaximumSize = maximumSize; }
         public double MinimumSize { get; set; }
@@ -369,7 +369,7 @@ namespace Autodesk.Revit.DB
         public static PrimarySizeCriterion All() => new(0, double.MaxValue);
     }
 
-    public class RoutingPreferenceRule
+    public partial class RoutingPreferenceRule
     {
         private readonly List<RoutingCriterionBase> criteria = new();
         public RoutingPreferenceRule(ElementId partId, string description) { MEPPartId = partId; Description = description; }
@@ -379,7 +379,7 @@ namespace Autodesk.Revit.DB
         public RoutingCriterionBase GetCriterion(int index) => criteria[index];
     }
 
-    public class RoutingPreferenceManager
+    public partial class RoutingPreferenceManager
     {
         private readonly Dictionary<RoutingPreferenceRuleGroupType, List<RoutingPreferenceRule>> rules = new();
         private List<RoutingPreferenceRule> Group(RoutingPreferenceRuleGroupType g) => rules.TryGetValue(g, out var l) ? l : rules[g] = new();
@@ -399,24 +399,24 @@ namespace Autodesk.Revit.DB.Plumbing
 {
     public enum PipeSystemType { UndefinedSystemType, OtherPipe }
 
-    public class PipeType : MEPCurveType
+    public partial class PipeType : MEPCurveType
     {
         public PipeType(Document document, string name) : base(document, BuiltInCategory.OST_PipeCurves, name) { }
     }
 
-    public class PipeSegment : Segment
+    public partial class PipeSegment : Segment
     {
         public PipeSegment(Document document, string name) : base(document, name) { }
     }
 
-    public class PipingSystemType : MEPSystemType
+    public partial class PipingSystemType : MEPSystemType
     {
         public PipingSystemType(Document document, string name, PipeSystemType classification = PipeSystemType.OtherPipe) : base(document, BuiltInCategory.OST_PipingSystem, name)
         { SystemClassification = classification; }
         public new PipeSystemType SystemClassification { get; set; }
     }
 
-    public class Pipe : MEPCurve
+    public partial class Pipe : MEPCurve
     {
         internal const double DefaultDiameter = 50 / 304.8;
 
@@ -456,7 +456,7 @@ namespace Autodesk.Revit.DB.Plumbing
         }
     }
 
-    public static class PlumbingUtils
+    public static partial class PlumbingUtils
     {
         public static ElementId BreakCurve(Document document, ElementId pipeId, XYZ ptBreak) => MEPCurveBreaker.Break(document, pipeId, ptBreak);
     }
@@ -465,12 +465,12 @@ namespace Autodesk.Revit.DB.Plumbing
 namespace Autodesk.Revit.DB.Mechanical
 {
 
-    public class DuctType : MEPCurveType
+    public partial class DuctType : MEPCurveType
     {
         public DuctType(Document document, string name, ConnectorProfileType shape = ConnectorProfileType.Round) : base(document, BuiltInCategory.OST_DuctCurves, name) { Shape = shape; }
     }
 
-    public class Duct : MEPCurve
+    public partial class Duct : MEPCurve
     {
         private Duct(Document document, ElementId systemTypeId, DuctType type, ElementId levelId, XYZ start, XYZ end)
             : base(document, BuiltInCategory.OST_DuctCurves, Domain.DomainHvac, type.Id, levelId, start, end, type.Shape)
@@ -490,7 +490,7 @@ namespace Autodesk.Revit.DB.Mechanical
         }
     }
 
-    public static class MechanicalUtils
+    public static partial class MechanicalUtils
     {
         public static ElementId BreakCurve(Document document, ElementId ductId, XYZ ptBreak) => MEPCurveBreaker.Break(document, ductId, ptBreak);
     }
@@ -498,12 +498,12 @@ namespace Autodesk.Revit.DB.Mechanical
 
 namespace Autodesk.Revit.DB.Electrical
 {
-    public class ConduitType : MEPCurveType
+    public partial class ConduitType : MEPCurveType
     {
         public ConduitType(Document document, string name) : base(document, BuiltInCategory.OST_Conduit, name) { }
     }
 
-    public class Conduit : MEPCurve
+    public partial class Conduit : MEPCurve
     {
         private Conduit(Document document, ElementId typeId, XYZ start, XYZ end, ElementId levelId)
             : base(document, BuiltInCategory.OST_Conduit, Domain.DomainCableTrayConduit, typeId, levelId, start, end, ConnectorProfileType.Round)
@@ -521,7 +521,7 @@ namespace Autodesk.Revit.DB.Electrical
 
 namespace Autodesk.Revit.DB
 {
-    internal static class MEPCurveBreaker
+    internal static partial class MEPCurveBreaker
     {
         internal static ElementId Break(Document document, ElementId curveId, XYZ point)
         {

@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace Autodesk.Revit.DB
 {
-    public class ForgeTypeId : IEquatable<ForgeTypeId>
+    public partial class ForgeTypeId : IEquatable<ForgeTypeId>
     {
         public ForgeTypeId() : this("") { }
         public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
@@ -18,7 +18,7 @@ namespace Autodesk.Revit.DB
         public override string ToString() => TypeId;
     }
 
-    public static class UnitTypeId
+    public static partial class UnitTypeId
     {
         private static ForgeTypeId U(string name) => new("autodesk.unit.unit:" + name);
         public static ForgeTypeId Feet { get; } = U("feet");
@@ -39,7 +39,7 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Custom { get; } = U("custom");
     }
 
-    public static class SpecTypeId
+    public static partial class SpecTypeId
     {
         private static ForgeTypeId S(string name) => new("autodesk.spec.aec:" + name);
         public static ForgeTypeId Custom { get; } = new("autodesk.spec:custom");
@@ -51,16 +51,16 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId PipeSize { get; } = new("autodesk.spec.aec.piping:pipeSize");
         public static ForgeTypeId DuctSize { get; } = new("autodesk.spec.aec.hvac:ductSize");
         public static ForgeTypeId Currency { get; } = S("currency");
-        public static class String
+        public static partial class String
         {
             public static ForgeTypeId Text { get; } = new("autodesk.spec:spec.string");
             public static ForgeTypeId Url { get; } = new("autodesk.spec.string:url");
         }
-        public static class Int
+        public static partial class Int
         {
             public static ForgeTypeId Integer { get; } = new("autodesk.spec:spec.int64");
         }
-        public static class Boolean
+        public static partial class Boolean
         {
             public static ForgeTypeId YesNo { get; } = new("autodesk.spec:spec.bool");
         }
@@ -85,7 +85,7 @@ namespace Autodesk.Revit.DB
             : spec == Volume ? UnitTypeId.CubicFeet : spec == Angle ? UnitTypeId.Radians : UnitTypeId.General;
     }
 
-    public static class GroupTypeId
+    public static partial class GroupTypeId
     {
         private static ForgeTypeId G(string name) => new("autodesk.parameter.group:" + name);
         public static ForgeTypeId Construction { get; } = G("construction");
@@ -96,7 +96,7 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId Plumbing { get; } = G("plumbing");
     }
 
-    public static class UnitUtils
+    public static partial class UnitUtils
     {
         private static double Factor(ForgeTypeId unit)
         {
@@ -121,7 +121,7 @@ namespace Autodesk.Revit.DB
             ConvertFromInternalUnits(ConvertToInternalUnits(value, currentUnitTypeId), desiredUnitTypeId);
     }
 
-    public class ExternalDefinition : Definition
+    public partial class ExternalDefinition : Definition
     {
         internal ExternalDefinition(string name, ForgeTypeId dataType, Guid guid, DefinitionGroup owner, bool visible, string description, bool userModifiable)
             : base(name, dataType)
@@ -136,7 +136,7 @@ namespace Autodesk.Revit.DB
         public bool HideWhenNoValue { get; internal set; }
     }
 
-    public class Definitions : IEnumerable<Definition>
+    public partial class Definitions : IEnumerable<Definition>
     {
         private readonly List<Definition> items = new();
         private readonly DefinitionGroup group;
@@ -149,7 +149,7 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class DefinitionGroup
+    public partial class DefinitionGroup
     {
         internal DefinitionGroup(DefinitionFile file, int id, string name) { File = file; Id = id; Name = name; Definitions = new Definitions(this); }
         internal DefinitionFile File { get; }
@@ -158,7 +158,7 @@ namespace Autodesk.Revit.DB
         public Definitions Definitions { get; }
     }
 
-    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    public partial class DefinitionGroups : IEnumerable<DefinitionGroup>
     {
         private readonly List<DefinitionGroup> items = new();
         private readonly DefinitionFile file;
@@ -170,7 +170,7 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class DefinitionFile
+    public partial class DefinitionFile
     {
         internal DefinitionFile(string filename)
         {
@@ -204,27 +204,27 @@ namespace Autodesk.Revit.DB
 
     }
 
-    public abstract class Binding { }
+    public abstract partial class Binding { }
 
-    public abstract class ElementBinding : Binding
+    public abstract partial class ElementBinding : Binding
     {
         protected ElementBinding(CategorySet categories) { Categories = categories ?? new CategorySet(); }
         public CategorySet Categories { get; set; }
     }
 
-    public class InstanceBinding : ElementBinding
+    public partial class InstanceBinding : ElementBinding
     {
         public InstanceBinding() : base(null) { }
         public InstanceBinding(CategorySet categories) : base(categories) { }
     }
 
-    public class TypeBinding : ElementBinding
+    public partial class TypeBinding : ElementBinding
     {
         public TypeBinding() : base(null) { }
         public TypeBinding(CategorySet categories) : base(categories) { }
     }
 
-    public abstract class BindingMap : IEnumerable
+    public abstract partial class BindingMap : IEnumerable
     {
         protected readonly List<(Definition definition, Binding binding)> items = new();
         internal Document Document { get; set; }
@@ -287,9 +287,9 @@ namespace Autodesk.Revit.DB
         public IEnumerator GetEnumerator() => items.Select(x => x.binding).ToList().GetEnumerator();
     }
 
-    public class DefinitionBindingMap : BindingMap { }
+    public partial class DefinitionBindingMap : BindingMap { }
 
-    public class DefinitionBindingMapIterator : IEnumerator
+    public partial class DefinitionBindingMapIterator : IEnumerator
     {
         private readonly List<(Definition definition, Binding binding)> items;
         private int index = -1;
@@ -300,7 +300,7 @@ namespace Autodesk.Revit.DB
         public void Reset() => index = -1;
     }
 
-    public class ParameterElement : Element
+    public partial class ParameterElement : Element
     {
         private readonly InternalDefinition definition;
         internal ParameterElement(Document document, Definition definition) : base(document, BuiltInCategory.INVALID, definition.Name)
@@ -310,7 +310,7 @@ namespace Autodesk.Revit.DB
         public InternalDefinition GetDefinition() => definition;
     }
 
-    public class SharedParameterElement : ParameterElement
+    public partial class SharedParameterElement : ParameterElement
     {
         public SharedParameterElement(Document document, ExternalDefinition definition) : base(document, definition) { GuidValue = definition.GUID; }
         public Guid GuidValue { get; }

@@ -5,7 +5,7 @@ namespace Autodesk.Revit.DB
     public enum ScheduleFilterType { Equal, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual, Contains, NotContains, BeginsWith, NotBeginsWith, EndsWith, NotEndsWith, HasParameter, HasValue, HasNoValue }
     public enum ScheduleSortOrder { Ascending, Descending }
 
-    public class ScheduleFieldId : IEquatable<ScheduleFieldId>
+    public partial class ScheduleFieldId : IEquatable<ScheduleFieldId>
     {
         public ScheduleFieldId(int id) { IntegerValue = id; }
         public int IntegerValue { get; }
@@ -16,7 +16,7 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(ScheduleFieldId a, ScheduleFieldId b) => !(a == b);
     }
 
-    public class SchedulableField
+    public partial class SchedulableField
     {
         private readonly string name;
         public SchedulableField(ScheduleFieldType fieldType, ElementId parameterId) : this(fieldType, parameterId, null) { }
@@ -28,7 +28,7 @@ namespace Autodesk.Revit.DB
         public override int GetHashCode() => ParameterId.GetHashCode();
     }
 
-    public class ScheduleField
+    public partial class ScheduleField
     {
         private readonly ScheduleDefinition definition;
         internal ScheduleField(ScheduleDefinition definition, ScheduleFieldId id, SchedulableField field)
@@ -46,7 +46,7 @@ namespace Autodesk.Revit.DB
         public string GetName() => schedulable.GetName(definition.Document);
     }
 
-    public class ScheduleFilter
+    public partial class ScheduleFilter
     {
         private object value;
         public ScheduleFilter(ScheduleFieldId fieldId, ScheduleFilterType filterType) { FieldId = fieldId; FilterType = filterType; }
@@ -67,7 +67,7 @@ namespace Autodesk.Revit.DB
         public void SetValue(string v) => value = v;
     }
 
-    public class ScheduleSortGroupField
+    public partial class ScheduleSortGroupField
     {
         public ScheduleSortGroupField() { }
         public ScheduleSortGroupField(ScheduleFieldId fieldId) { FieldId = fieldId; }
@@ -81,7 +81,7 @@ namespace Autodesk.Revit.DB
         public bool ShowBlankLine { get; set; }
     }
 
-    public class ScheduleDefinition
+    public partial class ScheduleDefinition
     {
         private readonly Dictionary<ScheduleFieldId, ScheduleField> fields = new();
         private readonly List<ScheduleFieldId> order = new();
@@ -130,7 +130,7 @@ namespace Autodesk.Revit.DB
         public void ClearSortGroupFields() => sortGroups.Clear();
     }
 
-    public class ViewSchedule : View
+    public partial class ViewSchedule : View
     {
         private ViewSchedule(Document document, ElementId categoryId) : base(document, ViewType.Schedule, "Schedule")
         {

@@ -3,20 +3,20 @@ namespace Autodesk.Revit.DB
 {
     public enum ChangePriority { MEPAccessoriesFittingsSegmentsWires, GraphicsElements }
 
-    public class ChangeType
+    public partial class ChangeType
     {
         internal static readonly ChangeType Any = new(), Addition = new(), Deletion = new(), Geometry = new(), Parameter = new();
         private ChangeType() { }
     }
 
-    public class AddInId
+    public partial class AddInId
     {
         public AddInId(Guid val) { Guid = val; }
         public Guid Guid { get; }
         public Guid GetGUID() => Guid;
     }
 
-    public class UpdaterId
+    public partial class UpdaterId
     {
         public UpdaterId(AddInId addInId, Guid updaterGuid) { AddInId = addInId; Guid = updaterGuid; }
         public AddInId AddInId { get; }
@@ -26,7 +26,7 @@ namespace Autodesk.Revit.DB
         public override int GetHashCode() => Guid.GetHashCode();
     }
 
-    public interface IUpdater
+    public partial interface IUpdater
     {
         void Execute(UpdaterData data);
         UpdaterId GetUpdaterId();
@@ -35,7 +35,7 @@ namespace Autodesk.Revit.DB
         string GetAdditionalInformation();
     }
 
-    public class UpdaterData
+    public partial class UpdaterData
     {
         private readonly Document document;
         private readonly ICollection<ElementId> added, deleted, modified;
@@ -49,7 +49,7 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> GetModifiedElementIds() => modified;
     }
 
-    public static class UpdaterRegistry
+    public static partial class UpdaterRegistry
     {
         private class Entry
         {
@@ -98,7 +98,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class UpdaterInfo
+    public partial class UpdaterInfo
     {
         internal UpdaterInfo(string name, string info) { UpdaterName = name; AdditionalInformation = info; }
         public string UpdaterName { get; }
@@ -108,9 +108,9 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Events
 {
-    public class RevitAPIEventArgs : EventArgs { }
+    public partial class RevitAPIEventArgs : EventArgs { }
 
-    public class DocumentChangedEventArgs : RevitAPIEventArgs
+    public partial class DocumentChangedEventArgs : RevitAPIEventArgs
     {
         private readonly Document document;
         private readonly ICollection<ElementId> added, deleted, modified;

@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace Autodesk.Revit.DB
 {
-    public class Reference
+    public partial class Reference
     {
         public Reference(Element element, XYZ globalPoint = null)
         {
@@ -17,7 +17,7 @@ namespace Autodesk.Revit.DB
     public enum ViewType { FloorPlan, Elevation, ThreeD, Schedule, DrawingSheet, Section, Detail }
     public enum ViewDetailLevel { Medium }
 
-    public class View : Element
+    public partial class View : Element
     {
         public View(Document document, ViewType viewType, string name) : base(document, BuiltInCategory.OST_Views, name) { ViewType = viewType; }
         public ViewType ViewType { get; }
@@ -37,7 +37,7 @@ namespace Autodesk.Revit.DB
     }
 
 
-    public class Color
+    public partial class Color
     {
         public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
         public byte Red { get; }
@@ -46,7 +46,7 @@ namespace Autodesk.Revit.DB
         public bool IsValid => true;
     }
 
-    public class OverrideGraphicSettings
+    public partial class OverrideGraphicSettings
     {
         public Color ProjectionLineColor { get; private set; }
         public OverrideGraphicSettings SetProjectionLineColor(Color color) { ProjectionLineColor = color; return this; }
@@ -56,25 +56,25 @@ namespace Autodesk.Revit.DB
         public OverrideGraphicSettings SetProjectionLinePatternId(ElementId id) { ProjectionLinePatternId = id; return this; }
     }
 
-    public class ViewPlan : View
+    public partial class ViewPlan : View
     {
         public ViewPlan(Document document, string name, Level level) : base(document, ViewType.FloorPlan, name) { GenLevel = level; }
     }
 
-    public class ViewSheet : View
+    public partial class ViewSheet : View
     {
         internal ViewSheet(Document document, string name) : base(document, ViewType.DrawingSheet, name) { }
         public ISet<ElementId> GetAllPlacedViews() => new HashSet<ElementId>(Document.Elements.OfType<Viewport>().Where(v => v.SheetId == Id).Select(v => v.ViewId));
     }
 
-    public class SketchPlane : Element
+    public partial class SketchPlane : Element
     {
         private SketchPlane(Document document, Plane plane) : base(document) { this.plane = plane; }
         private readonly Plane plane;
         public static SketchPlane Create(Document document, Plane plane) => new(document, plane);
     }
 
-    public abstract class CurveElement : Element
+    public abstract partial class CurveElement : Element
     {
         protected CurveElement(Document document, Curve curve, SketchPlane sketchPlane) : base(document, BuiltInCategory.OST_Lines)
         {
@@ -84,27 +84,27 @@ namespace Autodesk.Revit.DB
         public SketchPlane SketchPlane { get; }
     }
 
-    public class ModelCurve : CurveElement
+    public partial class ModelCurve : CurveElement
     {
         internal ModelCurve(Document document, Curve curve, SketchPlane sketchPlane) : base(document, curve, sketchPlane) { }
     }
 
-    public class ModelLine : ModelCurve
+    public partial class ModelLine : ModelCurve
     {
         public ModelLine(Document document, Line line, SketchPlane sketchPlane) : base(document, line, sketchPlane) { }
     }
 
-    public class ModelArc : ModelCurve
+    public partial class ModelArc : ModelCurve
     {
         internal ModelArc(Document document, Arc arc, SketchPlane sketchPlane) : base(document, arc, sketchPlane) { }
     }
 
-    public class Options
+    public partial class Options
     {
         public bool ComputeReferences { get; set; }
     }
 
-    public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
+    public partial class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
     {
         private readonly List<GeometryObject> items;
         public GeometryElement(IEnumerable<GeometryObject> items) { this.items = items.ToList(); }
@@ -114,7 +114,7 @@ namespace Autodesk.Revit.DB
             new(items.Select(g => g is Curve c ? c.CreateTransformed(transform) : g));
     }
 
-    public class ImportInstance : Instance
+    public partial class ImportInstance : Instance
     {
         public ImportInstance(Document document, IEnumerable<GeometryObject> geometry, Transform transform = null) : base(document, BuiltInCategory.OST_ImportObjectStyles, "Import")
         {
@@ -126,7 +126,7 @@ namespace Autodesk.Revit.DB
         public override GeometryElement get_Geometry(Options options) => new(new GeometryObject[] { new GeometryInstance(new GeometryElement(geometry), transform) });
     }
 
-    public class GeometryInstance : GeometryObject
+    public partial class GeometryInstance : GeometryObject
     {
         private readonly GeometryElement symbolGeometry;
         private readonly Transform transform;
@@ -141,7 +141,7 @@ namespace Autodesk.Revit.Creation
 {
     using Autodesk.Revit.DB;
 
-    public class Document
+    public partial class Document
     {
         private readonly DB.Document document;
         internal Document(DB.Document document) { this.document = document; }

@@ -7,35 +7,35 @@ namespace Autodesk.Revit.UI
 {
     public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
 
-    public interface IExternalCommand
+    public partial interface IExternalCommand
     {
         Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
     }
 
-    public interface IExternalApplication
+    public partial interface IExternalApplication
     {
         Result OnStartup(UIControlledApplication application);
         Result OnShutdown(UIControlledApplication application);
     }
 
-    public interface IExternalCommandAvailability
+    public partial interface IExternalCommandAvailability
     {
         bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories);
     }
 
-    public interface IExternalEventHandler
+    public partial interface IExternalEventHandler
     {
         void Execute(UIApplication app);
         string GetName();
     }
 
-    public class ExternalCommandData
+    public partial class ExternalCommandData
     {
         public ExternalCommandData(UIApplication application) { Application = application; }
         public UIApplication Application { get; set; }
     }
 
-    public class UIApplication
+    public partial class UIApplication
     {
         internal static UIApplication Last { get; private set; }
 
@@ -55,7 +55,7 @@ namespace Autodesk.Revit.UI
         internal void RaiseSelectionChanged(Document d) => SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(d));
     }
 
-    public class UIDocument
+    public partial class UIDocument
     {
         public UIDocument(Document document) { Document = document; Selection = new Selection.Selection(this); }
         public Document Document { get; }
@@ -68,7 +68,7 @@ namespace Autodesk.Revit.UI
         public IList<UIView> GetOpenUIViews() => Document.ActiveView == null ? new List<UIView>() : new List<UIView> { new UIView(Document.ActiveView.Id) };
     }
 
-    public class UIView
+    public partial class UIView
     {
         internal UIView(ElementId viewId) { ViewId = viewId; }
         public ElementId ViewId { get; }
@@ -77,7 +77,7 @@ namespace Autodesk.Revit.UI
 
     public enum ExternalEventRequest { Accepted }
 
-    public class ExternalEvent : IDisposable
+    public partial class ExternalEvent : IDisposable
     {
         private readonly IExternalEventHandler handler;
         private ExternalEvent(IExternalEventHandler handler) { this.handler = handler; }
@@ -96,7 +96,7 @@ namespace Autodesk.Revit.UI
     public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation }
     public enum TaskDialogCommandLinkId { CommandLink1 = 1001 }
 
-    public class TaskDialog
+    public partial class TaskDialog
     {
         private readonly SortedDictionary<TaskDialogCommandLinkId, string> links = new();
         public TaskDialog(string title) { Title = title; }
@@ -139,7 +139,7 @@ namespace Autodesk.Revit.UI
             new TaskDialog(title) { MainInstruction = mainInstruction, CommonButtons = buttons }.Show();
     }
 
-    public class UIControlledApplication
+    public partial class UIControlledApplication
     {
         public static Dictionary<string, List<RibbonPanel>> Tabs { get; } = new();
         private const string AddInsTab = "Add-Ins";
@@ -179,7 +179,7 @@ namespace Autodesk.Revit.UI
         public List<RibbonPanel> GetRibbonPanels(string tabName) => Tabs.TryGetValue(tabName, out var p) ? p.ToList() : throw new Exceptions.ArgumentException("The tab does not exist.");
     }
 
-    public class RibbonItemData
+    public partial class RibbonItemData
     {
         protected RibbonItemData(string name) { Name = name; }
         public string Name { get; }
@@ -191,7 +191,7 @@ namespace Autodesk.Revit.UI
         public object Image { get; set; }
     }
 
-    public class PushButtonData : RibbonItemData
+    public partial class PushButtonData : RibbonItemData
     {
         public PushButtonData(string name, string text, string assemblyName, string className) : base(name)
         {
@@ -202,18 +202,18 @@ namespace Autodesk.Revit.UI
         public string AvailabilityClassName { get; set; }
     }
 
-    public class PulldownButtonData : RibbonItemData
+    public partial class PulldownButtonData : RibbonItemData
     {
         public PulldownButtonData(string name, string text) : base(name) { Text = text; }
     }
 
-    public class SplitButtonData : PulldownButtonData
+    public partial class SplitButtonData : PulldownButtonData
     {
         public SplitButtonData(string name, string text) : base(name, text) { }
     }
 
 
-    public class RibbonItem
+    public partial class RibbonItem
     {
         internal RibbonItem(RibbonItemData data)
         {
@@ -232,7 +232,7 @@ namespace Autodesk.Revit.UI
         public bool Visible { get; set; } = true;
     }
 
-    public class PushButton : RibbonItem
+    public partial class PushButton : RibbonItem
     {
         internal PushButton(PushButtonData data) : base(data) { ClassName = data.ClassName; AssemblyName = data.AssemblyName; AvailabilityClassName = data.AvailabilityClassName; }
         public string ClassName { get; }
@@ -240,7 +240,7 @@ namespace Autodesk.Revit.UI
         public string AvailabilityClassName { get; set; }
     }
 
-    public class PulldownButton : RibbonItem
+    public partial class PulldownButton : RibbonItem
     {
         private readonly List<RibbonItem> items = new();
         internal PulldownButton(PulldownButtonData data) : base(data) { }
@@ -249,12 +249,12 @@ namespace Autodesk.Revit.UI
         public IList<PushButton> GetItems() => items.OfType<PushButton>().ToList();
     }
 
-    public class SplitButton : PulldownButton
+    public partial class SplitButton : PulldownButton
     {
         internal SplitButton(SplitButtonData data) : base(data) { }
     }
 
-    public class RibbonPanel
+    public partial class RibbonPanel
     {
         private readonly List<RibbonItem> items = new();
         internal RibbonPanel(string name) { Name = name; Title = name; }
@@ -284,9 +284,9 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Revit.UI.Events
 {
-    public class IdlingEventArgs : EventArgs { }
+    public partial class IdlingEventArgs : EventArgs { }
 
-    public class SelectionChangedEventArgs : EventArgs
+    public partial class SelectionChangedEventArgs : EventArgs
     {
         private readonly Document document;
         public SelectionChangedEventArgs(Document document) { this.document = document; }
@@ -298,13 +298,13 @@ namespace Autodesk.Revit.UI.Selection
 {
     public enum ObjectType { Element }
 
-    public interface ISelectionFilter
+    public partial interface ISelectionFilter
     {
         bool AllowElement(Element elem);
         bool AllowReference(Reference reference, XYZ position);
     }
 
-    public class Selection
+    public partial class Selection
     {
         private readonly UIDocument owner;
         private List<ElementId> selected = new();
