@@ -74,6 +74,8 @@ namespace LantaNix.App.Data
             if (json != null)
             {
                 JsonReportStorage json_class = JsonConvert.DeserializeObject<JsonReportStorage>(json);
+                // Reports of the other tools stay as stored.
+                Storages.AddRange((json_class.Storages ?? new()).Where(stored => Storages.All(own => own.Name != stored.Name)));
                 // With validate set, entries still stored and still valid are merged in, so items
                 // saved earlier are kept.
                 if (validate && json_class.GetFromStorages() != null)

@@ -119,7 +119,6 @@ namespace LantaNix.App.Services
                         if (jsonReportStorage != null && ErrorWindow != null)
                         {
                             DispatcherUpdate(jsonReportStorage.ErrorItemInfos);
-                            ErrorWindow?.ErrorWindowViewModel.UpdateCollections(jsonReportStorage.ErrorItemInfos);
                         }
                     }
 
