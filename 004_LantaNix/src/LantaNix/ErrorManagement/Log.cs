@@ -33,7 +33,7 @@ namespace LantaNix.ErrorManagement
                 AppendLine($"{e.GetType().FullName}: {e.Message}{Environment.NewLine}{e.StackTrace}");
         }
 
-        public void AppendElementListDetails(string header, List<Element> elements)
+        public void AppendElementListDetails(string header, IEnumerable<Element> elements)
         {
             var sb = new StringBuilder(header);
             foreach (var el in elements)

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Windows.Media;
 using Autodesk.Revit.DB;
 using Newtonsoft.Json;
 using LantaNix.Hangers.Translations;
@@ -252,7 +253,7 @@ internal class HangerData : NotifyPropertyChangeBase
             rcvm.AddInfo(HangersDict.MinDistance, MinDistance.ToString(), false);
             rcvm.AddInfo(HangersDict.SpacingMethod, new SpacingMethodTextConverter().ConvertSingleValue(ChosenSpacingMethod), false);
             // Only the value for the active spacing method is listed.
-            if (ChosenSpacingMethod == SpacingMethod.ByNumber)
+            if (ChosenSpacingMethod == SpacingMethod.Equal)
             {
                 rcvm.AddInfo(HangersDict.NumberOfHangers, NumberOfHangers.ToString(), false);
             }
@@ -339,10 +340,10 @@ internal class HangerData : NotifyPropertyChangeBase
         }
         else
         {
-            model.SpacingDistance = UnitConversionUtils.ConvertToInternalUnits(SpacingDistance, BelvodorUnit.Inches);
-            model.DistanceFromCurveEndPoints = UnitConversionUtils.ConvertToInternalUnits(Offset, BelvodorUnit.Inches);
-            model.MinDistance = UnitConversionUtils.ConvertToInternalUnits(MinDistance, BelvodorUnit.Inches);
-            model.MaxDistance = UnitConversionUtils.ConvertToInternalUnits(MaxDistance, BelvodorUnit.Inches);
+            model.SpacingDistance = UnitConversionUtils.ConvertToInternalUnits(SpacingDistance, BelvodorUnit.Inch);
+            model.DistanceFromCurveEndPoints = UnitConversionUtils.ConvertToInternalUnits(Offset, BelvodorUnit.Inch);
+            model.MinDistance = UnitConversionUtils.ConvertToInternalUnits(MinDistance, BelvodorUnit.Inch);
+            model.MaxDistance = UnitConversionUtils.ConvertToInternalUnits(MaxDistance, BelvodorUnit.Inch);
         }
 
         return model;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using Newtonsoft.Json;
-using LantaNix.Hangers.ViewModels;
 using LantaNix.Utilities;
 
 namespace LantaNix.Hangers.Data

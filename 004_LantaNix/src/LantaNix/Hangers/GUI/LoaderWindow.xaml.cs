@@ -5,7 +5,6 @@ using LantaNix.Hangers.Services;
 using LantaNix.Hangers.Translations;
 using LantaNix.Hangers.ViewModel;
 using LantaNix.Utilities.GUI;
-using LantaNix.Utilities.GUI.Base;
 using LantaNix.Utilities.GUI.Interfaces;
 using LantaNix.Utilities.GUI.ViewModel;
 

@@ -1,7 +1,7 @@
 using System;
 using Autodesk.Revit.DB;
 using LantaNix.Hangers.Data;
-using LantaNix.Hangers.Model;
+using CategoryType = LantaNix.Hangers.Data.CategoryType;
 using LantaNix.Hangers.Interfaces;
 using Prism.Commands;
 using LantaNix.Utilities.GUI;

@@ -187,12 +187,12 @@ namespace LantaNix.PipeData.Logic
             }
             // Values are returned in millimetres, the unit the record fields Do and L are compared
             // in.
-            return innerD.ConvertFromInternalUnits(BelvodorUnit.mm);
+            return innerD.ConvertFromInternalUnits(BelvodorUnit.Millimeters);
         }
 
         public static double GetLength(Element pipe)
         {
-            return pipe.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble().ConvertFromInternalUnits(BelvodorUnit.mm);
+            return pipe.get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH).AsDouble().ConvertFromInternalUnits(BelvodorUnit.Millimeters);
         }
 
         private static SegmentData ReadData(Element pipeSegment)
