@@ -74,7 +74,9 @@ namespace LantaNix.App.Data
             if (json != null)
             {
                 JsonReportStorage json_class = JsonConvert.DeserializeObject<JsonReportStorage>(json);
-                // Reports of the other tools stay as stored.
+                // The stored name is the last saver's; this tool's stored report is joined, and the
+                // reports of the other tools stay as stored.
+                json_class.Name = Name;
                 Storages.AddRange((json_class.Storages ?? new()).Where(stored => Storages.All(own => own.Name != stored.Name)));
                 // With validate set, entries still stored and still valid are merged in, so items
                 // saved earlier are kept.
