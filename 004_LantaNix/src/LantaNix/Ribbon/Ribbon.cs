@@ -32,6 +32,7 @@ namespace LantaNix.Ribbon
             _application.CreateRibbonTab(TabName);
 
             BelvodorContextPanel = _application.CreateRibbonPanel(TabName, "Selection");
+            AddButton(BelvodorContextPanel, typeof(Compensation.CompensationCmd), Compensation.Translations.CompensationDict.Compensation, contextCommand: true);
 
             var orderPanel = _application.CreateRibbonPanel(TabName, "Order");
             AddButton(orderPanel, typeof(Order.Order), "Order");

@@ -55,8 +55,8 @@ namespace LantaNix.Compensation.Data
                     // Built before the deletion below because it reads the section's connectors.
                     var compensedSection = new CompensedSection(CreatePipeInfo(section), section.StartConnector, section.EndConnector, userInput);
                     CompensedSections.Add(compensedSection);
-                    // Each qualifying section is deleted in its own committed transaction.
-                    DeleteSectionItemsFromDocument(section);
+                    // Each qualifying section is deleted and drawn again in its own committed transaction.
+                    DeleteSectionItemsFromDocument(section, compensedSection);
                 }
             }
             Log.AppendLine($"Sections = {sections.Count} ");
@@ -82,7 +82,7 @@ namespace LantaNix.Compensation.Data
             return pipeInfo;
         }
 
-        public void DeleteSectionItemsFromDocument(Section section)
+        public void DeleteSectionItemsFromDocument(Section section, CompensedSection compensedSection)
         {
             Log.AppendLine("Delete items from Document");
             using (Transaction t = new Transaction(ActiveDoc, "DrawUShape"))
@@ -93,8 +93,53 @@ namespace LantaNix.Compensation.Data
                 allIds.AddRange(section.UnionIds);
                 // Ids no longer in the document are skipped.
                 foreach (var item in allIds) { if (ActiveDoc.GetElement(item) != null) ActiveDoc.Delete(item); }
+                DrawCompensedSection(compensedSection);
                 t.Commit();
             }
+        }
+
+        /// <summary>
+        /// Draws the run again from its start point: a straight piece, then a U-loop (arm out, width
+        /// along the run, arm back), and so on up to the last straight piece, which ends at the end
+        /// point. The loops stand out sideways and level; beside a vertical run they stand out along
+        /// X. Consecutive pipes are joined with the pipe type's elbows, and the ends with the
+        /// connectors the run was joined to.
+        /// </summary>
+        private void DrawCompensedSection(CompensedSection compensedSection)
+        {
+            Log.AppendLine("Draw CompensedSection");
+            var pipeInfo = compensedSection.PipeInfo;
+            var along = (compensedSection.XYZEndConnector - compensedSection.XYZStartConnector).Normalize();
+            var side = along.CrossProduct(XYZ.BasisZ);
+            side = side.IsZeroLength() ? XYZ.BasisX : side.Normalize();
+            var arm = side * compensedSection.Ushape.ArmLengthFeet;
+            var width = along * compensedSection.Ushape.WidthFeet;
+
+            var points = new List<XYZ> { compensedSection.XYZStartConnector };
+            for (var i = 0; i < compensedSection.CountShortPipes; i++)
+            {
+                points.Add(points.Last() + along * compensedSection.PipeLengthShort);
+                if (i == compensedSection.CountUshapes) break;
+                points.Add(points.Last() + arm);
+                points.Add(points.Last() + width);
+                points.Add(points.Last() - arm);
+            }
+
+            Pipe previous = null;
+            for (var i = 1; i < points.Count; i++)
+            {
+                var pipe = Pipe.Create(ActiveDoc, pipeInfo.SystemId, pipeInfo.PipeTypeId, pipeInfo.LevelId, points[i - 1], points[i]);
+                pipe.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).Set(pipeInfo.Diameter);
+                if (previous == null) ConnectTo(pipe.ConnectorManager.Lookup(0), compensedSection.StartConnectorTo);
+                else ActiveDoc.Create.NewElbowFitting(previous.ConnectorManager.Lookup(1), pipe.ConnectorManager.Lookup(0));
+                previous = pipe;
+            }
+            ConnectTo(previous.ConnectorManager.Lookup(1), compensedSection.EndConnectorTo);
+        }
+
+        private static void ConnectTo(Connector connector, Connector connectorTo)
+        {
+            if (connectorTo != null) connector.ConnectTo(connectorTo);
         }
 
         #endregion

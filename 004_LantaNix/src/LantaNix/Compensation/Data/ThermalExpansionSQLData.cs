@@ -74,7 +74,7 @@ namespace LantaNix.Compensation.Data
 
         private static string GetRootFolder()
         {
-           return System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\";
+           return System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + System.IO.Path.DirectorySeparatorChar;
         }
 
         /// <summary>

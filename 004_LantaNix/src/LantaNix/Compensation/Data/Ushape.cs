@@ -27,8 +27,8 @@ public class Ushape
         UserInput = userInput;
         // Input lengths arrive in feet; the expansion formula works in metres for pipe length and
         // millimetres for diameter.
-        PipeLengthShortCheck = UnitConversionUtils.Convert(pipeLengthShortCheck, BelvodorUnit.Feet, BelvodorUnit.MetricMeters);
-        PipeDiameter = UnitConversionUtils.Convert(pipeDiameter, BelvodorUnit.Feet, BelvodorUnit.MetricMillimeters);
+        PipeLengthShortCheck = UnitConversionUtils.Convert(pipeLengthShortCheck, BelvodorUnit.Feet, BelvodorUnit.Meters);
+        PipeDiameter = UnitConversionUtils.Convert(pipeDiameter, BelvodorUnit.Feet, BelvodorUnit.Millimeters);
         CalcUshape();
     }
 
@@ -73,7 +73,7 @@ public class Ushape
         
         // Converted last, after the minimum-width clamp, so the feet values match the logged mm
         // values.
-        WidthFeet = UnitConversionUtils.Convert(Width, BelvodorUnit.MetricMillimeters, BelvodorUnit.Feet);
-        ArmLengthFeet = UnitConversionUtils.Convert(ArmLength, BelvodorUnit.MetricMillimeters, BelvodorUnit.Feet); 
+        WidthFeet = UnitConversionUtils.Convert(Width, BelvodorUnit.Millimeters, BelvodorUnit.Feet);
+        ArmLengthFeet = UnitConversionUtils.Convert(ArmLength, BelvodorUnit.Millimeters, BelvodorUnit.Feet); 
     }
 }

@@ -50,8 +50,8 @@ namespace LantaNix.Compensation.ViewModel
                 ApplyBtnEnabled = CanApply();
                 InternalUnitDefinedLength = LantaNix.Utilities.UnitConversionUtils.Convert(
                     value.HasValue ? value.Value : 0d,
-                    BelvodorUnit.Millimeter,
-                    BelvodorUnit.Meter);
+                    BelvodorUnit.Millimeters,
+                    BelvodorUnit.Feet);
                 OnPropertyChanged();
             }
         }
@@ -85,14 +85,13 @@ namespace LantaNix.Compensation.ViewModel
         {
             get
             {
-                // Converts the user length from millimetres to metres, so the default 12 becomes
-                // 0.012.
-                return LantaNix.Utilities.UnitConversionUtils.Convert(_userDefinedLength.Value, BelvodorUnit.Millimeter, BelvodorUnit.Meter);
+                // Converts the user length from millimetres to feet, the unit it is compared with.
+                return LantaNix.Utilities.UnitConversionUtils.Convert(_userDefinedLength.Value, BelvodorUnit.Millimeters, BelvodorUnit.Feet);
             }
 
             set
             {
-                LantaNix.Utilities.UnitConversionUtils.Convert(_userDefinedLength ?? 0d, BelvodorUnit.Millimeter, BelvodorUnit.Meter);
+                LantaNix.Utilities.UnitConversionUtils.Convert(_userDefinedLength ?? 0d, BelvodorUnit.Millimeters, BelvodorUnit.Feet);
             }
         }
 
