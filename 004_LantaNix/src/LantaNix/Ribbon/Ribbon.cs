@@ -32,6 +32,8 @@ namespace LantaNix.Ribbon
             _application.CreateRibbonTab(TabName);
 
             BelvodorContextPanel = _application.CreateRibbonPanel(TabName, "Selection");
+            AddButton(BelvodorContextPanel, typeof(Hangers.InsertHangersCmd), "Hangers", contextCommand: true);
+            AddButton(BelvodorContextPanel, typeof(Hangers.ReverseHangersCmd), "Reverse hangers", contextCommand: true);
 
             var orderPanel = _application.CreateRibbonPanel(TabName, "Order");
             AddButton(orderPanel, typeof(Order.Order), "Order");

@@ -55,15 +55,15 @@ internal class HangerDataPack : NotifyPropertyChangeBase
     public void SaveToFile()
     {
         var json = JsonConvert.SerializeObject(this, Formatting.Indented);
-        File.WriteAllText(BelvodorApp.AddInFilesDirectory + "\\" + Resources.HangerSettingsFilePath, json);
+        File.WriteAllText(Path.Combine(BelvodorApp.AddInFilesDirectory, Resources.HangerSettingsFilePath), json);
     }
 
     public static HangerDataPack TryGetFromFile(Document doc, IReportControler repControler)
     {
         HangerDataPack data = null;
-        if (File.Exists(BelvodorApp.AddInFilesDirectory + "\\" + Resources.HangerSettingsFilePath))
+        if (File.Exists(Path.Combine(BelvodorApp.AddInFilesDirectory, Resources.HangerSettingsFilePath)))
         {
-            string json = File.ReadAllText(BelvodorApp.AddInFilesDirectory + "\\" + Resources.HangerSettingsFilePath);
+            string json = File.ReadAllText(Path.Combine(BelvodorApp.AddInFilesDirectory, Resources.HangerSettingsFilePath));
             // Unreadable JSON leaves data null, so an empty pack is created below.
             try
             {

@@ -37,7 +37,7 @@ namespace LantaNix.Hangers.Data
             serialize = true;
             // Must run after serialize is set to true, or the JSON would omit HangerDataList.
             var json = JsonConvert.SerializeObject(this, Formatting.Indented);
-            File.WriteAllText(BelvodorApp.AddInFilesDirectory + @"\" + Properties.Resources.HangerDistanceSettingsFilePath,
+            File.WriteAllText(Path.Combine(BelvodorApp.AddInFilesDirectory, Properties.Resources.HangerDistanceSettingsFilePath),
                 json);
             // Reset straight away so that other serializations of this object leave the list out.
             serialize = false;
@@ -55,10 +55,10 @@ namespace LantaNix.Hangers.Data
             // Stays null when the file is missing or its JSON fails to parse.
             HangerSettingsDataTable hangerSettingsDataTable = null;
 
-            if (File.Exists(BelvodorApp.AddInFilesDirectory + @"\" + Properties.Resources.HangerDistanceSettingsFilePath))
+            if (File.Exists(Path.Combine(BelvodorApp.AddInFilesDirectory, Properties.Resources.HangerDistanceSettingsFilePath)))
             {
                 var lwt = File.GetLastWriteTime(
-                    BelvodorApp.AddInFilesDirectory + @"\" + Properties.Resources.HangerDistanceSettingsFilePath);
+                    Path.Combine(BelvodorApp.AddInFilesDirectory, Properties.Resources.HangerDistanceSettingsFilePath));
 
                 // If the file exists and has been modified since the last access, the function reads the file content,
                 // deserializes it into a HangerSettingsDataTable object,
@@ -68,8 +68,8 @@ namespace LantaNix.Hangers.Data
                     return settingsData;
                 }
 
-                var fileContent = File.ReadAllText(BelvodorApp.AddInFilesDirectory + @"\" +
-                                                   Properties.Resources.HangerDistanceSettingsFilePath);
+                var fileContent = File.ReadAllText(Path.Combine(BelvodorApp.AddInFilesDirectory,
+                                                   Properties.Resources.HangerDistanceSettingsFilePath));
 
                 // Bad JSON is swallowed, so a corrupt file yields null and that null is cached
                 // too.
@@ -85,7 +85,7 @@ namespace LantaNix.Hangers.Data
                 // The write time is read again after the content, so a change in between leads to
                 // a reload on the next call.
                 settingDataTime = File.GetLastWriteTime(
-                    BelvodorApp.AddInFilesDirectory + @"\" + Properties.Resources.HangerDistanceSettingsFilePath);
+                    Path.Combine(BelvodorApp.AddInFilesDirectory, Properties.Resources.HangerDistanceSettingsFilePath));
             }
 
             return hangerSettingsDataTable;

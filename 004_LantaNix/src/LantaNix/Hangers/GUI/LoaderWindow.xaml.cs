@@ -51,6 +51,14 @@ public partial class LoaderWindow : Window, IClosable
         return false;
     }
 
+    /// <summary>
+    /// OK answers the dialog with true; the OK command then saves the configurations.
+    /// </summary>
+    private void OkButton_Click(object sender, RoutedEventArgs e)
+    {
+        DialogResult = true;
+    }
+
     private void SetWindowOwner()
     {
         WindowHandleSearch.MainWindowHandle.SetAsOwner(this);

@@ -158,9 +158,9 @@ namespace LantaNix.Hangers.Logic
             Selection sel = app.ActiveUIDocument.Selection;
             var selection = sel.GetElementIds();
 
+            var log = LogFile.InitializeLogFile("HangerUpdater");
             try
             {
-                var log = LogFile.InitializeLogFile("HangerUpdater");
                 AddHangers(log);             
                 PurgeHangers(log);
                 ModifyHangers(log);
@@ -168,8 +168,8 @@ namespace LantaNix.Hangers.Logic
             }
             catch (Exception ex)
             {
+                // The log file is kept, since only a run without error deletes it.
                 log.AppendExceptionDetails(ex);
-                log.Save();
             }
             finally 
             {

@@ -153,7 +153,7 @@ internal class HangerWindowViewModel : FunctionButtonsViewModelBase
         ChosenData.CreateMissingHangerSettingsData();
         HangerDistanceEditorService.EditHangerDistanceTable(ChosenData.ChosenHangerSettingsData, ChosenData.IsInch);
         OnPropertyChanged(nameof(ChosenData));
-        OnPropertyChanged("ChosenSettingsName");
+        ChosenData.OnPropertyChanged(nameof(HangerData.ChosenSettingsName));
 
     }
 
@@ -172,7 +172,7 @@ internal class HangerWindowViewModel : FunctionButtonsViewModelBase
             }
             ChosenData.LevelSelected = b;
             OnPropertyChanged(nameof(ChosenData));
-            OnPropertyChanged("ChosenData.CategoryTypes");
+            ChosenData.OnPropertyChanged(nameof(HangerData.CategoryTypes));
         }
     }
     /// <summary>
