@@ -52,8 +52,17 @@ namespace RevitHost
             return 0;
         }
 
-        private static Assembly Load(string manifest, string assemblyPath) =>
-            Assembly.LoadFrom(Path.IsPathRooted(assemblyPath) ? assemblyPath : Path.Combine(Path.GetDirectoryName(manifest), assemblyPath));
+        /// <summary>
+        /// The manifest names the assembly as installed (LantaNix\LantaNix.dll beside the manifest); in a build folder
+        /// the assembly sits beside the manifest itself.
+        /// </summary>
+        private static Assembly Load(string manifest, string assemblyPath)
+        {
+            var path = assemblyPath.Replace('\\', Path.DirectorySeparatorChar);
+            if (!Path.IsPathRooted(path)) path = Path.Combine(Path.GetDirectoryName(manifest), path);
+            if (!File.Exists(path)) path = Path.Combine(Path.GetDirectoryName(manifest), Path.GetFileName(path));
+            return Assembly.LoadFrom(path);
+        }
 
         /// <summary>Runs an add-in call; an exception is printed with its type and message, as the add-in's failure.</summary>
         private static string Run(Func<Result> call)

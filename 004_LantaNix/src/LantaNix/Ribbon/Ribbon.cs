@@ -33,6 +33,8 @@ namespace LantaNix.Ribbon
 
             BelvodorContextPanel = _application.CreateRibbonPanel(TabName, "Selection");
             AddButton(BelvodorContextPanel, typeof(Compensation.CompensationCmd), Compensation.Translations.CompensationDict.Compensation, contextCommand: true);
+            AddButton(BelvodorContextPanel, typeof(Hangers.InsertHangersCmd), "Hangers", contextCommand: true);
+            AddButton(BelvodorContextPanel, typeof(Hangers.ReverseHangersCmd), "Reverse hangers", contextCommand: true);
 
             var orderPanel = _application.CreateRibbonPanel(TabName, "Order");
             AddButton(orderPanel, typeof(Order.Order), "Order");

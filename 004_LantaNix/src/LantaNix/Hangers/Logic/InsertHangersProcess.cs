@@ -292,6 +292,8 @@ namespace LantaNix.Hangers.Logic
             // invalid id so the placed count shows the gap.
             try
             {
+                // Revit places only active types; a hanger family loaded but never placed has none.
+                if (!hangerInfo.HangerSymbol.IsActive) hangerInfo.HangerSymbol.Activate();
                 instance = ActiveDoc.Create.NewFamilyInstance(
                 hangerPositionFace, hangerInfo.HangerPosition.InsertionPoint, hangerInfo.HangerPosition.ReferenceDirection, hangerInfo.HangerSymbol);
                 Log.AppendLine("Hanger rotation");
