@@ -52,6 +52,24 @@ namespace LantaNix.Tests.Core
         }
 
         [Fact]
+        public void ContextPanelShowsForSelectionsOfItsCategories()
+        {
+            UIControlledApplication.Tabs.Clear();
+            new LantaNix.Ribbon.Ribbon(new UIControlledApplication(new ControlledApplication())).CreateEmea();
+            var doc = new Document();
+            var uiApp = new UIApplication(new UIDocument(doc));
+            var availability = new LantaNix.Ribbon.BelvodorContextPanelAvailability();
+            var selected = new CategorySet();
+
+            Assert.False(availability.IsCommandAvailable(uiApp, selected));
+            Assert.False(LantaNix.Ribbon.Ribbon.BelvodorContextPanel.Visible);
+
+            selected.Insert(doc.Settings.Categories.get_Item(BuiltInCategory.OST_ConduitFitting));
+            Assert.True(availability.IsCommandAvailable(uiApp, selected));
+            Assert.True(LantaNix.Ribbon.Ribbon.BelvodorContextPanel.Visible);
+        }
+
+        [Fact]
         public void SettingsFileRoundTrip()
         {
             var definition = AppSettingsDefinition.TryGetFromFile();

@@ -14,9 +14,8 @@ namespace LantaNix.Utilities.GUI
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
-            // On .NET Framework Process.Start uses the shell by default, so the URL opens in the
-            // default browser.
-            System.Diagnostics.Process.Start("https://www.manufacturer.example/en-en/bim-revit");
+            // On .NET 8 the shell must be asked for, so the URL opens in the default browser.
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.manufacturer.example/en-en/bim-revit") { UseShellExecute = true });
         }
 
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
