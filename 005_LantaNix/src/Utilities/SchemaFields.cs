@@ -7,6 +7,7 @@ namespace LantaNix.Utilities
         /// </summary>
         SchemaVersion,
         TemplateVersion,
+        CreatorScriptVersionNumber,
     }
 
     public enum SchemaBoolFields
@@ -17,5 +18,6 @@ namespace LantaNix.Utilities
         GeneratedWithPrefabTool,
         IsPipe,
         IsManufacturerHidden,
+        CreatorScript,
     }
 }

@@ -1,10 +1,8 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Autodesk.Revit.UI.Selection;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 using LantaNix.ErrorManagement;
 using LantaNix.Prefab.Data;
 using LantaNix.Prefab.Translations;
@@ -283,7 +281,7 @@ namespace LantaNix.Prefab
 
         internal void ReTagExistingAssemblySheet()
         {
-
+            AssemblyTypeId = AssemblyInstance.GetTypeId();
             GetExternalElements();
             PrefabSheet sheetRegenarator = new(this);
             LogFile.AppendLine("Collecting prefab's views and sheet");
@@ -700,7 +698,7 @@ namespace LantaNix.Prefab
                 using (Transaction tr = new Transaction(Doc, "creating views"))
                 {
                     tr.Start();
-                    selectedPreset = VeryfiSelectedPreset(selectedPreset);
+                    selectedPreset = Prefab._selectedPreset = VeryfiSelectedPreset(selectedPreset);
                     Element titleBlockInstance = Doc.GetElement(new ElementId(selectedPreset.SelectedSheetSize.IdLong));
 
                     // A missing preset title block, or an element that is not a title block, falls
@@ -818,7 +816,7 @@ namespace LantaNix.Prefab
             {
                 ViewSection view2d;
 
-                AssemblyDetailViewOrientation orientation = prefabViewPreset.BelvodorPrefabViewOrientation;
+                AssemblyDetailViewOrientation orientation = (AssemblyDetailViewOrientation)prefabViewPreset.BelvodorPrefabViewOrientation;
 
                 // An invalid template id in the preset means the default template is used,
                 // unassigned.

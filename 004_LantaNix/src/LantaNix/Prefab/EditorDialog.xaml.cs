@@ -5,7 +5,6 @@ namespace LantaNix.Prefab
     using System.Windows;
     using System.Windows.Controls;
     using Autodesk.Revit.DB;
-    using Autodesk.Revit.DB.ExtensibleStorage;
     using Autodesk.Revit.UI;
     using LantaNix.Utilities;
     using LantaNix.Utilities.GUI;

@@ -1,8 +1,3 @@
-using LOD200.Logic;
-using Autodesk.Revit.DB;
-using LantaNix.Prefab.Data;
-using LantaNix.Utilities;
-
 namespace LantaNix.Prefab
 {
     /// <summary>

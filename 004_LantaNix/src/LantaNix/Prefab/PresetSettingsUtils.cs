@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Controls;
-using System.Windows.Media.Media3D;
 using LantaNix.Prefab.Data;
 using LantaNix.Template;
 
@@ -201,6 +199,50 @@ namespace LantaNix.Prefab
                 "1:2000",
                 "1:5000"
             };
+        }
+
+        /// <summary>
+        /// Makes the preset at the index the selected one and points the view settings, the chosen
+        /// templates and the sheet size at what the model offers.
+        /// </summary>
+        public void SelectPreset(int index)
+        {
+            PrefabPresets.SelectedIndex = index >= 0 && index < PrefabPresets.SourcePresets.Count ? index : 0;
+            SelectedPreset = PrefabPresets.SourcePresets[PrefabPresets.SelectedIndex];
+            SelectedPreset.SelectedSheetSize = SheetSizes.FirstOrDefault(x => x.IdLong == SelectedPreset.SelectedSheetSize?.IdLong) ?? SelectedPreset.SelectedSheetSize;
+
+            foreach (var viewSetting in ViewSettings)
+            {
+                var presetView = SelectedPreset.PresetViews.FirstOrDefault(x => x.BelvodorPrefabViewOrientation == viewSetting.BelvodorPrefabViewOrientation);
+                if (presetView == null)
+                {
+                    presetView = new PrefabViewPreset() { BelvodorPrefabViewOrientation = viewSetting.BelvodorPrefabViewOrientation };
+                    SelectedPreset.PresetViews.Add(presetView);
+                }
+
+                viewSetting.PrefabViewPresetRef = presetView;
+                // A template that is no longer in the model falls back to "None".
+                viewSetting.SelectedViewTemplateInfo = viewSetting.AvailableViewTemplates.FirstOrDefault(x => x.ElementIdInt == presetView.SelectedViewTemplate?.ElementIdInt)
+                    ?? viewSetting.AvailableViewTemplates[0];
+            }
+        }
+
+        /// <summary>
+        /// Adds a copy of the selected preset under a new name and selects it.
+        /// </summary>
+        public void AddPreset(string name)
+        {
+            var newPreset = JsonConvert.DeserializeObject<Preset>(JsonConvert.SerializeObject(SelectedPreset));
+            newPreset.Name = name;
+            newPreset.IsDefaultPreset = false;
+            PrefabPresets.SourcePresets.Add(newPreset);
+            SelectPreset(PrefabPresets.SourcePresets.Count - 1);
+        }
+
+        public void SavePresetsToFile()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            File.WriteAllText(FilePath, JsonConvert.SerializeObject(PrefabPresets, Formatting.Indented));
         }
 
         public PrefabPresets TryGetPresetsFromFile()

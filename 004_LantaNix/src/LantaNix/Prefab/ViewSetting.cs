@@ -1,15 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Text.Json.Serialization;
-using System.Windows;
-using System.Xaml;
 using System.Runtime.CompilerServices;
 using LantaNix.Prefab.Data;
-using System.Collections.Generic;
-using LantaNix.Prefab.Data;
-using Autodesk.Revit.DB;
-using LantaNix.Prefab.Data;
-
 
 namespace LantaNix.Prefab
 {

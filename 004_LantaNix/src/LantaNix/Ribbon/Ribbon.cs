@@ -32,6 +32,10 @@ namespace LantaNix.Ribbon
             _application.CreateRibbonTab(TabName);
 
             BelvodorContextPanel = _application.CreateRibbonPanel(TabName, "Selection");
+            AddButton(BelvodorContextPanel, typeof(Prefab.CreatePrefabCommand), "Create prefab", contextCommand: true);
+
+            var prefabPanel = _application.CreateRibbonPanel(TabName, "Prefab");
+            AddButton(prefabPanel, typeof(Prefab.EditPrefabCommand), "Edit prefab");
 
             var orderPanel = _application.CreateRibbonPanel(TabName, "Order");
             AddButton(orderPanel, typeof(Order.Order), "Order");
