@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using LantaNix.ErrorManagement;
@@ -46,7 +48,7 @@ namespace LantaNix.Template
         /// <summary>
         /// Picks the types the prefab uses out of the family's types.
         /// </summary>
-        protected virtual void OnLoaded(System.Collections.Generic.IList<FamilySymbol> symbols)
+        protected virtual void OnLoaded(IList<FamilySymbol> symbols)
         {
         }
     }
@@ -56,7 +58,7 @@ namespace LantaNix.Template
         /// <summary>
         /// Runs a load in its own transaction unless one is already open.
         /// </summary>
-        internal static T Load<T>(Document doc, string name, System.Func<T> load)
+        internal static T Load<T>(Document doc, string name, Func<T> load)
         {
             if (doc.IsModifiable)
             {
