@@ -35,6 +35,10 @@ namespace LantaNix.Ribbon
             AddButton(BelvodorContextPanel, typeof(Compensation.CompensationCmd), Compensation.Translations.CompensationDict.Compensation, contextCommand: true);
             AddButton(BelvodorContextPanel, typeof(Hangers.InsertHangersCmd), "Hangers", contextCommand: true);
             AddButton(BelvodorContextPanel, typeof(Hangers.ReverseHangersCmd), "Reverse hangers", contextCommand: true);
+            AddButton(BelvodorContextPanel, typeof(Prefab.CreatePrefabCommand), "Create prefab", contextCommand: true);
+
+            var prefabPanel = _application.CreateRibbonPanel(TabName, "Prefab");
+            AddButton(prefabPanel, typeof(Prefab.EditPrefabCommand), "Edit prefab");
 
             var orderPanel = _application.CreateRibbonPanel(TabName, "Order");
             AddButton(orderPanel, typeof(Order.Order), "Order");
