@@ -11,7 +11,7 @@ namespace LantaNix.PipeSystemEditor;
 
 [Transaction(TransactionMode.Manual)]
 [Regeneration(RegenerationOption.Manual)]
-internal class PipeSystemEditorCmd : AbstractCommand
+public class PipeSystemEditorCmd : AbstractCommand
 {
     private LogFile LogFile => CurrentContext.LogFile;
 

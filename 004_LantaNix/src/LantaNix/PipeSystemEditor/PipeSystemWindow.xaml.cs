@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Plumbing;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -28,8 +28,7 @@ public class SystemColorFixer
                 foreach (var systemId in systemIds)
                 {
                     var list = viewColl
-                    .Where(n => n.get_Parameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM) != null)
-                    .Where(n => n.get_Parameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM).AsElementId() == systemId)
+                    .Where(n => GetSystemTypeId(n) == systemId)
                     .ToList();
                     count += list.Count();
                 }
@@ -48,6 +47,15 @@ public class SystemColorFixer
             }
             t.Commit();
         }
+    }
+
+    /// <summary>
+    /// The piping or duct system type the element is assigned to, or null when it has none.
+    /// </summary>
+    internal static ElementId GetSystemTypeId(Element element)
+    {
+        return (element.get_Parameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM)
+                ?? element.get_Parameter(BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM))?.AsElementId();
     }
 
     /// <summary>
@@ -74,10 +82,9 @@ public class SystemColorFixer
         var elementIdList = new List<ICollection<ElementId>>();
         foreach (var element in fcolElement)
         {
-            var param = element.get_Parameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM);
             // Only instances that pass ValidateContent and are assigned to this system add their
             // subcomponents.
-            if (ValidationUtils.ValidateContent(element, Log.AppendLine) && param != null && param.AsElementId() == systemId)
+            if (ValidationUtils.ValidateContent(element, Log.AppendLine) && GetSystemTypeId(element) == systemId)
             {
                 var mySubCompIds = element.GetSubComponentIds();
                 elementIdList.Add(mySubCompIds);

@@ -32,6 +32,13 @@ namespace LantaNix.Ribbon
             _application.CreateRibbonTab(TabName);
 
             BelvodorContextPanel = _application.CreateRibbonPanel(TabName, "Selection");
+            AddButton(BelvodorContextPanel, typeof(TegraStraightener.TegraStraightenerCmd), "Straighten chambers", contextCommand: true);
+
+            var pipeSystemEditorPanel = _application.CreateRibbonPanel(TabName, "Pipe System Editor");
+            AddButton(pipeSystemEditorPanel, typeof(PipeSystemEditor.PipeSystemEditorCmd), "Pipe System Editor");
+
+            var directConnectorPanel = _application.CreateRibbonPanel(TabName, "Direct Connector");
+            AddButton(directConnectorPanel, typeof(AutoConnector.Commands.AutoConnectCommand), "Direct Connector");
 
             var orderPanel = _application.CreateRibbonPanel(TabName, "Order");
             AddButton(orderPanel, typeof(Order.Order), "Order");

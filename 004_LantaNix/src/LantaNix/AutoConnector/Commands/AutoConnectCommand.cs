@@ -9,14 +9,12 @@ using LantaNix.AutoConnector.Translations;
 using LantaNix.ErrorManagement;
 using LantaNix.Utilities;
 
-using Utils = LantaNix.Utilities.Utils;
-
 namespace LantaNix.AutoConnector.Commands {
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
     public class AutoConnectCommand : AbstractCommand {
         /// <summary>
-        /// This property is not set anywhere in this class.
+        /// The command that runs now, set when RealExecute starts.
         /// </summary>
         public static AutoConnectCommand? CurrentInstance { get; set; }
         private LogFile Log
@@ -27,7 +25,7 @@ namespace LantaNix.AutoConnector.Commands {
             }
         }
         public override Result RealExecute(ExternalCommandData commandData, ref string message, ElementSet elements) {
-
+            CurrentInstance = this;
             UIDocument uidoc = commandData.Application.ActiveUIDocument;
             Document activeDoc = uidoc.Document;
 

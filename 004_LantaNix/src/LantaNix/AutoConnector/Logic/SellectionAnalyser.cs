@@ -69,8 +69,8 @@ namespace LantaNix.AutoConnector.Logic {
         /// </summary>
         private void SetIdentifiedKindOfConnection(List<SelectedElement> selectedElements) {
             Log.AppendLine("Start identifying connection");
-            if(selectedElements[0].ElementType == SelectedElementType.NotAvailable ||
-                selectedElements[1].ElementType == SelectedElementType.NotAvailable) {
+            if(selectedElements[0].ElementType == SelectedElementType.Other ||
+                selectedElements[1].ElementType == SelectedElementType.Other) {
                 return;
             }
             if(selectedElements[0].ElementType == selectedElements[1].ElementType) {
