@@ -6,3 +6,11 @@ namespace Autodesk.Revit.DB.Mechanical
         public MechanicalSystemType(Document document, string name) : base(document, BuiltInCategory.OST_DuctSystem, name) { }
     }
 }
+
+namespace Autodesk.Revit.DB
+{
+    public partial class View
+    {
+        public OverrideGraphicSettings GetElementOverrides(ElementId id) => overrides.TryGetValue(id, out var settings) ? settings : new OverrideGraphicSettings();
+    }
+}
