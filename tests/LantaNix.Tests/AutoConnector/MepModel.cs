@@ -1,18 +1,20 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
+using LantaNix.App;
 using LantaNix.Tests.Core;
 using LantaNix.Utilities;
 
 namespace LantaNix.Tests.AutoConnector
 {
     /// <summary>
-    /// A stand-in model whose MEP elements can carry the Belvodor product series, with a pipe type
-    /// that routes elbows, transitions and unions.
+    /// A stand-in model in the EMEA region whose MEP elements can carry the Belvodor product series,
+    /// with a pipe type that routes elbows, transitions and unions.
     /// </summary>
     internal static class MepModel
     {
         public static Document NewDocument(out PipeType pipeType)
         {
+            AppSettings.BelvodorGroupLocation = BelvodorGroupLocation.Emea;
             var doc = new Document();
             var categories = new CategorySet();
             foreach (var c in new[] { BuiltInCategory.OST_PipeCurves, BuiltInCategory.OST_PipeFitting, BuiltInCategory.OST_PipeAccessory, BuiltInCategory.OST_DuctCurves })
