@@ -37,7 +37,7 @@ namespace Autodesk.Revit.DB
         public DirectShape(Document document, BuiltInCategory category, IEnumerable<GeometryObject> shape) : base(document, category, "DirectShape") { Geometry.AddRange(shape); }
     }
 
-    public enum AssemblyDetailViewOrientation { ElevationTop, ElevationBottom, ElevationLeft, ElevationRight, ElevationFront, ElevationBack, DetailSectionA, DetailSectionB, HorizontalDetail }
+    public enum AssemblyDetailViewOrientation { ElevationTop = 3, ElevationBottom = 4, ElevationLeft = 5, ElevationRight = 6, ElevationFront = 7, ElevationBack = 8, DetailSectionA = 9, DetailSectionB = 10, HorizontalDetail = 11 }
 
     public partial class ViewSection : View
     {

@@ -319,7 +319,7 @@ namespace Autodesk.Revit.DB
         public LocationCurve(Curve curve) { this.curve = curve; }
         public Curve Curve
         {
-            get => curve;
+            get => curve.CreateTransformed(Transform.Identity);
             set { var old = curve; Changing(() => curve = old); curve = value; }
         }
         internal override void Moved(Transform t) => Curve = curve.CreateTransformed(t);

@@ -19,6 +19,8 @@ namespace LantaNix.Tests.Core
         {
             File.WriteAllText(AppSettingsDefinition.SettingsFilePath, _settings);
             File.Delete(AppAccountDefinition.AccountInfoFilePath);
+            AppSettings.BelvodorGroupLocation = BelvodorGroupLocation.Emea;
+            AppSettings.SetLanguage("English");
         }
 
         private static void WriteSettings(object changes)

@@ -36,9 +36,16 @@ namespace LantaNix.Ribbon
             AddButton(BelvodorContextPanel, typeof(Hangers.InsertHangersCmd), "Hangers", contextCommand: true);
             AddButton(BelvodorContextPanel, typeof(Hangers.ReverseHangersCmd), "Reverse hangers", contextCommand: true);
             AddButton(BelvodorContextPanel, typeof(Prefab.CreatePrefabCommand), "Create prefab", contextCommand: true);
+            AddButton(BelvodorContextPanel, typeof(TegraStraightener.TegraStraightenerCmd), "Straighten chambers", contextCommand: true);
 
             var prefabPanel = _application.CreateRibbonPanel(TabName, "Prefab");
             AddButton(prefabPanel, typeof(Prefab.EditPrefabCommand), "Edit prefab");
+
+            var pipeSystemEditorPanel = _application.CreateRibbonPanel(TabName, "Pipe System Editor");
+            AddButton(pipeSystemEditorPanel, typeof(PipeSystemEditor.PipeSystemEditorCmd), "Pipe System Editor");
+
+            var directConnectorPanel = _application.CreateRibbonPanel(TabName, "Direct Connector");
+            AddButton(directConnectorPanel, typeof(AutoConnector.Commands.AutoConnectCommand), "Direct Connector");
 
             var orderPanel = _application.CreateRibbonPanel(TabName, "Order");
             AddButton(orderPanel, typeof(Order.Order), "Order");
