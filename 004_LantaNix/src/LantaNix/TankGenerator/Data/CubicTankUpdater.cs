@@ -313,7 +313,7 @@ internal class CubicTankUpdater
 
                 _viewModel.DistanceText = new BillboardTextVisual3D();
                 _viewModel.DistanceText.Text = _viewModel.IsImperial ?
-                    UnitConversionUtils.Convert(distance, BelvodorUnit.Milimeter, BelvodorUnit.Foot).ToString("F2") + " [ft]" : distance.ToString("F2") + " [m]";
+                    UnitConversionUtils.Convert(distance, BelvodorUnit.Meters, BelvodorUnit.Feet).ToString("F2") + " [ft]" : distance.ToString("F2") + " [m]";
                 // Raised 0.2 on Z, the up axis, so the label sits above the hit point.
                 _viewModel.DistanceText.Position = new Point3D(pt.X, pt.Y, pt.Z + 0.2);
                 _viewModel.DistanceText.Foreground = Brushes.Red;

@@ -19,7 +19,7 @@ internal class TankDimensionsCalculator
         _viewModel = viewModel;
         // The unit is fixed when the calculator is built; UpdateDimensions reads IsImperial again,
         // so it follows later toggles.
-        targetUnit = _viewModel.IsImperial ? BelvodorUnit.Imperial : BelvodorUnit.Metric;
+        targetUnit = _viewModel.IsImperial ? BelvodorUnit.Feet : BelvodorUnit.Meters;
     }
 
     public void UpdateDimensions()

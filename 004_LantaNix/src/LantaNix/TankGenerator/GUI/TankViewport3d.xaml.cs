@@ -15,7 +15,7 @@ public class TankViewport3d : HelixViewport3D, I3dViewport
     public TankViewport3d()
     {
     }
-    ProjectionCamera I3dViewport.Camera { set => Camera = value; }
+    ProjectionCamera I3dViewport.Camera { get => Camera; set => Camera = value; }
 
     Visual3DCollection I3dViewport.Children => Children;
 }

@@ -491,9 +491,9 @@ public class CubicArray
                                 // Top sides also offer a shaft; connections are offered only when
                                 // no other level in the column already has one.
                                 _editorService.ShowConnectionEditor(FamilyChooserSideEnum.TopSide, ref connection, 
-                                    showConnections: check, showShaft: true);
+                                    leftEnabled: check, top: true);
                             }
-                            else if (wall.WallConnectionType == WallConnectionType.ShortSide)
+                            else if (wall.WallConnectionType == WallConnectionType.ShortOrEqualSide)
                             {
                                 // Alle muren met een short-side hebben slechts een linker-connectie. DIt in tegenstelling tot de long-sided muren.
                                 var connection = wall.ConnectionLeft;
@@ -502,7 +502,7 @@ public class CubicArray
                                 // aanwezige muren worden gecheckt.
                                 var check = CheckConnection(wall, Cubics[i, j, k], left: true);
                                 _editorService.ShowConnectionEditor(FamilyChooserSideEnum.ShortSide, ref connection, 
-                                    showConnections: check);
+                                    leftEnabled: check, top: false);
                             }
                             else if (wall.WallConnectionType == WallConnectionType.LongSide)
                             {

@@ -425,7 +425,7 @@ namespace LantaNix.TankGenerator.Data.GUI
                 ConnectionRight.Cylinder = ModelFactory.CreateCylinder(_cylinderDiameter, cylinderLength, 36, pipeAxis, cylinderColor);
                 ConnectionRight.Location = WallConnectionLocation.TopLeft;
             }
-            else if (WallConnectionType == WallConnectionType.ShortSide)
+            else if (WallConnectionType == WallConnectionType.ShortOrEqualSide)
             {   
                 double diffX = Difference(p1.X, p2.X, p3.X, p4.X);
                 double diffY = Difference(p1.Y, p2.Y, p3.Y, p4.Y);
@@ -543,7 +543,7 @@ namespace LantaNix.TankGenerator.Data.GUI
                     // points are in one frame before measuring.
                     currentPoint = new Point3D(currentPoint.X + translateTransform3D.OffsetX, currentPoint.Y + translateTransform3D.OffsetY, currentPoint.Z + translateTransform3D.OffsetZ);
                     SphereDistancestance = CalculateDistance(new Point3D(lastClickedPoint.X, lastClickedPoint.Y, lastClickedPoint.Z), currentPoint) / 2;
-                    Autodesk.Revit.UI.TaskDialog.Show("Distance", $"Distance: {SphereDistancestance:F2} [m] = {UnitConversionUtils.Convert(SphereDistancestance, BelvodorUnit.MetricMilimeter, BelvodorUnit.ImperialFoot):F2} [ft]");
+                    Autodesk.Revit.UI.TaskDialog.Show("Distance", $"Distance: {SphereDistancestance:F2} [m] = {UnitConversionUtils.Convert(SphereDistancestance, BelvodorUnit.Meters, BelvodorUnit.Feet):F2} [ft]");
                     lastClickedPoint.IsValid = false;
                     lastClickedSphere = null;
                 }
