@@ -37,6 +37,9 @@ namespace LantaNix.Ribbon
             AddButton(orderPanel, typeof(Order.Order), "Order");
             AddButton(orderPanel, typeof(Order.BomToExcel), "BOM");
 
+            var tankPanel = _application.CreateRibbonPanel(TabName, "Tank Generator");
+            AddButton(tankPanel, typeof(TankGenerator.TankGeneratorCmd), TankGenerator.Translations.TankGeneratorDict.TankCustomizer);
+
             var appPanel = _application.CreateRibbonPanel(TabName, TabName);
             AddButton(appPanel, typeof(Settings), simpleText.Settings);
             AddButton(appPanel, typeof(PluginVersion), simpleText.About);
