@@ -97,6 +97,7 @@ namespace Installer
                     @"LantaNix\hangersettings.json",
 
                        @"LantaNix\LantaNix.Utilities.GUILibrary.dll",
+                       @"LantaNix\HelixToolkit.Wpf.dll",
                        @"LantaNix\pl\LantaNix.Utilities.GUILibrary.resources.dll",
 
                 #endregion

@@ -5,8 +5,9 @@ using Prism.Commands;
 namespace LantaNix.Utilities.GUI
 {
     /// <summary>
-    /// View model of a window with OK, Cancel and Apply buttons: OK and Apply save the changes,
-    /// Cancel undoes them; OK and Cancel close the window given as the command parameter.
+    /// View model of a dialog with OK, Cancel and Apply buttons: OK and Apply save the changes,
+    /// Cancel undoes them; OK answers the dialog given as the command parameter with true, Cancel
+    /// closes it.
     /// </summary>
     public abstract class FunctionButtonsViewModelBase : NotifyPropertyChangeBase
     {
@@ -19,7 +20,7 @@ namespace LantaNix.Utilities.GUI
             OkCommand = new DelegateCommand<IClosable>(window =>
             {
                 SaveChanges();
-                window?.Close();
+                if (window != null) window.DialogResult = true;
             });
             CancelCommand = new DelegateCommand<IClosable>(window =>
             {
