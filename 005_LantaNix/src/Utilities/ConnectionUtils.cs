@@ -465,6 +465,17 @@ namespace LantaNix.Utilities
             return tuples.OrderBy(x => x.dist).Select(x => new Tuple<Connector, Connector>(x.el1C, x.el2C)).FirstOrDefault();
         }
 
+        /// <summary>
+        /// Gets the closest pair of a connector from the list and a connector of the element.
+        /// </summary>
+        /// <returns>A tuple with the list's connector first, or null when either side has none</returns>
+        public static Tuple<Connector, Connector> ClosestConnectorsFrom(this List<Connector> connectors, Element el)
+        {
+            var elConns = GetConnectors(el);
+            return connectors.SelectMany(c => elConns.Select(e => new Tuple<Connector, Connector>(c, e)))
+                .OrderBy(t => t.Item1.Origin.DistanceTo(t.Item2.Origin)).FirstOrDefault();
+        }
+
         public static Tuple<Connector, Connector> GetClosestAndPositionedConnectorsFrom(Element el1, Element el2, bool? used = false)
         {
             // Only pairs whose Z bases are within 5.1 degrees of opposite count as positioned to

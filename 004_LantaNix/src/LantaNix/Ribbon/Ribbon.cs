@@ -37,6 +37,10 @@ namespace LantaNix.Ribbon
             AddButton(orderPanel, typeof(Order.Order), "Order");
             AddButton(orderPanel, typeof(Order.BomToExcel), "BOM");
 
+            AddButton(BelvodorContextPanel, typeof(PipeTypeChange.Commands.TypeChangeCommand), PipeTypeChange.Translations.PipeTypeChangeDict.ChangeType, contextCommand: true);
+            var pipeTypeChangePanel = _application.CreateRibbonPanel(TabName, "Pipe type change");
+            AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.TypeChangeReportCommand), PipeTypeChange.Translations.PipeTypeChangeDict.ChangeTypeReportName);
+
             var appPanel = _application.CreateRibbonPanel(TabName, TabName);
             AddButton(appPanel, typeof(Settings), simpleText.Settings);
             AddButton(appPanel, typeof(PluginVersion), simpleText.About);

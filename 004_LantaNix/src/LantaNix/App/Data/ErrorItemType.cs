@@ -7,6 +7,7 @@ namespace LantaNix.App.Data
     {
         Undefined,
         Pipe,
-        Family
+        Family,
+        Diameter
     }
 }

@@ -118,7 +118,7 @@ public class ObjectRestorer
                 Log.AppendLine($"NonConvertedItem  - {name} ");
                 var newErrorInfo = new ErrorItemInfo(ErrorItemType.Pipe, pipeInfo.Id, newPipeName,
                     PipeTypeChangeDict.ConversionFailed,
-                    isError: true);
+                    isVerifiable: true);
                 NonConvertedItemInfos.Add(newErrorInfo);
             }
 
@@ -131,7 +131,7 @@ public class ObjectRestorer
                 var newErrorInfo = new ErrorItemInfo(ErrorItemType.Diameter, pipeInfo.Id, newPipeName,
                     PipeTypeChangeDict.DiameterChanged + Convert.ToInt32(originalDiameterMm) + " --> " +
                     Convert.ToInt32(newDiameter),
-                    isError: true);
+                    isVerifiable: true);
                 NonConvertedItemInfos.Add(newErrorInfo);
             }
         }
@@ -641,7 +641,7 @@ public class ObjectRestorer
         PipeInfo0.ConnectedFamilies.AddRange(PipeInfo1.ConnectedFamilies);
         ActiveDoc.Delete(pipes[1].Id);
 
-        pipes[0].AdjustMepCurve(tupleCons.Item1.Origin, tupleCons.Item2.Origin, ignoreIfNotLineBased: true);
+        pipes[0].AdjustMepCurve(tupleCons.Item1.Origin, tupleCons.Item2.Origin, disconnect: true);
     }
 
     public void RestoreTees()
@@ -699,7 +699,7 @@ public class ObjectRestorer
                         var degree = UnitConversionUtils.ConvertFromInternalUnits(
                             Math.Abs(bendCons.First().CoordinateSystem.BasisZ
                                 .AngleTo(bendCons.Last().CoordinateSystem.BasisZ)),
-                            BelvodorUnit.Degree);
+                            BelvodorUnit.Degrees);
 
                         // Only bends of about 45° or 135° (±3°) on the branch are absorbed into
                         // the new tee.
@@ -863,7 +863,7 @@ public class ObjectRestorer
                         Log.AppendLine($"NonConvertedItem  - {pipeid} ");
                         var newErrorInfo = new ErrorItemInfo(ErrorItemType.Family, pipeid, pipe.Name,
                             PipeTypeChangeDict.InsertionOfUnionFittingFailed,
-                            isError: true);
+                            isVerifiable: true);
                         NonConvertedItemInfos.Add(newErrorInfo);
                     }
                 }

@@ -154,9 +154,9 @@ namespace LantaNix.PipeTypeChange.Data
         private bool AreTeeAnglesAcceptable(List<Connector> consInOrder)
         {
             if (consInOrder == null) return false;
-            double angle0_1 = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(consInOrder[0].CoordinateSystem.BasisZ.AngleTo(consInOrder[1].CoordinateSystem.BasisZ) - Math.PI), BelvodorUnit.degree);
+            double angle0_1 = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(consInOrder[0].CoordinateSystem.BasisZ.AngleTo(consInOrder[1].CoordinateSystem.BasisZ) - Math.PI), BelvodorUnit.Degrees);
             if (angle0_1 > 1) return false;
-            double angle0_2 = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(consInOrder[0].CoordinateSystem.BasisZ.AngleTo(consInOrder[2].CoordinateSystem.BasisZ) - Math.PI), BelvodorUnit.degree);
+            double angle0_2 = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(consInOrder[0].CoordinateSystem.BasisZ.AngleTo(consInOrder[2].CoordinateSystem.BasisZ) - Math.PI), BelvodorUnit.Degrees);
             if (!((angle0_2 >= 42 && angle0_2 <= 48) || (angle0_2 >= 87 && angle0_2 <= 93) || (angle0_2 >= 132 && angle0_2 <= 138))) return false;
             return true;
         }
@@ -166,7 +166,7 @@ namespace LantaNix.PipeTypeChange.Data
         /// </summary>
         private bool IsBendAngleAcceptable(IEnumerable<XYZ> closestPoints)
         {
-            double angle = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(closestPoints.First().AngleTo(closestPoints.Last()) - Math.PI), BelvodorUnit.degree);
+            double angle = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(closestPoints.First().AngleTo(closestPoints.Last()) - Math.PI), BelvodorUnit.Degrees);
             if (angle < 5) return false;
             return true;
         }
@@ -175,7 +175,7 @@ namespace LantaNix.PipeTypeChange.Data
         /// </summary>
         private bool IsTransitionnAgleAcceptable(IEnumerable<XYZ> closestPoints)
         {
-            double angle = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(closestPoints.First().AngleTo(closestPoints.Last()) - Math.PI), BelvodorUnit.degree);
+            double angle = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(closestPoints.First().AngleTo(closestPoints.Last()) - Math.PI), BelvodorUnit.Degrees);
             if (angle == 0)
             {
                 return true;

@@ -4,8 +4,6 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using LantaNix.ErrorManagement;
-using LantaNix.PipeTypeChange.DataBase;
-using LantaNix.PipeTypeChange.Service;
 
 namespace LantaNix.PipeTypeChange.Data
 {

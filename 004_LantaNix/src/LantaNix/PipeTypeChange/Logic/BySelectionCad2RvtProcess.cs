@@ -54,7 +54,7 @@ namespace LantaNix.PipeTypeChange.Logic
                 Log.AppendLine($"CadCandidates - {cadCandidates.Count}");
 
                 // Minimal segment length of 100 mm
-                double doubleTolerance = UnitConversionUtils.ConvertToInternalUnits(100, BelvodorUnit.Millimeter);
+                double doubleTolerance = UnitConversionUtils.ConvertToInternalUnits(100, BelvodorUnit.Millimeters);
 
                 // Progress is reported per candidate, including skipped short segments, so the bar
                 // reaches the full count.

@@ -558,7 +558,7 @@ namespace LantaNix.PipeTypeChange.Logic
             // bands, each ±3 wide, around 45, 90 and 135.
             var zaxis1 = (pipe1.ConnectorManager.Connectors.Cast<Connector>()).First().CoordinateSystem.BasisZ;
             var zaxis2 = (pipe2.ConnectorManager.Connectors.Cast<Connector>()).First().CoordinateSystem.BasisZ;
-            var angle = UnitConversionUtils.ConvertFromInternalUnits((Math.Abs(zaxis2.AngleTo(zaxis1) - Math.PI)), BelvodorUnit.Millimeter);
+            var angle = UnitConversionUtils.ConvertFromInternalUnits((Math.Abs(zaxis2.AngleTo(zaxis1) - Math.PI)), BelvodorUnit.Degrees);
 
             if (angle >= 42 && angle <= 48)
             {

@@ -27,7 +27,7 @@ namespace LantaNix.PipeTypeChange.Logic
         #endregion
 
         /// <summary>
-        /// The diameter map is keyed by the old connector diameter in millimetres and gives the
+        /// The diameter map is keyed by the old connector diameter in internal units and gives the
         /// diameter to size against under the new type.
         /// </summary>
         public FamilySymbolFinder(Document activeDoc, PipeType selectedPipeType, Dictionary<double, double> pipedianeterFromTo)
@@ -216,21 +216,21 @@ namespace LantaNix.PipeTypeChange.Logic
             double instanceConnectorDiameter = 0;
             if (maxConnDiam.HasValue)
             {
-                // Uses the largest connector radius, converted from internal feet to millimetres
-                // and doubled to a diameter. For example, a radius of 0.05 ft is 15.24 mm, giving
-                // a 30.48 mm diameter.
-                instanceConnectorDiameter = UnitConversionUtils.ConvertFromInternalUnits(maxConnDiam.Value, Utilities.BelvodorUnit.Millimeters) * 2;
+                // Uses the largest connector radius doubled to a diameter, in internal feet like
+                // the map's keys.
+                instanceConnectorDiameter = maxConnDiam.Value * 2;
             }
 
             Log.AppendLine($"InstanceConnectorDiameter- {instanceConnectorDiameter}");
 
-            var instanceNormalRadius = instanceConnectorDiameter;
             // The lookup is an exact match on a double, so a diameter that differs only by
-            // rounding from a map key keeps its own value.
-            if (pipesDiametersFromTo.ContainsKey(instanceConnectorDiameter))
+            // rounding from a map key keeps its own value. The result is given in millimetres,
+            // like the rule ranges it is compared with.
+            if (pipesDiametersFromTo.TryGetValue(instanceConnectorDiameter, out double mappedDiameter))
             {
-                instanceNormalRadius = pipesDiametersFromTo[instanceConnectorDiameter];
+                instanceConnectorDiameter = mappedDiameter;
             }
+            var instanceNormalRadius = UnitConversionUtils.ConvertFromInternalUnits(instanceConnectorDiameter, BelvodorUnit.Millimeters);
 
             return instanceNormalRadius;
         }

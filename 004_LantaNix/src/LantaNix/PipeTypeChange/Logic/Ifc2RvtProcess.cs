@@ -306,9 +306,9 @@ namespace LantaNix.PipeTypeChange.Logic
                     if (nodeWithConnectors.Connectors.ElementAt(2).IsConnected)
                     {
                         Connector connector3connectedWith = ConnectionUtils.GetConnectorConnectedWith(nodeWithConnectors.Connectors.ElementAt(2));
-                        _ = nodeWithConnectors.Connectors.ElementAt(2).DisconnectFrom(connector3connectedWith);
+                        nodeWithConnectors.Connectors.ElementAt(2).DisconnectFrom(connector3connectedWith);
 
-                        _ = nodeWithConnectors.Connectors.ElementAt(2).ConnectTo(connector3connectedWith);
+                        nodeWithConnectors.Connectors.ElementAt(2).ConnectTo(connector3connectedWith);
 
                         _ = t.CommitWithOptions();
                     }

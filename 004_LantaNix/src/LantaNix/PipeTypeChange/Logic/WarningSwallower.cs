@@ -107,4 +107,15 @@ namespace LantaNix.PipeTypeChange.Logic
             }
         }
     }
+
+    public static class TransactionExtensions
+    {
+        /// <summary>
+        /// Commits the transaction through a WarningSwallower; see WarningSwallower.CommitWithOptions.
+        /// </summary>
+        public static WarningSwallower CommitWithOptions(this Transaction tx)
+        {
+            return WarningSwallower.CommitWithOptions(tx);
+        }
+    }
 }

@@ -58,7 +58,7 @@ public class CadToRvtViewModel : INotifyPropertyChanged
             else
             {
                 SInternalDiameters = _sPipeItem.InternalDiameters
-                    .Select(x => Math.Round(UnitConversionUtils.ConvertFromInternalUnits(x, BelvodorUnit.METRIC), 2)).ToList();
+                    .Select(x => Math.Round(UnitConversionUtils.ConvertFromInternalUnits(x, BelvodorUnit.Millimeters), 2)).ToList();
             }
 
             // ToList makes a separate list instance, so the two bound lists never share one
@@ -262,11 +262,11 @@ public class CadToRvtViewModel : INotifyPropertyChanged
         }
         else
         {
-            selectedPipeItem.InternalDiameter = UnitConversionUtils.ConvertToInternalUnits(SInternalDiameter, BelvodorUnit.METRIC);
-            selectedPipeItem.InternalHeigth = UnitConversionUtils.ConvertToInternalUnits(SHeigth, BelvodorUnit.METRIC);
-            selectedPipeItem.InternalWidth = UnitConversionUtils.ConvertToInternalUnits(SWidth, BelvodorUnit.METRIC);
+            selectedPipeItem.InternalDiameter = UnitConversionUtils.ConvertToInternalUnits(SInternalDiameter, BelvodorUnit.Millimeters);
+            selectedPipeItem.InternalHeigth = UnitConversionUtils.ConvertToInternalUnits(SHeigth, BelvodorUnit.Millimeters);
+            selectedPipeItem.InternalWidth = UnitConversionUtils.ConvertToInternalUnits(SWidth, BelvodorUnit.Millimeters);
             selectedPipeItem.InternalMinimalLineLength = UnitConversionUtils.ConvertToInternalUnits(
-                !UserDefinedLength.HasValue ? 100.0 : UserDefinedLength.Value, BelvodorUnit.METRIC);
+                !UserDefinedLength.HasValue ? 100.0 : UserDefinedLength.Value, BelvodorUnit.Millimeters);
         }
 
         selectedPipeItem.IsMultiSelection = IsMultiselection;
