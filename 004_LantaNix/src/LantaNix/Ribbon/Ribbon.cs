@@ -40,6 +40,9 @@ namespace LantaNix.Ribbon
             AddButton(BelvodorContextPanel, typeof(PipeTypeChange.Commands.TypeChangeCommand), PipeTypeChange.Translations.PipeTypeChangeDict.ChangeType, contextCommand: true);
             var pipeTypeChangePanel = _application.CreateRibbonPanel(TabName, "Pipe type change");
             AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.TypeChangeReportCommand), PipeTypeChange.Translations.PipeTypeChangeDict.ChangeTypeReportName);
+            AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.TypeChangeCadToRvtCommand), PipeTypeChange.Translations.PipeTypeChangeDict.ChangeTypeCAD);
+            AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.BySelectionCad2RvtCommand), PipeTypeChange.Translations.PipeTypeChangeDict.BySelection);
+            AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.Ifc2RvtCommand), PipeTypeChange.Translations.PipeTypeChangeDict.IfcToRvt);
 
             var appPanel = _application.CreateRibbonPanel(TabName, TabName);
             AddButton(appPanel, typeof(Settings), simpleText.Settings);

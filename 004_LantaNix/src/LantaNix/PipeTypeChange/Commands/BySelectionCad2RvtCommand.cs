@@ -19,7 +19,7 @@ namespace LantaNix.PipeTypeChange.Commands
 	/// TransactionGroup.
 	/// </summary>
 	[Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual)]
-	internal class BySelectionCad2RvtCommand : AbstractCommand
+	public class BySelectionCad2RvtCommand : AbstractCommand
 	{
 		/// <summary>
 		/// Converts one CAD import into pipes, pick by pick, with every change kept in one

@@ -15,7 +15,7 @@ using Autodesk.Revit.UI.Selection;
 namespace LantaNix.PipeTypeChange.Commands
 {
 	[Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual)]
-	internal class Ifc2RvtCommand : AbstractCommand
+	public class Ifc2RvtCommand : AbstractCommand
 	{
 		/// <summary>
 		/// Set by the constructor, so it always holds the command that was created last.

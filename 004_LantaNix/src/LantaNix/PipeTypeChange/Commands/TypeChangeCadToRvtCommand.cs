@@ -16,7 +16,7 @@ using LantaNix.Utilities.GUI;
 namespace LantaNix.PipeTypeChange.Commands
 {
 	[Transaction(TransactionMode.Manual), Regeneration(RegenerationOption.Manual)]
-	internal class TypeChangeCadToRvtCommand : AbstractCommand
+	public class TypeChangeCadToRvtCommand : AbstractCommand
 	{
 		public static TypeChangeCadToRvtCommand CurrentInstance { get; set; }
 		private LogFile Log => Context.Current.LogFile;

@@ -30,7 +30,8 @@ public class CadToRvtViewModel : INotifyPropertyChanged
     private double _sWidth;
     private double _sHeigth;
     /// <summary>
-    /// This is the metric default. Picking an imperial pipe item replaces it with 0.3.
+    /// This is the metric default. Picking an imperial pipe item replaces it with 0.3, a metric one
+    /// sets it back.
     /// </summary>
     private double? _userDefinedLength = 100.0;
     private bool _isMultiselection;
@@ -59,6 +60,8 @@ public class CadToRvtViewModel : INotifyPropertyChanged
             {
                 SInternalDiameters = _sPipeItem.InternalDiameters
                     .Select(x => Math.Round(UnitConversionUtils.ConvertFromInternalUnits(x, BelvodorUnit.Millimeters), 2)).ToList();
+                UserDefinedLength = 100.0;
+                UnitSystem = PipeTypeChangeDict.UnitSystemMETRICMm;
             }
 
             // ToList makes a separate list instance, so the two bound lists never share one

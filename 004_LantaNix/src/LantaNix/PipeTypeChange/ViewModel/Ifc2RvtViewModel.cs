@@ -27,6 +27,7 @@ internal class Ifc2RvtViewModel : INotifyPropertyChanged
         set
         {
             _sPipeItem = value;
+            SPipingSystemTypes = _sPipeItem?.MepSystemTypes ?? SPipingSystemTypes;
             OnPropertyChanged(nameof(SPipeItem));
         }
     }
@@ -52,8 +53,8 @@ internal class Ifc2RvtViewModel : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// pipeItems must be non-empty. The system types come from the first item, not from the
-    /// selected one.
+    /// pipeItems must be non-empty. The system types come from the first item until one is
+    /// selected.
     /// </summary>
     public Ifc2RvtViewModel(List<MepCurveItem> pipeItems)
     {
