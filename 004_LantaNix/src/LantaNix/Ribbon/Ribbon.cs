@@ -37,6 +37,7 @@ namespace LantaNix.Ribbon
             AddButton(BelvodorContextPanel, typeof(Hangers.ReverseHangersCmd), "Reverse hangers", contextCommand: true);
             AddButton(BelvodorContextPanel, typeof(Prefab.CreatePrefabCommand), "Create prefab", contextCommand: true);
             AddButton(BelvodorContextPanel, typeof(TegraStraightener.TegraStraightenerCmd), "Straighten chambers", contextCommand: true);
+            AddButton(BelvodorContextPanel, typeof(PipeTypeChange.Commands.TypeChangeCommand), PipeTypeChange.Translations.PipeTypeChangeDict.ChangeType, contextCommand: true);
 
             var prefabPanel = _application.CreateRibbonPanel(TabName, "Prefab");
             AddButton(prefabPanel, typeof(Prefab.EditPrefabCommand), "Edit prefab");
@@ -53,6 +54,12 @@ namespace LantaNix.Ribbon
 
             var tankPanel = _application.CreateRibbonPanel(TabName, "Tank Generator");
             AddButton(tankPanel, typeof(TankGenerator.TankGeneratorCmd), TankGenerator.Translations.TankGeneratorDict.TankCustomizer);
+
+            var pipeTypeChangePanel = _application.CreateRibbonPanel(TabName, "Pipe type change");
+            AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.TypeChangeReportCommand), PipeTypeChange.Translations.PipeTypeChangeDict.ChangeTypeReportName);
+            AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.TypeChangeCadToRvtCommand), PipeTypeChange.Translations.PipeTypeChangeDict.ChangeTypeCAD);
+            AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.BySelectionCad2RvtCommand), PipeTypeChange.Translations.PipeTypeChangeDict.BySelection);
+            AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.Ifc2RvtCommand), PipeTypeChange.Translations.PipeTypeChangeDict.IfcToRvt);
 
             var appPanel = _application.CreateRibbonPanel(TabName, TabName);
             AddButton(appPanel, typeof(Settings), simpleText.Settings);

@@ -30,7 +30,8 @@ public class CadToRvtViewModel : INotifyPropertyChanged
     private double _sWidth;
     private double _sHeigth;
     /// <summary>
-    /// This is the metric default. Picking an imperial pipe item replaces it with 0.3.
+    /// This is the metric default. Picking an imperial pipe item replaces it with 0.3, a metric one
+    /// sets it back.
     /// </summary>
     private double? _userDefinedLength = 100.0;
     private bool _isMultiselection;
@@ -58,7 +59,9 @@ public class CadToRvtViewModel : INotifyPropertyChanged
             else
             {
                 SInternalDiameters = _sPipeItem.InternalDiameters
-                    .Select(x => Math.Round(UnitConversionUtils.ConvertFromInternalUnits(x, BelvodorUnit.METRIC), 2)).ToList();
+                    .Select(x => Math.Round(UnitConversionUtils.ConvertFromInternalUnits(x, BelvodorUnit.Millimeters), 2)).ToList();
+                UserDefinedLength = 100.0;
+                UnitSystem = PipeTypeChangeDict.UnitSystemMETRICMm;
             }
 
             // ToList makes a separate list instance, so the two bound lists never share one
@@ -262,11 +265,11 @@ public class CadToRvtViewModel : INotifyPropertyChanged
         }
         else
         {
-            selectedPipeItem.InternalDiameter = UnitConversionUtils.ConvertToInternalUnits(SInternalDiameter, BelvodorUnit.METRIC);
-            selectedPipeItem.InternalHeigth = UnitConversionUtils.ConvertToInternalUnits(SHeigth, BelvodorUnit.METRIC);
-            selectedPipeItem.InternalWidth = UnitConversionUtils.ConvertToInternalUnits(SWidth, BelvodorUnit.METRIC);
+            selectedPipeItem.InternalDiameter = UnitConversionUtils.ConvertToInternalUnits(SInternalDiameter, BelvodorUnit.Millimeters);
+            selectedPipeItem.InternalHeigth = UnitConversionUtils.ConvertToInternalUnits(SHeigth, BelvodorUnit.Millimeters);
+            selectedPipeItem.InternalWidth = UnitConversionUtils.ConvertToInternalUnits(SWidth, BelvodorUnit.Millimeters);
             selectedPipeItem.InternalMinimalLineLength = UnitConversionUtils.ConvertToInternalUnits(
-                !UserDefinedLength.HasValue ? 100.0 : UserDefinedLength.Value, BelvodorUnit.METRIC);
+                !UserDefinedLength.HasValue ? 100.0 : UserDefinedLength.Value, BelvodorUnit.Millimeters);
         }
 
         selectedPipeItem.IsMultiSelection = IsMultiselection;
