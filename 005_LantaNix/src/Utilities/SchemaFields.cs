@@ -17,5 +17,9 @@ namespace LantaNix.Utilities
         GeneratedWithPrefabTool,
         IsPipe,
         IsManufacturerHidden,
+        Hidden = IsManufacturerHidden,
+        changedWithTool = IsManufacturerHidden,
+        WindcSchRebrand = IsManufacturerHidden,
+        eEnforcement = IsManufacturerHidden,
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
-using System.Windows;
 using LOD200.Data;
 using LOD200.GUI;
 using LOD200.Logic;
@@ -10,7 +8,6 @@ using LantaNix.LOD200.Translations;
 using LantaNix;
 using LantaNix.ErrorManagement;
 using LantaNix.Utilities;
-using LantaNix.Utilities.GUI;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;

@@ -2,8 +2,6 @@
 
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.Revit.DB;
-using LOD200.Logic;
 
 #endregion
 

@@ -1,4 +1,5 @@
 using Autodesk.Revit.DB;
+using Newtonsoft.Json.Linq;
 
 namespace LOD200.Data
 {
@@ -39,9 +40,10 @@ namespace LOD200.Data
 
             // The following are never null.
             if (Value is double _) return new ScheduleFilter(scheduleFieldId, FilterType, (double)Value);
-            if (Value is int _) return new ScheduleFilter(scheduleFieldId, FilterType, (int)Value);
+            if (Value is int or long) return new ScheduleFilter(scheduleFieldId, FilterType, Convert.ToInt32(Value));
             if (Value is string _) return new ScheduleFilter(scheduleFieldId, FilterType, (string)Value);
             if (Value is ElementId _) return new ScheduleFilter(scheduleFieldId, FilterType, (ElementId)Value);
+            if (Value is JObject id) return new ScheduleFilter(scheduleFieldId, FilterType, new ElementId(id.Value<long>("Value")));
 
             // Used for filter types that take no value, such as HasValue.
             return new ScheduleFilter(scheduleFieldId, FilterType);

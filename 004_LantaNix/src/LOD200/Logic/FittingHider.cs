@@ -2,8 +2,6 @@ using Autodesk.Revit.DB;
 using LantaNix.ErrorManagement;
 using System.Collections.Generic;
 using System.Linq;
-using System;
-using LantaNix.PipeData.Logic;
 using LOD200.Data;
 
 namespace LOD200.Logic;

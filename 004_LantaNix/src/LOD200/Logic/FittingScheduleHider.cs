@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using System.Linq;
 
 namespace LOD200.Logic;

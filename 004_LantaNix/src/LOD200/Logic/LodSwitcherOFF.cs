@@ -145,9 +145,7 @@ public class LodSwitcherOFF
         foreach (Element el in hiddenConduitsTypes.Keys)
         {
             Log.AppendLine("Restoring instance parameters of Conduit - " + el.Name);
-            // Conduits reuse the duct routine, which looks for ducts of this type id; conduit
-            // instances are not matched by it.
-            RestoreDuctsInstanceParameters(el.Id);
+            RestoreConduitsInstanceParameters(el.Id);
 
             string value = el.GetJsonValue();
             if (value != null)
@@ -163,7 +161,7 @@ public class LodSwitcherOFF
     private void RestorePipesInstanceParameters(ElementId pipeTypeId)
     {
         // Instance parameters are only refreshed when the pipe-data filling setting is on.
-        if(!App.AppSettings.FillPipeData)
+        if(!LantaNix.App.AppSettings.FillPipeData)
         { return; }
 
         foreach (Pipe item in new FilteredElementCollector(ActiveDoc)
@@ -179,13 +177,26 @@ public class LodSwitcherOFF
 
     private void RestoreDuctsInstanceParameters(ElementId ductId)
     {
-        if (!App.AppSettings.FillPipeData)
+        if (!LantaNix.App.AppSettings.FillPipeData)
         { return; }
 
         foreach (Autodesk.Revit.DB.Mechanical.Duct item in new FilteredElementCollector(ActiveDoc)
                      .OfClass(typeof(Autodesk.Revit.DB.Mechanical.Duct))
                      .Where(e => (e as Autodesk.Revit.DB.Mechanical.Duct).DuctType.Id == ductId)
                      .Cast<Autodesk.Revit.DB.Mechanical.Duct>())
+        {
+            PipeDataUpdater.This.UpdateSinglePipe(ActiveDoc, item, false);
+        }
+    }
+
+    private void RestoreConduitsInstanceParameters(ElementId conduitTypeId)
+    {
+        if (!LantaNix.App.AppSettings.FillPipeData)
+        { return; }
+
+        foreach (Element item in new FilteredElementCollector(ActiveDoc)
+                     .OfClass(typeof(Autodesk.Revit.DB.Electrical.Conduit))
+                     .Where(e => e.GetTypeId() == conduitTypeId))
         {
             PipeDataUpdater.This.UpdateSinglePipe(ActiveDoc, item, false);
         }
@@ -267,7 +278,7 @@ public class LodSwitcherOFF
                 string name = replaceSetting.OriginalValue;
                 // The rename utility may change the name passed by ref; the resulting name is what
                 // gets reported on conflict.
-                if (Utils.Rename(ActiveDoc, el, ref name) == false)
+                if (Utils.Rename(ActiveDoc, el, ref name))
                 {
                     RenameConflicts.Add(name + "      (" + el.GetType().Name + ")");
                 }

@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using LOD200.Data;
-using LOD200.Logic.BrandChanger;
 using System;
 using System.Collections.Generic;
 using System.Linq;

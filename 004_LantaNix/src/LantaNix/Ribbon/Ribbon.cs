@@ -1,5 +1,6 @@
 using Autodesk.Revit.UI;
 using LantaNix.App;
+using LantaNix.LOD200.Translations;
 
 namespace LantaNix.Ribbon
 {
@@ -36,6 +37,9 @@ namespace LantaNix.Ribbon
             var orderPanel = _application.CreateRibbonPanel(TabName, "Order");
             AddButton(orderPanel, typeof(Order.Order), "Order");
             AddButton(orderPanel, typeof(Order.BomToExcel), "BOM");
+
+            var lodPanel = _application.CreateRibbonPanel(TabName, "LOD200");
+            AddButton(lodPanel, typeof(global::LOD200.Commands.SwitchCommand), LOD200Dict.VendorNeutral);
 
             var appPanel = _application.CreateRibbonPanel(TabName, TabName);
             AddButton(appPanel, typeof(Settings), simpleText.Settings);
