@@ -41,6 +41,9 @@ namespace LantaNix.Ribbon
             var lodPanel = _application.CreateRibbonPanel(TabName, "LOD200");
             AddButton(lodPanel, typeof(global::LOD200.Commands.SwitchCommand), LOD200Dict.VendorNeutral);
 
+            var pipeDataPanel = _application.CreateRibbonPanel(TabName, "Pipe data");
+            AddButton(pipeDataPanel, typeof(PipeData.Commands.FillPipeDataCmd), "Fill pipe data");
+
             var appPanel = _application.CreateRibbonPanel(TabName, TabName);
             AddButton(appPanel, typeof(Settings), simpleText.Settings);
             AddButton(appPanel, typeof(PluginVersion), simpleText.About);

@@ -1,12 +1,9 @@
-using Microsoft.Win32;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using LantaNix.Utilities.GUI;
-using LantaNix.PipeData.Data;
 using LantaNix.PipeData.ViewModel;
 using System.Linq;
-using LantaNix.Config;
 
 namespace LantaNix.PipeData.GUI
 {
@@ -40,9 +37,8 @@ namespace LantaNix.PipeData.GUI
             if (pipeTypes == null) pipeTypes = new List<PipeTypeInfo>();
             PipeInfoUpdateWindow window = new PipeInfoUpdateWindow(pipeTypes);
             window.ShowDialog();
-            // This always returns true, whether the user pressed OK or Cancel; the caller can read
-            // CanProceed on the window to tell them apart.
-            return true;
+            // True only after OK; the caller reads the choice from the IsSelected of its own items.
+            return window.CanProceed;
         }
 
         private void selectAll_chk_Checked(object sender, RoutedEventArgs e)

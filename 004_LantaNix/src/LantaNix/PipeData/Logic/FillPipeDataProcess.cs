@@ -5,11 +5,7 @@ using Autodesk.Revit.DB;
 using LantaNix.Utilities;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.DB.Mechanical;
-using Newtonsoft.Json;
-using LantaNix.ErrorManagement;
-using LantaNix.PipeData.Data;
 using Autodesk.Revit.DB.Electrical;
-using LantaNix.PipeData.Logic;
 
 namespace LantaNix.PipeData.Logic
 {
@@ -47,10 +43,10 @@ namespace LantaNix.PipeData.Logic
                 foreach (var curve in mepCurves)
                 {
                     var segmentId = curve.GetSegmentId();
-                    // Runs without a segment, or whose segment has no hidden-state entry, are left
+                    // Runs without a segment, or whose type has no hidden-state entry, are left
                     // unchanged.
-                    if (segmentId == null || !typeIsHiddenDict.ContainsKey(segmentId)) continue;
-                    PipeDataUpdater.This.UpdateSinglePipe(ActiveDoc, curve, typeIsHiddenDict[segmentId]);
+                    if (segmentId == null || !typeIsHiddenDict.ContainsKey(curve.GetTypeId())) continue;
+                    PipeDataUpdater.This.UpdateSinglePipe(ActiveDoc, curve, typeIsHiddenDict[curve.GetTypeId()]);
                 }
                 
                 t.Commit();

@@ -3,7 +3,6 @@ using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using LantaNix.App;
 using LantaNix.Utilities;
-using LantaNix.Utilities.GUI;
 using LantaNix.PipeData.Data;
 using System.Collections.Generic;
 using System;
