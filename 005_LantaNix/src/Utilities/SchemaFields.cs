@@ -19,5 +19,9 @@ namespace LantaNix.Utilities
         IsPipe,
         IsManufacturerHidden,
         CreatorScript,
+        Hidden = IsManufacturerHidden,
+        changedWithTool = IsManufacturerHidden,
+        WindcSchRebrand = IsManufacturerHidden,
+        eEnforcement = IsManufacturerHidden,
     }
 }

@@ -1,5 +1,6 @@
 using Autodesk.Revit.UI;
 using LantaNix.App;
+using LantaNix.LOD200.Translations;
 
 namespace LantaNix.Ribbon
 {
@@ -61,6 +62,14 @@ namespace LantaNix.Ribbon
             AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.BySelectionCad2RvtCommand), PipeTypeChange.Translations.PipeTypeChangeDict.BySelection);
             AddButton(pipeTypeChangePanel, typeof(PipeTypeChange.Commands.Ifc2RvtCommand), PipeTypeChange.Translations.PipeTypeChangeDict.IfcToRvt);
 
+            // A bonus command is enabled only when the account lists it.
+            var lodPanel = _application.CreateRibbonPanel(TabName, "LOD200");
+            AddButton(lodPanel, typeof(global::LOD200.Commands.SwitchCommand), LOD200Dict.VendorNeutral).Enabled =
+                AbstractBonusCmd.IsCmdActivated(typeof(global::LOD200.Commands.SwitchCommand));
+
+            var pipeDataPanel = _application.CreateRibbonPanel(TabName, "Pipe data");
+            AddButton(pipeDataPanel, typeof(PipeData.Commands.FillPipeDataCmd), "Fill pipe data");
+
             var appPanel = _application.CreateRibbonPanel(TabName, TabName);
             AddButton(appPanel, typeof(Settings), simpleText.Settings);
             AddButton(appPanel, typeof(PluginVersion), simpleText.About);
@@ -68,12 +77,12 @@ namespace LantaNix.Ribbon
             AddButton(appPanel, typeof(Utilities.DebugCommand), "Debug");
         }
 
-        private static void AddButton(RibbonPanel panel, Type command, string text, bool contextCommand = false)
+        private static RibbonItem AddButton(RibbonPanel panel, Type command, string text, bool contextCommand = false)
         {
             var data = new PushButtonData(command.Name, text, BelvodorApp.ExecutingAssemblyPath, command.FullName);
             if (contextCommand)
                 data.AvailabilityClassName = typeof(BelvodorContextPanelAvailability).FullName;
-            panel.AddItem(data);
+            return panel.AddItem(data);
         }
     }
 }
