@@ -50,6 +50,35 @@ namespace LantaNix.Tests.AutoConnector
         }
 
         [Fact]
+        public void ParallelPipesAreBroughtOntoOneAxisAndJoinedByUnionOrTransition()
+        {
+            var doc = MepModel.NewDocument(out var type);
+            var p0 = MepModel.NewPipe(doc, type, P(0, 0, 0), P(10, 0, 0));
+            var p1 = MepModel.NewPipe(doc, type, P(12, 0.5, 0), P(20, 0.5, 0));
+
+            Connect(doc, KindOfConnection.BothPipes, p0, p1);
+
+            var merged = Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(Pipe)).Cast<Pipe>());
+            Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)));
+            var ends = new[] { 0, 1 }.Select(i => ((LocationCurve)merged.Location).Curve.GetEndPoint(i)).OrderBy(p => p.X).ToList();
+            Assert.True(ends[0].IsAlmostEqualTo(P(0, 0, 0)) && ends[1].IsAlmostEqualTo(P(20, 0, 0)));
+
+            var p2 = MepModel.NewPipe(doc, type, P(22, 0.5, 0), P(30, 0.5, 0));
+            using (var t = new Transaction(doc, "size"))
+            {
+                t.Start();
+                p2.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).Set(40 / 304.8);
+                t.Commit();
+            }
+            Connect(doc, KindOfConnection.BothPipes, merged, p2);
+
+            var transition = Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>());
+            Assert.Equal("Transition", transition.Symbol.Family.Name);
+            Assert.True(p2.ConnectorManager.Lookup(1).Origin.IsAlmostEqualTo(P(30, 0, 0)));
+            Assert.Equal(new[] { merged.Id, p2.Id }.OrderBy(x => x), transition.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Select(c => c.AllRefs.Single().Owner.Id).OrderBy(x => x));
+        }
+
+        [Fact]
         public void CommandStopsOnAForeignPairAndOnARepeatedPick()
         {
             var doc = MepModel.NewDocument(out var type);

@@ -218,7 +218,7 @@ namespace LantaNix.AutoConnector.Logic {
 
             // IsEqualTo is an extension method from the utilities namespace and is used here
             // instead of ==.
-            if(r0.IsEqualTo(r1)) {
+            if(r0.IsEqualTo(r1, 0.0001)) {
                 Log.AppendLine("Join pipes + union");
                 try {
                     FamilyInstance union = activeDoc.Create.NewUnionFitting(closestConnectors.Item1, closestConnectors.Item2);
