@@ -257,6 +257,7 @@ namespace Autodesk.Revit.DB
         internal readonly List<(Action undo, Element element)> undoLog = new();
         internal readonly HashSet<ElementId> added = new(), modified = new();
         internal readonly Dictionary<ElementId, Element> deleted = new();
+        internal readonly List<FailureMessage> failures = new();
 
         public Document(ApplicationServices.Application application = null)
         {
@@ -305,6 +306,7 @@ namespace Autodesk.Revit.DB
         }
 
         internal void ClearChanges() { added.Clear(); deleted.Clear(); modified.Clear(); }
+        public void PostFailure(FailureMessage message) => failures.Add(message);
 
         public Element GetElement(ElementId id) => id != null && elements.TryGetValue(id, out var e) ? e : null;
         public Element GetElement(Reference reference) => reference == null ? null : GetElement(reference.ElementId);
@@ -449,6 +451,9 @@ namespace Autodesk.Revit.DB
         {
             if (status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
             if (document.OpenTransactions == 1) UpdaterRegistry.RunUpdaters(document);
+            if (document.failures.Count > 0 && failureHandling.Preprocessor?.PreprocessFailures(new FailuresAccessor(document)) == FailureProcessingResult.ProceedWithRollBack)
+                return RollBack(failureHandling);
+            document.failures.Clear();
             document.OpenTransactions--;
             status = TransactionStatus.Committed;
             if (document.OpenTransactions == 0)
@@ -464,6 +469,7 @@ namespace Autodesk.Revit.DB
         {
             if (status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
             document.UndoTo(mark);
+            document.failures.Clear();
             document.OpenTransactions--;
             return status = TransactionStatus.RolledBack;
         }
@@ -535,21 +541,31 @@ namespace Autodesk.Revit.DB
     public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
     public enum FailureSeverity { None, Warning, Error }
 
+    public partial class FailureMessage
+    {
+        public FailureMessage(FailureDefinitionId id) { Id = id; }
+        internal FailureDefinitionId Id { get; }
+    }
+
     public partial class FailureMessageAccessor
     {
-        public FailureDefinitionId GetFailureDefinitionId() => new(Guid.Empty);
+        internal FailureMessageAccessor(FailureMessage message) { Message = message; }
+        internal FailureMessage Message { get; }
+        public FailureDefinitionId GetFailureDefinitionId() => Message.Id;
         public FailureSeverity GetSeverity() => FailureSeverity.Warning;
         public string GetDescriptionText() => "";
     }
 
     public partial class FailuresAccessor
     {
-        public IList<FailureMessageAccessor> GetFailureMessages() => new List<FailureMessageAccessor>();
-        public void DeleteWarning(FailureMessageAccessor failure) { }
+        private readonly Document document;
+        internal FailuresAccessor(Document document) { this.document = document; }
+        public IList<FailureMessageAccessor> GetFailureMessages() => document.failures.Select(f => new FailureMessageAccessor(f)).ToList();
+        public void DeleteWarning(FailureMessageAccessor failure) => document.failures.Remove(failure.Message);
         public FailureHandlingOptions GetFailureHandlingOptions() => new();
         public void SetFailureHandlingOptions(FailureHandlingOptions options) { }
-        public void ResolveFailure(FailureMessageAccessor failure) { }
-        public FailureSeverity GetSeverity() => FailureSeverity.None;
-        public Document GetDocument() => null;
+        public void ResolveFailure(FailureMessageAccessor failure) => document.failures.Remove(failure.Message);
+        public FailureSeverity GetSeverity() => document.failures.Count > 0 ? FailureSeverity.Warning : FailureSeverity.None;
+        public Document GetDocument() => document;
     }
 }

@@ -105,6 +105,27 @@ namespace LantaNix.Tests.PipeTypeChange
         }
 
         [Fact]
+        public void WarningSwallowerDeletesTheKnownWarningsAndRollsBackOnOthers()
+        {
+            var doc = new Document();
+            TestModel.SetCommandContext(doc);
+            (TransactionStatus, bool, bool) Commit(params FailureDefinitionId[] failures)
+            {
+                using var t = new Transaction(doc, "change");
+                t.Start();
+                var level = new Level(doc, 0);
+                foreach (var id in failures) doc.PostFailure(new FailureMessage(id));
+                var swallower = t.CommitWithOptions();
+                return (t.GetStatus(), swallower.IsCancelled, level.IsValidObject);
+            }
+            var known = new[] { BuiltInFailures.FamilyFailures.CustomFittingCreated, BuiltInFailures.InaccurateFailures.InaccurateLine, new FailureDefinitionId(new Guid("9833e258-1f18-408d-a41f-9de241cf8ffe")) };
+
+            Assert.Equal((TransactionStatus.Committed, false, true), Commit());
+            Assert.Equal((TransactionStatus.Committed, false, true), Commit(known));
+            Assert.Equal((TransactionStatus.RolledBack, true, false), Commit([.. known, new FailureDefinitionId(Guid.NewGuid())]));
+        }
+
+        [Fact]
         public void RestorerRebuildsTheBendBetweenTwoRetypedPipes()
         {
             var doc = new Document();
