@@ -79,8 +79,7 @@ namespace RevitHost
             }
         }
 
-        private static IEnumerable<PushButton> Buttons() => UIControlledApplication.Tabs.Values.SelectMany(p => p).SelectMany(p => p.GetItems())
-            .SelectMany(i => i is PulldownButton d ? d.GetItems() : i is PushButton b ? new[] { b } : Enumerable.Empty<PushButton>());
+        private static IEnumerable<PushButton> Buttons() => UIControlledApplication.Tabs.Values.SelectMany(p => p).SelectMany(p => p.GetItems()).OfType<PushButton>();
 
         private static void PrintRibbon(List<XElement> addIns)
         {
@@ -93,11 +92,6 @@ namespace RevitHost
                     foreach (var item in panel.GetItems())
                     {
                         if (item is PushButton b) Console.WriteLine($"    {Label(b)}");
-                        else if (item is PulldownButton d)
-                        {
-                            Console.WriteLine($"    [{d.ItemText?.Replace("\n", " ")}]");
-                            foreach (var sub in d.GetItems()) Console.WriteLine($"      {Label(sub)}");
-                        }
                     }
                 }
             }

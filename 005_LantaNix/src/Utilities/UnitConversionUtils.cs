@@ -145,7 +145,7 @@ namespace LantaNix.Utilities
         /// <summary>
         /// Unmapped units throw instead of passing the value through.
         /// </summary>
-        public static double ConvertToInternalUnits(this double toRevit, BelvodorUnit belvodorUnit)
+        public static double ConvertToInternalUnits(double toRevit, BelvodorUnit belvodorUnit)
         {
             if (UnitMapping.TryGetValue(belvodorUnit, out ForgeTypeId ftype))
                 return UnitUtils.ConvertToInternalUnits(toRevit, ftype);

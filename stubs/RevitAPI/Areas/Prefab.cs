@@ -43,7 +43,6 @@ namespace Autodesk.Revit.DB
         private readonly HashSet<ElementId> hiddenElements = new();
         public void HideElements(ICollection<ElementId> elementIds) { foreach (var id in elementIds) hiddenElements.Add(id); }
         public void UnhideElements(ICollection<ElementId> elementIds) { foreach (var id in elementIds) hiddenElements.Remove(id); }
-        public bool IsElementHidden(ElementId elementId) => hiddenElements.Contains(elementId);
     }
 
     public partial class ScheduleDefinition

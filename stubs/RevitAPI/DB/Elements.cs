@@ -6,7 +6,7 @@ namespace Autodesk.Revit.DB
 {
     public enum BuiltInCategory { INVALID = -1, OST_Assemblies = -2000001, OST_Columns, OST_Conduit, OST_ConduitFitting, OST_DuctCurves, OST_DuctFitting, OST_DuctTerminal, OST_ElectricalFixtures, OST_Floors, OST_Levels, OST_MechanicalEquipment, OST_PipeAccessory, OST_PipeCurves, OST_PipeFitting, OST_PlumbingFixtures, OST_ProjectInformation, OST_Roofs, OST_TitleBlocks, OST_Walls, OST_Views, OST_Schedules, OST_Lines, OST_Sheets, OST_ImportObjectStyles, OST_PipingSystem, OST_DuctSystem }
 
-    public enum BuiltInParameter { INVALID = -1, ALL_MODEL_INSTANCE_COMMENTS = -1000001, ALL_MODEL_MANUFACTURER, ALL_MODEL_TYPE_COMMENTS, ALL_MODEL_URL, CONNECTOR_ANGLE, CONNECTOR_DIAMETER, CONNECTOR_RADIUS, CURVE_ELEM_LENGTH, ELEM_FAMILY_AND_TYPE_PARAM, FAMILY_CONTENT_PART_TYPE, RBS_CONDUIT_DIAMETER_PARAM, RBS_CONDUIT_OUTER_DIAMETER_PARAM, RBS_CONDUIT_OUTER_DIAM_PARAM, RBS_CONDUIT_STANDARD_PARAM, RBS_CURVE_DIAMETER_PARAM, RBS_CURVE_HEIGHT_PARAM, RBS_CURVE_WIDTH_PARAM, RBS_DUCT_SYSTEM_TYPE_PARAM, RBS_END_OFFSET_PARAM, RBS_PIPE_DIAMETER_PARAM, RBS_PIPE_OUTER_DIAMETER, RBS_PIPE_SEGMENT_DESCRIPTION_PARAM, RBS_PIPE_SYSTEM_TYPE_PARAM, RBS_PIPING_SYSTEM_TYPE_PARAM, RBS_REFERENCE_INSULATION_THICKNESS, RBS_START_OFFSET_PARAM, RBS_SYSTEM_CLASSIFICATION_PARAM, RBS_SYSTEM_NAME_PARAM, RBS_SYSTEM_TYPE_PARAM, RIBBON_COVERING_HEIGHT, RIBBON_COVERING_WIDTH, VIEWPORT_ATTR_LABEL_TAG, VIEW_DISCIPLINE, ELEM_TYPE_PARAM, RBS_PIPE_SEGMENT_PARAM, RBS_START_LEVEL_PARAM }
+    public enum BuiltInParameter { INVALID = -1, ALL_MODEL_INSTANCE_COMMENTS = -1000001, ALL_MODEL_MANUFACTURER = -1010108, ALL_MODEL_TYPE_COMMENTS, ALL_MODEL_URL, CONNECTOR_ANGLE, CONNECTOR_DIAMETER, CONNECTOR_RADIUS, CURVE_ELEM_LENGTH, ELEM_FAMILY_AND_TYPE_PARAM, FAMILY_CONTENT_PART_TYPE, RBS_CONDUIT_DIAMETER_PARAM, RBS_CONDUIT_OUTER_DIAMETER_PARAM, RBS_CONDUIT_OUTER_DIAM_PARAM, RBS_CONDUIT_STANDARD_PARAM, RBS_CURVE_DIAMETER_PARAM, RBS_CURVE_HEIGHT_PARAM, RBS_CURVE_WIDTH_PARAM, RBS_DUCT_SYSTEM_TYPE_PARAM, RBS_END_OFFSET_PARAM, RBS_PIPE_DIAMETER_PARAM, RBS_PIPE_OUTER_DIAMETER, RBS_PIPE_SEGMENT_DESCRIPTION_PARAM, RBS_PIPE_SYSTEM_TYPE_PARAM, RBS_PIPING_SYSTEM_TYPE_PARAM, RBS_REFERENCE_INSULATION_THICKNESS, RBS_START_OFFSET_PARAM, RBS_SYSTEM_CLASSIFICATION_PARAM, RBS_SYSTEM_NAME_PARAM, RBS_SYSTEM_TYPE_PARAM, RIBBON_COVERING_HEIGHT, RIBBON_COVERING_WIDTH, VIEWPORT_ATTR_LABEL_TAG, VIEW_DISCIPLINE, ELEM_TYPE_PARAM, RBS_PIPE_SEGMENT_PARAM, RBS_START_LEVEL_PARAM }
 
     public enum StorageType { None, Integer, Double, String, ElementId }
     public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
@@ -149,10 +149,9 @@ namespace Autodesk.Revit.DB
             return entities.Remove(schema.GUID);
         }
 
-        internal Dictionary<ElementId, double> materialVolumes = new();
-        public void SetMaterialVolume(ElementId materialId, double volume) => materialVolumes[materialId] = volume;
-        public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => materialVolumes.Keys.ToList();
-        public double GetMaterialVolume(ElementId materialId) => materialVolumes.TryGetValue(materialId, out var v) ? v : 0;
+        /// <summary>Stand-in elements are made of no material.</summary>
+        public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => new List<ElementId>();
+        public double GetMaterialVolume(ElementId materialId) => 0;
 
         public ICollection<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.Elements.Where(e => e != this && (e is FamilyInstance fi && fi.Host == this) && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
@@ -354,7 +353,6 @@ namespace Autodesk.Revit.DB
         internal ForgeTypeId DataType { get; }
         internal virtual BuiltInParameter BuiltInParameter => BuiltInParameter.INVALID;
         internal ForgeTypeId Group { get; set; } = GroupTypeId.Data;
-        public ForgeTypeId GetDataType() => DataType;
         public ForgeTypeId GetGroupTypeId() => Group;
         internal virtual StorageType StorageType => SpecTypeId.StorageOf(DataType);
     }
@@ -385,7 +383,6 @@ namespace Autodesk.Revit.DB
         public bool IsShared => Definition is ExternalDefinition;
         public Guid GUID => (Definition as ExternalDefinition)?.GUID ?? throw new Exceptions.InvalidOperationException("The parameter is not shared.");
         public ElementId Id => Definition is ExternalDefinition e ? new ElementId(Math.Abs(e.GUID.GetHashCode())) : new ElementId(Definition.BuiltInParameter);
-        internal object RawValue => value;
         internal Parameter CopyTo(Element element) => new(element, Definition) { IsReadOnly = IsReadOnly, stored = stored };
         public ForgeTypeId GetUnitTypeId() => SpecTypeId.DefaultUnitOf(Definition.DataType);
 

@@ -26,7 +26,6 @@ namespace Autodesk.Revit.DB
         public XYZ Negate() => new(-X, -Y, -Z);
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
-        public double TripleProduct(XYZ m, XYZ n) => DotProduct(m.CrossProduct(n));
         public double DistanceTo(XYZ o) => Subtract(o).GetLength();
         public bool IsAlmostEqualTo(XYZ o) => IsAlmostEqualTo(o, 1e-9);
         public bool IsAlmostEqualTo(XYZ o, double tolerance) => Math.Abs(X - o.X) <= tolerance && Math.Abs(Y - o.Y) <= tolerance && Math.Abs(Z - o.Z) <= tolerance;
@@ -237,7 +236,6 @@ namespace Autodesk.Revit.DB
         public XYZ BasisZ { get; set; } = XYZ.BasisZ;
         public static Transform Identity => new();
         public double Scale => BasisX.GetLength();
-        public double Determinant => BasisX.TripleProduct(BasisY, BasisZ);
         public static Transform CreateTranslation(XYZ vector) => new() { Origin = vector };
         public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
         {
@@ -254,18 +252,6 @@ namespace Autodesk.Revit.DB
             BasisX = OfVector(right.BasisX), BasisY = OfVector(right.BasisY), BasisZ = OfVector(right.BasisZ), Origin = OfPoint(right.Origin)
         };
         public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
-        public Transform Inverse
-        {
-            get
-            {
-                var det = Determinant;
-                if (Math.Abs(det) < 1e-12) throw new Exceptions.InvalidOperationException("The transform is not invertible.");
-                XYZ c0 = BasisY.CrossProduct(BasisZ) / det, c1 = BasisZ.CrossProduct(BasisX) / det, c2 = BasisX.CrossProduct(BasisY) / det;
-                var inv = new Transform { BasisX = new XYZ(c0.X, c1.X, c2.X), BasisY = new XYZ(c0.Y, c1.Y, c2.Y), BasisZ = new XYZ(c0.Z, c1.Z, c2.Z) };
-                inv.Origin = inv.OfVector(Origin).Negate();
-                return inv;
-            }
-        }
     }
 
     public partial class Plane : GeometryObject

@@ -72,8 +72,6 @@ namespace Autodesk.Revit.DB
             "LENGTH" or "PIPE_SIZE" or "DUCT_SIZE" => Length, "AREA" => Area, "VOLUME" => Volume, "ANGLE" => Angle, "CURRENCY" => Currency,
             "FAMILYTYPE" => Reference, _ => String.Text
         };
-        internal static string ToFileType(ForgeTypeId spec) =>
-            new[] { "TEXT", "URL", "INTEGER", "YESNO", "NUMBER", "LENGTH", "AREA", "VOLUME", "ANGLE", "CURRENCY", "FAMILYTYPE" }.FirstOrDefault(t => FromFileType(t) == spec) ?? "TEXT";
 
         internal static StorageType StorageOf(ForgeTypeId spec) =>
             spec == String.Text || spec == String.Url || spec.Empty() ? StorageType.String

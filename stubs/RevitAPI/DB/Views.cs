@@ -15,7 +15,6 @@ namespace Autodesk.Revit.DB
     }
 
     public enum ViewType { FloorPlan, Elevation, ThreeD, Schedule, DrawingSheet, Section, Detail }
-    public enum ViewDetailLevel { Medium }
 
     public partial class View : Element
     {

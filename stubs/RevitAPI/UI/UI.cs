@@ -48,11 +48,6 @@ namespace Autodesk.Revit.UI
         public UIDocument ActiveUIDocument { get; set; }
         public Application Application { get; }
         public AddInId ActiveAddInId { get; set; } = new(Guid.Empty);
-        public event EventHandler<IdlingEventArgs> Idling;
-        public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
-
-        public void RaiseIdling() => Idling?.Invoke(this, new IdlingEventArgs());
-        internal void RaiseSelectionChanged(Document d) => SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(d));
     }
 
     public partial class UIDocument
@@ -62,9 +57,8 @@ namespace Autodesk.Revit.UI
         public UIApplication Application => UIApplication.Last;
         public Selection.Selection Selection { get; }
         public View ActiveView { get => Document.ActiveView; set => Document.ActiveView = value; }
-        public ICollection<ElementId> LastShownElementIds { get; private set; } = new List<ElementId>();
-        public void ShowElements(ElementId elementId) => ShowElements(new List<ElementId> { elementId });
-        public void ShowElements(ICollection<ElementId> elementIds) => LastShownElementIds = elementIds.ToList();
+        public void ShowElements(ElementId elementId) { }
+        public void ShowElements(ICollection<ElementId> elementIds) { }
         public IList<UIView> GetOpenUIViews() => Document.ActiveView == null ? new List<UIView>() : new List<UIView> { new UIView(Document.ActiveView.Id) };
     }
 
@@ -152,10 +146,8 @@ namespace Autodesk.Revit.UI
         public ControlledApplication ControlledApplication { get; }
         public AddInId ActiveAddInId { get; }
         public event EventHandler<IdlingEventArgs> Idling;
-        public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
 
         public void RaiseIdling(UIApplication sender) => Idling?.Invoke(sender, new IdlingEventArgs());
-        public void RaiseSelectionChanged(UIApplication sender, Document document) => SelectionChanged?.Invoke(sender, new SelectionChangedEventArgs(document));
 
         public void CreateRibbonTab(string tabName)
         {
@@ -175,8 +167,6 @@ namespace Autodesk.Revit.UI
             panels.Add(panel);
             return panel;
         }
-        public List<RibbonPanel> GetRibbonPanels() => GetRibbonPanels(AddInsTab);
-        public List<RibbonPanel> GetRibbonPanels(string tabName) => Tabs.TryGetValue(tabName, out var p) ? p.ToList() : throw new Exceptions.ArgumentException("The tab does not exist.");
     }
 
     public partial class RibbonItemData
@@ -184,11 +174,6 @@ namespace Autodesk.Revit.UI
         protected RibbonItemData(string name) { Name = name; }
         public string Name { get; }
         public string Text { get; set; }
-        public string ToolTip { get; set; }
-        public string LongDescription { get; set; }
-        public object ToolTipImage { get; set; }
-        public object LargeImage { get; set; }
-        public object Image { get; set; }
     }
 
     public partial class PushButtonData : RibbonItemData
@@ -202,32 +187,16 @@ namespace Autodesk.Revit.UI
         public string AvailabilityClassName { get; set; }
     }
 
-    public partial class PulldownButtonData : RibbonItemData
-    {
-        public PulldownButtonData(string name, string text) : base(name) { Text = text; }
-    }
-
-    public partial class SplitButtonData : PulldownButtonData
-    {
-        public SplitButtonData(string name, string text) : base(name, text) { }
-    }
-
 
     public partial class RibbonItem
     {
         internal RibbonItem(RibbonItemData data)
         {
-            Data = data; Name = data.Name; ItemText = data.Text; ToolTip = data.ToolTip; LongDescription = data.LongDescription;
-            LargeImage = data.LargeImage; Image = data.Image; ToolTipImage = data.ToolTipImage;
+            Data = data; Name = data.Name; ItemText = data.Text;
         }
         internal RibbonItemData Data { get; }
         public string Name { get; }
         public string ItemText { get; set; }
-        public string ToolTip { get; set; }
-        public string LongDescription { get; set; }
-        public object ToolTipImage { get; set; }
-        public object LargeImage { get; set; }
-        public object Image { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
     }
@@ -238,20 +207,6 @@ namespace Autodesk.Revit.UI
         public string ClassName { get; }
         public string AssemblyName { get; }
         public string AvailabilityClassName { get; set; }
-    }
-
-    public partial class PulldownButton : RibbonItem
-    {
-        private readonly List<RibbonItem> items = new();
-        internal PulldownButton(PulldownButtonData data) : base(data) { }
-        public PushButton AddPushButton(PushButtonData data) { var b = new PushButton(data); items.Add(b); return b; }
-        public void AddSeparator() { }
-        public IList<PushButton> GetItems() => items.OfType<PushButton>().ToList();
-    }
-
-    public partial class SplitButton : PulldownButton
-    {
-        internal SplitButton(SplitButtonData data) : base(data) { }
     }
 
     public partial class RibbonPanel
@@ -269,29 +224,17 @@ namespace Autodesk.Revit.UI
             RibbonItem item = data switch
             {
                 PushButtonData p => new PushButton(p),
-                SplitButtonData s => new SplitButton(s),
-                PulldownButtonData d => new PulldownButton(d),
                 _ => throw new Exceptions.ArgumentException("The stand-in does not know this kind of item.")
             };
             items.Add(item);
             return item;
         }
-        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2) => new[] { item1, item2 }.Select(AddItem).ToList();
-        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2, RibbonItemData item3) => new[] { item1, item2, item3 }.Select(AddItem).ToList();
-        public void AddSeparator() { }
     }
 }
 
 namespace Autodesk.Revit.UI.Events
 {
     public partial class IdlingEventArgs : EventArgs { }
-
-    public partial class SelectionChangedEventArgs : EventArgs
-    {
-        private readonly Document document;
-        public SelectionChangedEventArgs(Document document) { this.document = document; }
-        public Document GetDocument() => document;
-    }
 }
 
 namespace Autodesk.Revit.UI.Selection
@@ -316,7 +259,6 @@ namespace Autodesk.Revit.UI.Selection
         public void SetElementIds(ICollection<ElementId> elementIds)
         {
             selected = elementIds.ToList();
-            UIApplication.Last?.RaiseSelectionChanged(owner.Document);
         }
 
         private bool Allowed(Reference r, ISelectionFilter filter) => filter == null || (filter.AllowElement(owner.Document.GetElement(r.ElementId)) && filter.AllowReference(r, r.GlobalPoint));

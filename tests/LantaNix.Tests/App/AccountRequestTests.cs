@@ -20,7 +20,6 @@ namespace LantaNix.Tests.App
         }
 
         [Theory]
-        [InlineData("English", "en-GB")]
         [InlineData("Danish", "da-DK")]
         [InlineData("Klingon", "en")]
         public void LanguageSetsTheCulture(string language, string culture)

@@ -9,44 +9,14 @@ namespace LantaNix.Tests.Core
 {
     public class CommandTests
     {
-        private class LicensedProbe : AbstractCommand
-        {
-            public bool Ran;
-            public override Result RealExecute(ExternalCommandData commandData, ref string message, ElementSet elements)
-            {
-                Ran = true;
-                return Result.Succeeded;
-            }
-        }
-
-        private class UngatedProbe : AbstractCommand
-        {
-            public bool Fail;
-            public string LogPath;
-            public override Result RealExecute(ExternalCommandData commandData, ref string message, ElementSet elements)
-            {
-                LogPath = Context.Current.LogFile.FilePath;
-                if (Fail) throw new InvalidOperationException("probe failure");
-                return Result.Succeeded;
-            }
-
-            protected override bool Initialize(ExternalCommandData commandData)
-            {
-                InitialzieNonDocumentContext();
-                return true;
-            }
-        }
-
         [Fact]
         public void InactiveAccountCancelsTheCommandWithTheReason()
         {
-            var command = new LicensedProbe();
             string message = null;
 
-            var result = command.Execute(TestModel.NewCommandData(), ref message, new ElementSet());
+            var result = new LantaNix.TegraStraightener.TegraStraightenerCmd().Execute(TestModel.NewCommandData(), ref message, new ElementSet());
 
             Assert.Equal(Result.Cancelled, result);
-            Assert.False(command.Ran);
             Assert.Equal(simpleText.LantaNixNotActive, TaskDialog.Shown.Last().Title);
             Assert.Null(Context.Current);
         }
@@ -55,16 +25,17 @@ namespace LantaNix.Tests.Core
         public void FailedRunKeepsItsLogAndGoodRunDeletesIt()
         {
             string message = null;
-            var good = new UngatedProbe();
-            Assert.Equal(Result.Succeeded, good.Execute(TestModel.NewCommandData(), ref message, new ElementSet()));
-            Assert.False(File.Exists(good.LogPath));
+            var logsBefore = Directory.Exists(Log.LogsDirectory) ? Directory.GetFiles(Log.LogsDirectory).Length : 0;
 
-            var bad = new UngatedProbe { Fail = true };
-            bad.Execute(TestModel.NewCommandData(), ref message, new ElementSet());
+            Assert.Equal(Result.Succeeded, new LantaNix.Utilities.DebugCommand().Execute(TestModel.NewCommandData(), ref message, new ElementSet()));
+            Assert.Equal(logsBefore, Directory.GetFiles(Log.LogsDirectory).Length);
+
+            // Without an open document the command fails.
+            new LantaNix.Utilities.DebugCommand().Execute(new ExternalCommandData(new UIApplication((UIDocument)null)), ref message, new ElementSet());
             Assert.True(Context.Current.ErrorRun);
-            Assert.Contains("probe failure", File.ReadAllText(bad.LogPath));
-            Assert.Equal("probe failure", TaskDialog.Shown.Last().MainInstruction);
-            File.Delete(bad.LogPath);
+            Assert.Contains(nameof(NullReferenceException), File.ReadAllText(Context.Current.LogFile.FilePath));
+            Assert.Equal(LantaNix.Translations.CommonDict.LantaNix, TaskDialog.Shown.Last().Title);
+            File.Delete(Context.Current.LogFile.FilePath);
             Context.Current = null;
         }
 

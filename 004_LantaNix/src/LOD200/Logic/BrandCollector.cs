@@ -12,7 +12,7 @@ namespace LOD200.Logic
 {
     public class BrandCollector
     {
-        private const BuiltInParameter ManufacturerParameter = BuiltInParameter.ALL_MODEL_MANUFACTURER;
+        private const BuiltInParameter ManufacturerParameter = (BuiltInParameter)(-1010108);
 
         public BrandElementCollection BrandElementCollection { get; set; } = null;
 
