@@ -15,8 +15,8 @@ using LantaNix.Utilities;
 namespace LantaNix.TankGenerator.Data;
 
 /// <summary>
-/// Fills the view model's family lists with the symbols of the selected product series, sorted by
-/// the family name: shaft families, connection plate families, side plate families, and the units
+/// Fills the view model's family lists with the symbols of the selected product series:
+/// shaft families, connection plate families, side plate families, and the units
 /// (all other families). The shaft and connection plate lists start with an entry without a
 /// symbol, which leaves a wall without connection. The first entry of each list is selected.
 /// </summary>
