@@ -6,12 +6,17 @@ using LantaNix.AutoConnector.Commands;
 using LantaNix.AutoConnector.Data;
 using LantaNix.AutoConnector.Logic;
 using LantaNix.AutoConnector.Translations;
-using LantaNix.Tests.Core;
 
 namespace LantaNix.Tests.AutoConnector
 {
-    public class AutoConnectorTests
+    public class AutoConnectorTests : IDisposable
     {
+        public void Dispose()
+        {
+            Context.Current.FinalizeCurrentContext();
+            Context.Current = null;
+        }
+
         private static SelectedElement Pick(Element e) => SelectedElement.ValidateSelectedElement(new Reference(e), e.Document);
 
         private static XYZ P(double x, double y, double z) => new(x, y, z);
@@ -19,11 +24,9 @@ namespace LantaNix.Tests.AutoConnector
         private static void Connect(Document doc, KindOfConnection kind, Element e0, Element e1) =>
             new ConnectionMaker(kind, [Pick(e0), Pick(e1)], doc).ConnectUsingConnectionMethod();
 
-        private static Result Run(Document doc, params Element[] picks)
+        private static Result Run(params Element[] picks)
         {
-            var commandData = TestModel.NewCommandData(doc);
-            Context.Current = Context.SetCurrentContext(commandData);
-            Context.Current.LogFile = ErrorManagement.LogFile.InitializeLogFile("test");
+            var commandData = new ExternalCommandData(Context.Current.UIApp);
             foreach (var e in picks)
                 commandData.Application.ActiveUIDocument.Selection.PendingPicks.Enqueue(new Reference(e));
             string message = null;
@@ -37,7 +40,7 @@ namespace LantaNix.Tests.AutoConnector
             var p0 = MepModel.NewPipe(doc, type, P(0, 0, 0), P(10, 0, 0));
             var p1 = MepModel.NewPipe(doc, type, P(12, 2, 1), P(12, 10, 1));
 
-            Assert.Equal(Result.Succeeded, Run(doc, p0, p1));
+            Assert.Equal(Result.Succeeded, Run(p0, p1));
 
             Assert.IsType<AutoConnectCommand>(AutoConnectCommand.CurrentInstance);
             var elbow = Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>());
@@ -88,9 +91,9 @@ namespace LantaNix.Tests.AutoConnector
                 p.get_Parameter(Constants.BelvodorParameters["product_serie"]).Set("Other series");
             TaskDialog.Shown.Clear();
 
-            Assert.Equal(Result.Cancelled, Run(doc, p0, p0));
+            Assert.Equal(Result.Cancelled, Run(p0, p0));
             Assert.Empty(TaskDialog.Shown);
-            Assert.Equal(Result.Cancelled, Run(doc, p0, p1));
+            Assert.Equal(Result.Cancelled, Run(p0, p1));
             Assert.Equal(AutoConnectDict.SelectionDoesnTContainBelvodorElement, TaskDialog.Shown.Single().MainInstruction);
             Assert.Empty(new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)));
         }

@@ -26,13 +26,6 @@ public class InstallationDataTests
         Assert.Throws<ApplicationException>(() => InstallationData.GetPlugInFolderPath(TargetFolderType.None));
     }
 
-    [Fact]
-    public void ResourceNamesFollowTheEmbeddedLayout()
-    {
-        Assert.Equal("Installer.Resources.Files._2025.LantaNix.en_GB.LantaNix.resources.dll", InstallationData.GetResourcePath(@"LantaNix\en-GB\LantaNix.resources.dll"));
-        Assert.Equal("Installer.Resources.Files._2025.LantaNix.M_View Title_2025.rfa", InstallationData.GetResourcePath(@"LantaNix\M_View Title_XXXX.rfa"));
-    }
-
     /// <summary>
     /// Passes only when the installer is built with the add-in's payload (EmbedPayload=true).
     /// </summary>

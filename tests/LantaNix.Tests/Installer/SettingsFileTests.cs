@@ -20,17 +20,27 @@ public class SettingsFileTests
         """;
 
     [Fact]
-    public void NewSettingsHoldTheAddInFields()
+    public void NewSettingsAreReadByTheAddIn()
     {
-        var settings = new AppSettingsDefinition { InstallationDate = DateTime.Now.ToString("o"), SendStatistics = true, BelvodorGroupLocation = BelvodorGroupLocation.SouthAmeria };
+        var settings = new AppSettingsDefinition { InstallationDate = new DateTime(2025, 3, 7, 14, 5, 9).ToString("o"), SendStatistics = true, BelvodorGroupLocation = BelvodorGroupLocation.SouthAmeria };
+        string path = LantaNix.App.AppSettingsDefinition.SettingsFilePath;
+        string shipped = File.ReadAllText(path);
+        try
+        {
+            File.WriteAllText(path, settings.JSONSerializeToString());
+            var read = LantaNix.App.AppSettingsDefinition.TryGetFromFile();
 
-        var json = JsonDocument.Parse(settings.JSONSerializeToString()).RootElement;
-
-        Assert.Equal("", json.GetProperty("EMailAddress").GetString());
-        Assert.Equal("English", json.GetProperty("AppLanguage").GetString());
-        Assert.True(json.GetProperty("InstallationDate").TryGetDateTime(out _));
-        Assert.True(json.GetProperty("SendStatistics").GetBoolean());
-        Assert.Equal(1, json.GetProperty("BelvodorGroupLocation").GetInt32());
+            Assert.Equal("", read.EMailAddress);
+            Assert.Equal("English", read.AppLanguage);
+            Assert.Equal(new DateTime(2025, 3, 7, 14, 5, 9), read.InstallationDate);
+            Assert.True(read.SendStatistics);
+            Assert.True(read.FillPipeData);
+            Assert.Equal(LantaNix.App.BelvodorGroupLocation.Latam, read.BelvodorGroupLocation);
+        }
+        finally
+        {
+            File.WriteAllText(path, shipped);
+        }
     }
 
     [Fact]

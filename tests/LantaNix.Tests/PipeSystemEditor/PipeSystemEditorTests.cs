@@ -5,8 +5,14 @@ using LantaNix.Tests.AutoConnector;
 
 namespace LantaNix.Tests.PipeSystemEditor
 {
-    public class PipeSystemEditorTests
+    public class PipeSystemEditorTests : IDisposable
     {
+        public void Dispose()
+        {
+            Context.Current.FinalizeCurrentContext();
+            Context.Current = null;
+        }
+
         /// <summary>
         /// Two Belvodor valves with one nested part each: one in the given system, one in another.
         /// </summary>

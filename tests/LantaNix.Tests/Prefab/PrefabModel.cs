@@ -2,6 +2,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
+using Autodesk.Revit.UI;
 using LantaNix.Prefab;
 using LantaNix.Tests.Core;
 using LantaNix.Utilities.GUI;
@@ -15,6 +16,7 @@ namespace LantaNix.Tests.Prefab
     internal class PrefabModel
     {
         public Document Doc { get; } = new Document { PathName = "prefab.rvt" };
+        public ExternalCommandData CommandData { get; }
         public List<ElementId> Fittings { get; } = new();
         public List<ElementId> Pipes { get; } = new();
         public ElementId Conduit { get; }
@@ -23,7 +25,7 @@ namespace LantaNix.Tests.Prefab
 
         public PrefabModel()
         {
-            TestModel.SetCommandContext(Doc);
+            CommandData = TestModel.SetCommandContext(Doc);
             var level = new Level(Doc, 0);
             var pipeType = new PipeType(Doc, "PP");
             var elbow = new FamilySymbol(new Family(Doc, "Elbow", BuiltInCategory.OST_PipeFitting), "Elbow 110");

@@ -8,14 +8,20 @@ using LantaNix.Utilities;
 
 namespace LantaNix.Tests.Prefab
 {
-    public class PrefabTests
+    public class PrefabTests : IDisposable
     {
+        public void Dispose()
+        {
+            Context.Current.FinalizeCurrentContext();
+            Context.Current = null;
+        }
+
         [Fact]
         public void CreateStopsWithAWarningOnAnUnsavedProject()
         {
             var model = new PrefabModel();
             model.Doc.PathName = "";
-            var commandData = Core.TestModel.SetCommandContext(model.Doc);
+            var commandData = model.CommandData;
             commandData.Application.ActiveUIDocument.Selection.SetElementIds(model.Pipes);
             string message = null;
 

@@ -12,8 +12,14 @@ namespace LantaNix.Tests.TegraStraightener
     /// The command opens its progress window first, which needs WPF, so its steps are run here
     /// one by one, as RealExecute runs them, with a silent progress dialog.
     /// </summary>
-    public class TegraStraightenerTests
+    public class TegraStraightenerTests : IDisposable
     {
+        public void Dispose()
+        {
+            Context.Current.FinalizeCurrentContext();
+            Context.Current = null;
+        }
+
         private class SilentProgress : IProgressDialogAbort
         {
             public bool AbortFlag => false;
