@@ -34,7 +34,6 @@ namespace Autodesk.Revit.DB.Electrical
 
     public partial class ConduitSize
     {
-        public ConduitSize(double nominalDiameter) { NominalDiameter = nominalDiameter; }
         public double NominalDiameter { get; }
     }
 

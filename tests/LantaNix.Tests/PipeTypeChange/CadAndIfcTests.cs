@@ -10,7 +10,7 @@ using LantaNix.Utilities.GUI;
 
 namespace LantaNix.Tests.PipeTypeChange
 {
-    public class CadAndIfcTests
+    public class CadAndIfcTests : IDisposable
     {
         private class NoProgress : IProgressDialogAbort
         {
@@ -23,6 +23,12 @@ namespace LantaNix.Tests.PipeTypeChange
         }
 
         private static double Mm(double mm) => mm / 304.8;
+
+        public void Dispose()
+        {
+            Context.Current?.FinalizeCurrentContext();
+            Context.Current = null;
+        }
 
         private static object Run(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
