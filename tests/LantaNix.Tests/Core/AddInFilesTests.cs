@@ -35,10 +35,8 @@ namespace LantaNix.Tests.Core
         {
             WriteSettings(new { BelvodorGroupLocation = 1, AppLanguage = "Polish" });
             UIControlledApplication.Tabs.Clear();
-            // Logs other tests left would be offered for sending; the window service another test
-            // made can't be closed without WPF.
+            // Logs left in the folder would be offered for sending.
             if (Directory.Exists(LantaNix.ErrorManagement.Log.LogsDirectory)) Directory.Delete(LantaNix.ErrorManagement.Log.LogsDirectory, true);
-            typeof(LantaNix.PipeTypeChange.Logic.ModelessDialogHandler).GetProperty("TypeChangeErrorWindow", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             var app = new BelvodorApp();
             var uiApp = new UIControlledApplication(new ControlledApplication());
 
