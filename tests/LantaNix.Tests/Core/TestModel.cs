@@ -2,6 +2,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using LantaNix;
 using LantaNix.ErrorManagement;
+using LantaNix.Utilities.GUI;
 
 namespace LantaNix.Tests.Core
 {
@@ -10,6 +11,19 @@ namespace LantaNix.Tests.Core
     /// </summary>
     internal static class TestModel
     {
+        /// <summary>
+        /// Takes the place of the progress window, which needs WPF.
+        /// </summary>
+        public class SilentProgress : IProgressDialogAbort
+        {
+            public bool AbortFlag => false;
+            public void UpdateProgressInfo(string progressInfo) { }
+            public void UpdateProgressInfo(string progressInfo, int curVal, int maxVal) { }
+            public void Hide() { }
+            public void UnHide() { }
+            public void Close() { }
+        }
+
         public static ExternalCommandData NewCommandData(Document doc = null)
             => new(new UIApplication(new UIDocument(doc ?? new Document())));
 

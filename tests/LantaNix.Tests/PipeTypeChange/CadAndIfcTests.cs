@@ -6,21 +6,11 @@ using LantaNix.PipeTypeChange.Data;
 using LantaNix.PipeTypeChange.Logic;
 using LantaNix.PipeTypeChange.ViewModel;
 using LantaNix.Tests.Core;
-using LantaNix.Utilities.GUI;
 
 namespace LantaNix.Tests.PipeTypeChange
 {
     public class CadAndIfcTests : IDisposable
     {
-        private class NoProgress : IProgressDialogAbort
-        {
-            public bool AbortFlag => false;
-            public void UpdateProgressInfo(string progressInfo) { }
-            public void UpdateProgressInfo(string progressInfo, int curVal, int maxVal) { }
-            public void Hide() { }
-            public void UnHide() { }
-            public void Close() { }
-        }
 
         private static double Mm(double mm) => mm / 304.8;
 
@@ -87,7 +77,7 @@ namespace LantaNix.Tests.PipeTypeChange
             var dwg = new ImportInstance(doc, geometry) { LevelId = new Level(doc, 0).Id };
             var type = FittedPipeType(doc);
             var process = new CadToRvtProcess(doc, dwg, DwgElementsCollector.CollectDwgGeometryObjects(dwg));
-            typeof(CadToRvtProcess).GetProperty("ProgressWindow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(process, new NoProgress());
+            typeof(CadToRvtProcess).GetProperty("ProgressWindow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(process, new TestModel.SilentProgress());
             var item = new SelectedMepCurveItemCadToRvt { Id = type.Id, MepSystemType = new PipingSystemType(doc, "System"), InternalDiameter = Mm(50), InternalMinimalLineLength = Mm(100) };
 
             Run(process, "CollectCandidatesFromCadLayers", new List<Category> { pipes.GraphicsStyleCategory }, Transform.Identity);
@@ -113,7 +103,7 @@ namespace LantaNix.Tests.PipeTypeChange
             IfcCurveInfo Info(XYZ a, XYZ b) => new() { Diameter = Mm(50), FarthestCenterPoints = Tuple.Create(a, b), CreatedCurveId = Pipe.Create(doc, system.Id, type.Id, level.Id, a, b).Id };
             var infos = new List<IfcCurveInfo> { Info(XYZ.Zero, new XYZ(10, 0, 0)), Info(new XYZ(10.1, 0, 0), new XYZ(10.1, 10, 0)) };
 
-            var candidates = new PipeCandidatesForFittingCollection(doc, infos, new NoProgress());
+            var candidates = new PipeCandidatesForFittingCollection(doc, infos, new TestModel.SilentProgress());
 
             Assert.NotEmpty(candidates.PipeCandidatesForBend);
             Assert.All(candidates.PipeCandidatesForBend, c => Assert.Equal(infos.Select(i => i.CreatedCurveId).OrderBy(x => x), c.PipesToBuildIds.OrderBy(x => x)));

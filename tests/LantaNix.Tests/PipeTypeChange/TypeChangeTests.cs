@@ -9,21 +9,11 @@ using LantaNix.PipeTypeChange.Logic;
 using LantaNix.PipeTypeChange.Translations;
 using LantaNix.Tests.Core;
 using LantaNix.Utilities;
-using LantaNix.Utilities.GUI;
 
 namespace LantaNix.Tests.PipeTypeChange
 {
     public class TypeChangeTests : IDisposable
     {
-        private class NoProgress : IProgressDialogAbort
-        {
-            public bool AbortFlag => false;
-            public void UpdateProgressInfo(string progressInfo) { }
-            public void UpdateProgressInfo(string progressInfo, int curVal, int maxVal) { }
-            public void Hide() { }
-            public void UnHide() { }
-            public void Close() { }
-        }
 
         private static double Mm(double mm) => mm / 304.8;
 
@@ -152,7 +142,7 @@ namespace LantaNix.Tests.PipeTypeChange
             var selection = commandData.Application.ActiveUIDocument.Selection;
             selection.SetElementIds([p1.Id, p2.Id, bend.Id]);
 
-            var process = new TypeChangeProcess(commandData, new SelectionCollector(selection, doc), false) { ProgressWindow = new NoProgress() };
+            var process = new TypeChangeProcess(commandData, new SelectionCollector(selection, doc), false) { ProgressWindow = new TestModel.SilentProgress() };
             process.PipesDiametersFromTo = new PipeDiameterFromToCollector(doc, [p1.Id, p2.Id], [bend.Id], newType, false).CollectPipesDiametersFromTo();
             foreach (var step in new[] { "ManageObjects", "DisconnectAllConnectors", "RestoreObjects" })
             {

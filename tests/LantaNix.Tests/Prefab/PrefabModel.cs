@@ -5,7 +5,6 @@ using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
 using LantaNix.Prefab;
 using LantaNix.Tests.Core;
-using LantaNix.Utilities.GUI;
 
 namespace LantaNix.Tests.Prefab
 {
@@ -67,17 +66,5 @@ namespace LantaNix.Tests.Prefab
             new View(Doc, ViewType.ThreeD, "Belvodor 3D") { IsTemplate = true };
         }
 
-        /// <summary>
-        /// Stands in for the progress window, which needs WPF.
-        /// </summary>
-        public class Progress : IProgressDialogAbort
-        {
-            public bool AbortFlag => false;
-            public void UpdateProgressInfo(string progressInfo) { }
-            public void UpdateProgressInfo(string progressInfo, int curVal, int maxVal) { }
-            public void Hide() { }
-            public void UnHide() { }
-            public void Close() { }
-        }
     }
 }

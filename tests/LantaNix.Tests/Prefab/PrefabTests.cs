@@ -5,6 +5,7 @@ using LantaNix.Prefab;
 using LantaNix.Prefab.Data;
 using LantaNix.Prefab.Translations;
 using LantaNix.Utilities;
+using LantaNix.Tests.Core;
 
 namespace LantaNix.Tests.Prefab
 {
@@ -84,7 +85,7 @@ namespace LantaNix.Tests.Prefab
             var model = new PrefabModel();
             model.AddTemplates();
             var assembly = model.CreateAssembly();
-            Context.Current.IProgDialogA = new PrefabModel.Progress();
+            Context.Current.IProgDialogA = new TestModel.SilentProgress();
             new BelvodorPrefab(model.Sorted(assembly), assembly).SetUpProjectParameters();
             var sheet = model.Transact(() =>
             {
@@ -157,7 +158,7 @@ namespace LantaNix.Tests.Prefab
         {
             var model = new PrefabModel();
             var assembly = model.CreateAssembly();
-            Context.Current.IProgDialogA = new PrefabModel.Progress();
+            Context.Current.IProgDialogA = new TestModel.SilentProgress();
             var info = model.Sorted(assembly);
             new BelvodorPrefab(info, assembly).SetUpProjectParameters();
             var partList = new PrefabPartList(assembly.Id, info);

@@ -4,7 +4,7 @@ using Autodesk.Revit.DB.Plumbing;
 using LantaNix.TegraStraightener;
 using LantaNix.Tests.AutoConnector;
 using LantaNix.Utilities;
-using LantaNix.Utilities.GUI;
+using LantaNix.Tests.Core;
 
 namespace LantaNix.Tests.TegraStraightener
 {
@@ -20,15 +20,6 @@ namespace LantaNix.Tests.TegraStraightener
             Context.Current = null;
         }
 
-        private class SilentProgress : IProgressDialogAbort
-        {
-            public bool AbortFlag => false;
-            public void UpdateProgressInfo(string progressInfo) { }
-            public void UpdateProgressInfo(string progressInfo, int curVal, int maxVal) { }
-            public void Hide() { }
-            public void UnHide() { }
-            public void Close() { }
-        }
 
         private static XYZ P(double x, double y, double z) => new(x, y, z);
 
@@ -73,7 +64,7 @@ namespace LantaNix.Tests.TegraStraightener
             var ids = selection.Select(e => e.Id).ToList();
             void Set(string property, object value) =>
                 typeof(TegraStraightenerCmd).GetProperty(property, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(command, value);
-            Set("ProgressWindow", new SilentProgress());
+            Set("ProgressWindow", new TestModel.SilentProgress());
             Set("LowestElementId", Call(command, "GetLowestElementId", ids));
             var chambers = new List<ElementId>();
             Call(command, "GetChambersIds", ids, chambers);
