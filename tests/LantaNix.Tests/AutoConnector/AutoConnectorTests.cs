@@ -6,17 +6,12 @@ using LantaNix.AutoConnector.Commands;
 using LantaNix.AutoConnector.Data;
 using LantaNix.AutoConnector.Logic;
 using LantaNix.AutoConnector.Translations;
+using LantaNix.Tests.Core;
 
 namespace LantaNix.Tests.AutoConnector
 {
-    public class AutoConnectorTests : IDisposable
+    public class AutoConnectorTests : CommandContextTests
     {
-        public void Dispose()
-        {
-            Context.Current.FinalizeCurrentContext();
-            Context.Current = null;
-        }
-
         private static SelectedElement Pick(Element e) => SelectedElement.ValidateSelectedElement(new Reference(e), e.Document);
 
         private static XYZ P(double x, double y, double z) => new(x, y, z);

@@ -9,15 +9,9 @@ namespace LantaNix.Tests.Compensation
     /// <summary>
     /// U-loop sizes from the shipped ThermalExpansionData.db, the split of a run, and a run redrawn on the stand-in.
     /// </summary>
-    public class CompensationTests : IDisposable
+    public class CompensationTests : CommandContextTests
     {
         private const double Mm = 1 / 304.8;
-
-        public void Dispose()
-        {
-            Context.Current?.FinalizeCurrentContext();
-            Context.Current = null;
-        }
 
         private static CompensationMainWindowViewModel Input(string system, double lengthMm, double deltaT, bool fixingPoint = false) =>
             new() { SystemName = system, UserDefinedLength = lengthMm, UserDefinedDeltaTemperature = deltaT, IsFixingPoint = fixingPoint };

@@ -35,4 +35,16 @@ namespace LantaNix.Tests.Core
             return commandData;
         }
     }
+
+    /// <summary>
+    /// Tests that set a command context: the context, and its log, are finalized after each test.
+    /// </summary>
+    public abstract class CommandContextTests : IDisposable
+    {
+        public void Dispose()
+        {
+            Context.Current?.FinalizeCurrentContext();
+            Context.Current = null;
+        }
+    }
 }

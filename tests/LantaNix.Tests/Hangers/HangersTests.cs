@@ -10,14 +10,8 @@ using Newtonsoft.Json;
 
 namespace LantaNix.Tests.Hangers
 {
-    public class HangersTests : IDisposable
+    public class HangersTests : CommandContextTests
     {
-        public void Dispose()
-        {
-            Context.Current?.FinalizeCurrentContext();
-            Context.Current = null;
-        }
-
         private static Pipe NewPipe(Document doc, XYZ start, XYZ end)
         {
             var pipe = Pipe.Create(doc, ElementId.InvalidElementId, new PipeType(doc, "PVC").Id, ElementId.InvalidElementId, start, end);

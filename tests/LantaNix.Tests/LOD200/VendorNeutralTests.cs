@@ -16,7 +16,7 @@ namespace LantaNix.Tests.LOD200
     /// A model with a pipe type (and a pipe), a duct type, a conduit type, a fitting family and a pipe
     /// schedule of known series, plus a pipe type of a series the replace settings don't know.
     /// </summary>
-    public class VendorNeutralTests : IDisposable
+    public class VendorNeutralTests : CommandContextTests
     {
         private static readonly Guid Serie = new("bdd0bf55-494a-49e3-9be0-c9ec4444374d");
 
@@ -74,12 +74,6 @@ namespace LantaNix.Tests.LOD200
             command = new SwitchCommand { ActiveDoc = doc };
             Invoke("SearchVendorSystems");
             Invoke("DetectAndRemoveNotFinishedVendorSystems");
-        }
-
-        public void Dispose()
-        {
-            Context.Current?.FinalizeCurrentContext();
-            Context.Current = null;
         }
 
         private static T Branded<T>(T type, string manufacturer, string serie) where T : ElementType

@@ -12,7 +12,7 @@ namespace LantaNix.Tests.PipeData
     /// Pipes of 3048 mm and 50 mm outside diameter on segments whose catalogue has 3, 4 and 6 m
     /// pieces; the catalogue parameters are not in the model until the updater creates them.
     /// </summary>
-    public class PipeDataTests : IDisposable
+    public class PipeDataTests : CommandContextTests
     {
         private static readonly Guid ItemDescription = Constants.BelvodorParameters["item_description"];
         private static readonly Guid CatalogueCode = new("fcfeaf5c-01d3-47d0-aa2e-868894953cd0");
@@ -26,12 +26,6 @@ namespace LantaNix.Tests.PipeData
             levelId = Level.Create(doc, 0).Id;
             TestModel.SetCommandContext(doc);
             _ = new PipeDataUpdater(new AddInId(Guid.NewGuid()));
-        }
-
-        public void Dispose()
-        {
-            Context.Current?.FinalizeCurrentContext();
-            Context.Current = null;
         }
 
         private PipeType NewType(string name, bool plainEnded)

@@ -2,17 +2,12 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Plumbing;
 using LantaNix.PipeSystemEditor;
 using LantaNix.Tests.AutoConnector;
+using LantaNix.Tests.Core;
 
 namespace LantaNix.Tests.PipeSystemEditor
 {
-    public class PipeSystemEditorTests : IDisposable
+    public class PipeSystemEditorTests : CommandContextTests
     {
-        public void Dispose()
-        {
-            Context.Current.FinalizeCurrentContext();
-            Context.Current = null;
-        }
-
         /// <summary>
         /// Two Belvodor valves with one nested part each: one in the given system, one in another.
         /// </summary>

@@ -9,16 +9,10 @@ using LantaNix.Tests.Core;
 
 namespace LantaNix.Tests.PipeTypeChange
 {
-    public class CadAndIfcTests : IDisposable
+    public class CadAndIfcTests : CommandContextTests
     {
 
         private static double Mm(double mm) => mm / 304.8;
-
-        public void Dispose()
-        {
-            Context.Current?.FinalizeCurrentContext();
-            Context.Current = null;
-        }
 
         private static object Run(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);

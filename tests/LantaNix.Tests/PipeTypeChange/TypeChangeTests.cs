@@ -12,16 +12,10 @@ using LantaNix.Utilities;
 
 namespace LantaNix.Tests.PipeTypeChange
 {
-    public class TypeChangeTests : IDisposable
+    public class TypeChangeTests : CommandContextTests
     {
 
         private static double Mm(double mm) => mm / 304.8;
-
-        public void Dispose()
-        {
-            Context.Current?.FinalizeCurrentContext();
-            Context.Current = null;
-        }
 
         internal static PipeType NewPipeType(Document doc, string name, params double[] sizesMm)
         {

@@ -9,14 +9,8 @@ using LantaNix.Tests.Core;
 
 namespace LantaNix.Tests.Prefab
 {
-    public class PrefabTests : IDisposable
+    public class PrefabTests : CommandContextTests
     {
-        public void Dispose()
-        {
-            Context.Current.FinalizeCurrentContext();
-            Context.Current = null;
-        }
-
         [Fact]
         public void CreateStopsWithAWarningOnAnUnsavedProject()
         {

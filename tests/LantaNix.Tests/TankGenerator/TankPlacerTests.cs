@@ -8,7 +8,7 @@ namespace LantaNix.Tests.TankGenerator
     /// Placing a saved tank: modules of 1200 x 600 x 500 mm on a 50 mm bottom, on a level at 10 ft.
     /// (TankSystem holds a WPF colour, so the module sizes are handed in directly.)
     /// </summary>
-    public class TankPlacerTests : IDisposable
+    public class TankPlacerTests : CommandContextTests
     {
         private const double Mm = 1 / 304.8;
         private readonly Document doc = new();
@@ -18,12 +18,6 @@ namespace LantaNix.Tests.TankGenerator
         {
             level = new Level(doc, 10);
             TestModel.SetCommandContext(doc);
-        }
-
-        public void Dispose()
-        {
-            Context.Current?.FinalizeCurrentContext();
-            Context.Current = null;
         }
 
         private FamilySymbol Symbol(string name) =>

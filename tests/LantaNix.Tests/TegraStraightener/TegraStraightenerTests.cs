@@ -12,14 +12,8 @@ namespace LantaNix.Tests.TegraStraightener
     /// The command opens its progress window first, which needs WPF, so its steps are run here
     /// one by one, as RealExecute runs them, with a silent progress dialog.
     /// </summary>
-    public class TegraStraightenerTests : IDisposable
+    public class TegraStraightenerTests : CommandContextTests
     {
-        public void Dispose()
-        {
-            Context.Current.FinalizeCurrentContext();
-            Context.Current = null;
-        }
-
 
         private static XYZ P(double x, double y, double z) => new(x, y, z);
 
