@@ -79,8 +79,8 @@ namespace Installer
                     @"LantaNix\lt\LantaNix.resources.dll",
                     @"LantaNix\sv\LantaNix.resources.dll",
                     @"LantaNix\tr\LantaNix.resources.dll",
-                    @"LantaNix\x64\SQLite.Interop.dll",
-                    @"LantaNix\x86\SQLite.Interop.dll",
+                    @"LantaNix\x64\e_sqlite3.dll",
+                    @"LantaNix\x86\e_sqlite3.dll",
 
                 
                 #endregion Language Files
