@@ -95,10 +95,13 @@ namespace LantaNix.Tests.App
             Assert.Equal(new[] { 2, 1 }, viewModel.ErrorItemLists.Select(l => l.ErrorItemInfos.Count));
             Assert.Equal("Family Info", viewModel.ErrorItemLists[1].Name);
 
+            var changed = new List<string>();
+            viewModel.ErrorItemLists[1].PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             viewModel.UpdateCollections(new List<ErrorItemInfo> { ItemFor(other) });
 
             Assert.Equal(other.Id, Assert.Single(viewModel.ErrorItemLists[0].ErrorItemInfos).ElId);
             Assert.False(viewModel.ErrorItemLists[1].InfoVisible);
+            Assert.Contains(nameof(ErrorItemList.InfoVisible), changed);
         }
     }
 }

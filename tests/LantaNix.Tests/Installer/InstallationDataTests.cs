@@ -1,3 +1,4 @@
+using System.Reflection;
 using Installer;
 
 namespace LantaNix.Tests.Installer;
@@ -36,5 +37,17 @@ public class InstallationDataTests
         var missing = InstallationData.Files.Select(InstallationData.GetResourcePath).Except(embedded);
 
         Assert.Empty(missing);
+    }
+
+    /// <summary>
+    /// The installer shows the file version of the payload's add-in (Files[1]); it is the version the add-in calls itself.
+    /// </summary>
+    [Fact]
+    public void PayloadAddInCarriesThePlugInVersion()
+    {
+        using var stream = typeof(InstallationData).Assembly.GetManifestResourceStream(InstallationData.GetResourcePath(InstallationData.Files[1]));
+        var addIn = Assembly.Load(new BinaryReader(stream).ReadBytes((int)stream.Length));
+
+        Assert.Equal(LantaNix.BelvodorApp.PlugInVersion, addIn.GetCustomAttribute<AssemblyFileVersionAttribute>().Version);
     }
 }

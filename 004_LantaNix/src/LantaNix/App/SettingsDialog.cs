@@ -196,13 +196,6 @@ public partial class SettingsDialog : Window
             txtAccountDetails.Text = GetAccountDetails();
         }
     }
-    private void Settings_window_Closing(object sender, CancelEventArgs e)
-    {
-        // This runs on every close, whether after OK, Cancel or the close button, and saves
-        // TempSettings as it stands.
-        TempSettings.SaveSettings();
-    }
-
     private void FAQ_Click(object sender, RoutedEventArgs e)
     {
         string startInfo = Path.Combine(BelvodorApp.AddInFilesDirectory, "FAQ.pdf");
