@@ -58,8 +58,12 @@ namespace Autodesk.Revit.DB
             view.AssociatedAssemblyInstanceId = assemblyId;
             return view;
         }
-        public static ViewSheet CreateSheet(Document document, ElementId assemblyInstanceId, ElementId titleBlockId) =>
-            Assembly(document, assemblyInstanceId, new ViewSheet(document, "Assembly sheet"));
+        public static ViewSheet CreateSheet(Document document, ElementId assemblyInstanceId, ElementId titleBlockId)
+        {
+            var sheet = Assembly(document, assemblyInstanceId, new ViewSheet(document, "Assembly sheet"));
+            if (document.GetElement(titleBlockId) is FamilySymbol titleBlock) new FamilyInstance(titleBlock, XYZ.Zero) { OwnerViewId = sheet.Id };
+            return sheet;
+        }
         public static ViewSection CreateDetailSection(Document document, ElementId assemblyInstanceId, AssemblyDetailViewOrientation direction, ElementId viewTemplateId, bool isAssigned) =>
             Assembly(document, assemblyInstanceId, new ViewSection(document, direction.ToString()) { ViewTemplateId = isAssigned ? viewTemplateId : ElementId.InvalidElementId });
         public static ViewSection CreateDetailSection(Document document, ElementId assemblyInstanceId, AssemblyDetailViewOrientation direction) =>
@@ -74,6 +78,13 @@ namespace Autodesk.Revit.DB
         private Viewport(Document document, ElementId sheetId, ElementId viewId, XYZ point) : base(document, BuiltInCategory.OST_Views, "Viewport")
         {
             SheetId = sheetId; ViewId = viewId; center = point;
+            TypeId = (document.Elements.OfType<ElementType>().FirstOrDefault(t => t.FamilyName == "Viewport") ?? NewType(document)).Id;
+        }
+        private static ElementType NewType(Document document)
+        {
+            var type = new ElementType(document, BuiltInCategory.INVALID, "Title w Line") { FamilyName = "Viewport" };
+            type.AddParameter(BuiltInParameter.VIEWPORT_ATTR_LABEL_TAG, ElementId.InvalidElementId);
+            return type;
         }
         private XYZ center;
         public ElementId SheetId { get; }
@@ -197,11 +208,11 @@ namespace Autodesk.Revit.DB
         {
             this.axis = axis; this.radius = radius;
         }
-        private static IEnumerable<CurveLoop> Rims(Line axis, double radius) => Enumerable.Range(0, 2).Select(i =>
+        private static IEnumerable<CurveLoop> Rims(Line axis, double radius) => new[] { new CurveLoop(Enumerable.Range(0, 2).Select(i =>
         {
             var frame = Connector.Frame(axis.GetEndPoint(i), axis.Direction);
-            return new CurveLoop(new[] { Arc.Create(frame.Origin, radius, 0, 2 * Math.PI, frame.BasisX, frame.BasisY) });
-        });
+            return (Curve)Arc.Create(frame.Origin, radius, 0, 2 * Math.PI, frame.BasisX, frame.BasisY);
+        })) };
         public override XYZ ComputeNormal(UV point) => Connector.Frame(axis.Origin, axis.Direction).BasisX;
         public override IntersectionResult Project(XYZ point)
         {

@@ -501,7 +501,7 @@ namespace Autodesk.Revit.DB
         public TransactionGroup(Document document, string name = "") { this.document = document; Name = name; }
         public string Name { get; }
         public bool IsValidObject => true;
-        public TransactionStatus Start() { groups.Add(this); return status = TransactionStatus.Started; }
+        public TransactionStatus Start() { kept.Clear(); groups.Add(this); return status = TransactionStatus.Started; }
         public TransactionStatus Start(string name) => Start();
         public TransactionStatus Commit() { groups.Remove(this); return status = TransactionStatus.Committed; }
         public TransactionStatus Assimilate() => Commit();

@@ -6,7 +6,7 @@ using Autodesk.Revit.DB.Plumbing;
 
 namespace Autodesk.Revit.DB
 {
-    public enum PartType { Undefined, Elbow, Tee, Transition, Cross, Cap, TapPerpendicular, TapAdjustable, Offset, Union, PipeMechanicalCoupling, MultiPort }
+    public enum PartType { Undefined, Elbow, Tee, Transition, Cross, Cap, TapPerpendicular, TapAdjustable, Offset, Union = 13, PipeMechanicalCoupling, MultiPort }
     public enum Domain { DomainHvac, DomainPiping, DomainCableTrayConduit }
     public enum ConnectorType { End = 1 }
     public enum ConnectorProfileType { Round, Rectangular, Oval }
@@ -270,19 +270,31 @@ namespace Autodesk.Revit.DB
             CopiedFrom(shape);
             AddParameter(BuiltInParameter.ELEM_TYPE_PARAM, typeId);
             AddParameter(BuiltInParameter.RBS_START_LEVEL_PARAM, levelId);
-            AddParameter(BuiltInParameter.CURVE_ELEM_LENGTH, 0.0, true).Computed = () => Curve.Length;
+            AddParameter(BuiltInParameter.CURVE_ELEM_LENGTH, 0.0, true);
+            Derive();
         }
         private ConnectorProfileType shape;
         internal void CopiedFrom(ConnectorProfileType? newShape = null)
         {
             shape = newShape ?? shape;
-            var length = get_Parameter(BuiltInParameter.CURVE_ELEM_LENGTH);
-            if (length != null) length.Computed = () => Curve.Length;
+            Derive();
             ConnectorManager = new ConnectorManager(this);
             ConnectorManager.Add(() => Connector.Frame(Curve.GetEndPoint(0), Curve.GetEndPoint(0) - Curve.GetEndPoint(1)), domain, shape, 0);
             ConnectorManager.Add(() => Connector.Frame(Curve.GetEndPoint(1), Curve.GetEndPoint(1) - Curve.GetEndPoint(0)), domain, shape, 0);
         }
         private Curve Curve => ((LocationCurve)Location).Curve;
+
+        /// <summary>
+        /// Binds the parameters that Revit works out from the curve's geometry and size (those this curve has) to this curve.
+        /// </summary>
+        private protected void Derive()
+        {
+            void Bind(BuiltInParameter parameter, Func<object> value) { if (get_Parameter(parameter) is Parameter p) p.Computed = value; }
+            Bind(BuiltInParameter.CURVE_ELEM_LENGTH, () => Curve.Length);
+            Bind(BuiltInParameter.RBS_START_OFFSET_PARAM, () => Curve.GetEndPoint(0).Z - (ReferenceLevel?.Elevation ?? 0));
+            Bind(BuiltInParameter.RBS_END_OFFSET_PARAM, () => Curve.GetEndPoint(1).Z - (ReferenceLevel?.Elevation ?? 0));
+            Bind(BuiltInParameter.RBS_PIPE_OUTER_DIAMETER, () => Diameter);
+        }
         public ConnectorManager ConnectorManager { get; private set; }
         public override string Name { get => Document.GetElement(GetTypeId())?.Name ?? ""; set { } }
         public Level ReferenceLevel
@@ -424,12 +436,17 @@ namespace Autodesk.Revit.DB.Plumbing
             : base(document, BuiltInCategory.OST_PipeCurves, Domain.DomainPiping, pipeTypeId, levelId, start, end, ConnectorProfileType.Round)
         {
             AddParameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM, DefaultDiameter);
-            AddParameter(BuiltInParameter.RBS_PIPE_OUTER_DIAMETER, DefaultDiameter, true);
+            AddParameter(BuiltInParameter.RBS_PIPE_OUTER_DIAMETER, 0.0, true);
             AddParameter(BuiltInParameter.RBS_PIPING_SYSTEM_TYPE_PARAM, systemTypeId);
+            AddParameter(BuiltInParameter.RBS_SYSTEM_TYPE_PARAM, systemTypeId);
+            AddParameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM, "", true);
+            AddParameter(BuiltInParameter.RBS_START_OFFSET_PARAM, 0.0, true);
+            AddParameter(BuiltInParameter.RBS_END_OFFSET_PARAM, 0.0, true);
             AddParameter(BuiltInParameter.RBS_REFERENCE_INSULATION_THICKNESS, 0.0, true);
             var rules = ((PipeType)document.GetElement(pipeTypeId)).RoutingPreferenceManager;
             AddParameter(BuiltInParameter.RBS_PIPE_SEGMENT_PARAM, rules.GetNumberOfRules(RoutingPreferenceRuleGroupType.Segments) > 0
                 ? rules.GetRule(RoutingPreferenceRuleGroupType.Segments, 0).MEPPartId : ElementId.InvalidElementId);
+            Derive();
         }
 
         public static Pipe Create(Document document, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)

@@ -118,11 +118,17 @@ namespace Autodesk.Revit.DB
         public ImportInstance(Document document, IEnumerable<GeometryObject> geometry, Transform transform = null) : base(document, BuiltInCategory.OST_ImportObjectStyles, "Import")
         {
             this.geometry = geometry.ToList(); this.transform = transform ?? Transform.Identity;
+            TypeId = new CADLinkType(document, this.geometry).Id;
         }
         private readonly List<GeometryObject> geometry;
         private readonly Transform transform;
         public override Transform GetTransform() => new(transform);
         public override GeometryElement get_Geometry(Options options) => new(new GeometryObject[] { new GeometryInstance(new GeometryElement(geometry), transform) });
+    }
+
+    public partial class CADLinkType : ElementType
+    {
+        internal CADLinkType(Document document, IEnumerable<GeometryObject> geometry) : base(document, BuiltInCategory.INVALID, "Import") { Geometry.AddRange(geometry); }
     }
 
     public partial class GeometryInstance : GeometryObject

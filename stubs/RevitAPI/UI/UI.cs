@@ -261,7 +261,7 @@ namespace Autodesk.Revit.UI.Selection
             selected = elementIds.ToList();
         }
 
-        private bool Allowed(Reference r, ISelectionFilter filter) => filter == null || (filter.AllowElement(owner.Document.GetElement(r.ElementId)) && filter.AllowReference(r, r.GlobalPoint));
+        private bool Allowed(Reference r, ISelectionFilter filter) => filter == null || filter.AllowElement(owner.Document.GetElement(r.ElementId));
 
         public Reference PickObject(ObjectType objectType) => PickObject(objectType, null, "");
         public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);

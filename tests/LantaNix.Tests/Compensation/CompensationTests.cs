@@ -17,14 +17,14 @@ namespace LantaNix.Tests.Compensation
             new() { SystemName = system, UserDefinedLength = lengthMm, UserDefinedDeltaTemperature = deltaT, IsFixingPoint = fixingPoint };
 
         /// <summary>
-        /// A level, a pipe type whose routing preferences hold an elbow, and a system type.
+        /// A level, a pipe type whose routing preferences hold an elbow and a union, and a system type.
         /// </summary>
         private static (Document doc, Level level, PipeType type, PipingSystemType system) NewModel()
         {
             var doc = new Document();
-            var elbow = new FamilySymbol(new Family(doc, "Elbow", BuiltInCategory.OST_PipeFitting, PartType.Elbow), "Elbow");
             var type = new PipeType(doc, "PP-R");
-            type.RoutingPreferenceManager.AddRule(RoutingPreferenceRuleGroupType.Elbows, new RoutingPreferenceRule(elbow.Id, ""));
+            foreach (var (group, part) in new[] { (RoutingPreferenceRuleGroupType.Elbows, PartType.Elbow), (RoutingPreferenceRuleGroupType.Unions, PartType.Union) })
+                type.RoutingPreferenceManager.AddRule(group, new RoutingPreferenceRule(new FamilySymbol(new Family(doc, part.ToString(), BuiltInCategory.OST_PipeFitting, part), part.ToString()).Id, ""));
             return (doc, Level.Create(doc, 0), type, new PipingSystemType(doc, "Hot water"));
         }
 
@@ -88,23 +88,27 @@ namespace LantaNix.Tests.Compensation
         }
 
         [Fact]
-        public void RunOfTwoJoinedPipesIsRedrawnWithLoopsOfTheComputedSize()
+        public void RunOfPipesJoinedDirectlyAndByAUnionIsRedrawnWithLoopsOfTheComputedSize()
         {
             TestModel.SetCommandContext();
             var m = NewModel();
             var riser = NewPipe(m, new XYZ(0, 0, -3), XYZ.Zero, 50);
             var first = NewPipe(m, XYZ.Zero, new XYZ(12000 * Mm, 0, 0), 50);
-            var second = NewPipe(m, new XYZ(12000 * Mm, 0, 0), new XYZ(25000 * Mm, 0, 0), 50);
+            var second = NewPipe(m, new XYZ(12000 * Mm, 0, 0), new XYZ(20000 * Mm, 0, 0), 50);
+            var third = NewPipe(m, new XYZ(20000 * Mm, 0, 0), new XYZ(25000 * Mm, 0, 0), 50);
             var bend = m.doc.Create.NewElbowFitting(riser.ConnectorManager.Lookup(1), first.ConnectorManager.Lookup(0));
             first.ConnectorManager.Lookup(1).ConnectTo(second.ConnectorManager.Lookup(0));
+            var union = m.doc.Create.NewUnionFitting(second.ConnectorManager.Lookup(1), third.ConnectorManager.Lookup(0));
             var shortRun = NewPipe(m, new XYZ(0, 10, 0), new XYZ(5, 10, 0), 50);
 
-            var sections = new SectionCollection(new List<ElementId> { second.Id, first.Id, shortRun.Id }, Input("Belvodor PP-R", 10000, 50), m.doc);
+            var sections = new SectionCollection(new List<ElementId> { third.Id, first.Id, shortRun.Id }, Input("Belvodor PP-R", 10000, 50), m.doc);
 
             var section = Assert.Single(sections.CompensedSections);
             Assert.Equal(2, sections.Sections.Count);
             Assert.Null(m.doc.GetElement(first.Id));
             Assert.Null(m.doc.GetElement(second.Id));
+            Assert.Null(m.doc.GetElement(third.Id));
+            Assert.Null(m.doc.GetElement(union.Id));
             Assert.NotNull(m.doc.GetElement(shortRun.Id));
 
             var placed = new FilteredElementCollector(m.doc).OfClass(typeof(Pipe)).Cast<Pipe>()

@@ -12,15 +12,8 @@ namespace LantaNix.Tests.Hangers
 {
     public class HangersTests : CommandContextTests
     {
-        private static Pipe NewPipe(Document doc, XYZ start, XYZ end)
-        {
-            var pipe = Pipe.Create(doc, ElementId.InvalidElementId, new PipeType(doc, "PVC").Id, ElementId.InvalidElementId, start, end);
-            pipe.AddParameter(BuiltInParameter.RBS_START_OFFSET_PARAM, start.Z);
-            pipe.AddParameter(BuiltInParameter.RBS_END_OFFSET_PARAM, end.Z);
-            pipe.AddParameter(BuiltInParameter.RBS_SYSTEM_NAME_PARAM, "Waste 1");
-            pipe.AddParameter(BuiltInParameter.RBS_SYSTEM_TYPE_PARAM, ElementId.InvalidElementId);
-            return pipe;
-        }
+        private static Pipe NewPipe(Document doc, XYZ start, XYZ end) =>
+            Pipe.Create(doc, ElementId.InvalidElementId, new PipeType(doc, "PVC").Id, ElementId.InvalidElementId, start, end);
 
         private static UserDefinedHangerSettingInternalUnits Setting(params long[] attachTo) => new()
         {
@@ -49,7 +42,9 @@ namespace LantaNix.Tests.Hangers
         {
             TestModel.SetCommandContext();
             var doc = new Document();
-            var horizontal = new HangerValuesToInsert(NewPipe(doc, XYZ.Zero, new XYZ(10, 0, 0)));
+            var pipe = NewPipe(doc, XYZ.Zero, new XYZ(10, 0, 0));
+            pipe.get_Parameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM).Set(110 / 304.8);
+            var horizontal = new HangerValuesToInsert(pipe);
             var vertical = new HangerValuesToInsert(NewPipe(doc, XYZ.Zero, new XYZ(0, 0, 10)));
             Assert.True(vertical.IsVerticalCurve);
 
@@ -60,16 +55,15 @@ namespace LantaNix.Tests.Hangers
             var byUser = new UserDefinedHangerSettingInternalUnits { SpacingMethod = SpacingMethod.DefinedByUser, SpacingDistance = 3 };
             Assert.Equal(3, SpacingCalculator.FindSpacingForSpecifiedCurve(horizontal, byUser));
 
-            // The pipe's outside diameter lies between the first two rows, so the second row is used.
-            var od = horizontal.OutsideDiameter;
+            // Each pipe takes the first row at or above its outside diameter: 110 mm the 125 mm row, 50 mm the 50 mm row.
             var auto = new UserDefinedHangerSettingInternalUnits
             {
                 SpacingMethod = SpacingMethod.Auto,
-                HangerSettingsDataRows = [new(od / 2, 1, 2), new(od * 2, 3, 6), new(od * 4, 5, 10)]
+                HangerSettingsDataRows = [new(50 / 304.8, 1, 2), new(125 / 304.8, 3, 6), new(160 / 304.8, 5, 10)]
             };
             Assert.Equal(3, SpacingCalculator.FindSpacingForSpecifiedCurve(horizontal, auto));
-            Assert.Equal(6, SpacingCalculator.FindSpacingForSpecifiedCurve(vertical, auto));
-            auto.HangerSettingsDataRows = [new(od / 4, 1, 2), new(od / 2, 3, 6)];
+            Assert.Equal(2, SpacingCalculator.FindSpacingForSpecifiedCurve(vertical, auto));
+            auto.HangerSettingsDataRows = [new(32 / 304.8, 1, 2), new(50 / 304.8, 3, 6)];
             Assert.Equal(1, SpacingCalculator.FindSpacingForSpecifiedCurve(horizontal, auto));
         }
 

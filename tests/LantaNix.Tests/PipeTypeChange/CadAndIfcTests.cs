@@ -74,7 +74,9 @@ namespace LantaNix.Tests.PipeTypeChange
             typeof(CadToRvtProcess).GetProperty("ProgressWindow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(process, new TestModel.SilentProgress());
             var item = new SelectedMepCurveItemCadToRvt { Id = type.Id, MepSystemType = new PipingSystemType(doc, "System"), InternalDiameter = Mm(50), InternalMinimalLineLength = Mm(100) };
 
-            Run(process, "CollectCandidatesFromCadLayers", new List<Category> { pipes.GraphicsStyleCategory }, Transform.Identity);
+            var layers = DwgElementsCollector.CollectCadLayers(dwg);
+            Assert.Equal([pipes.GraphicsStyleCategory, other.GraphicsStyleCategory], layers);
+            Run(process, "CollectCandidatesFromCadLayers", new List<Category> { layers[0] }, Transform.Identity);
             Assert.Equal(4, process.CadCandidates.Count);
             Run(process, "DrawMepCurves", item);
             Run(process, "CreateBends");
@@ -84,6 +86,20 @@ namespace LantaNix.Tests.PipeTypeChange
             Assert.Equal(["Elbow", "Tee"], fittings.Select(f => f.Symbol.Name).OrderBy(n => n));
             Assert.Equal(4, new FilteredElementCollector(doc).OfClass(typeof(Pipe)).ToElements().Count);
             Assert.All(fittings.SelectMany(f => f.MEPModel.ConnectorManager.Connectors), c => Assert.True(c.IsConnected));
+        }
+
+        [Fact]
+        public void RectanglePickBySelectionTakesOnlyTheLinesDrawnFromTheImport()
+        {
+            var doc = new Document();
+            var selection = TestModel.SetCommandContext(doc).Application.ActiveUIDocument.Selection;
+            var plane = SketchPlane.Create(doc, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero));
+            var lines = Enumerable.Range(0, 3).Select(i => doc.Create.NewModelCurve(Line.CreateBound(new XYZ(0, i, 0), new XYZ(1, i, 0)), plane)).ToList();
+            foreach (var line in lines) selection.PendingPicks.Enqueue(new Reference(line));
+
+            var picked = selection.PickElementsByRectangle(new ElementIdSelectionFilter([lines[0].Id, lines[2].Id]), "");
+
+            Assert.Equal([lines[0], lines[2]], picked);
         }
 
         [Fact]

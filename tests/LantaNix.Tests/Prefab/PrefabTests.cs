@@ -74,7 +74,7 @@ namespace LantaNix.Tests.Prefab
         }
 
         [Fact]
-        public void EditorNumbersAndTagsAPrefabThenLeavesAnIgnoredMarkOut()
+        public void EditorNumbersAndTagsAPrefabLeavesAnIgnoredMarkOutAndCancelUndoesOnlyWhatFollowedApply()
         {
             var model = new PrefabModel();
             model.AddTemplates();
@@ -88,7 +88,9 @@ namespace LantaNix.Tests.Prefab
                 s.StoreBoolInElement(SchemaBoolFields.CreatorScript, true);
                 return s;
             });
-            var editor = new EditorViewModel(new TransactionGroup(model.Doc));
+            var group = new TransactionGroup(model.Doc);
+            group.Start();
+            var editor = new EditorViewModel(group);
             editor.CollectBelvodorPrefabs();
             editor.ActiveView = sheet;
             int Tags() => new FilteredElementCollector(model.Doc).OfClass(typeof(IndependentTag)).Count();
@@ -96,12 +98,17 @@ namespace LantaNix.Tests.Prefab
             editor.ReTag(sheet);
             Assert.Equal(new[] { "1", "2", "3", "4", "5" }, editor.Marks);
             Assert.Equal(7, Tags());
+            editor.Apply();
 
             editor.Ignore(sheet, "2");
             editor.ReTag(sheet);
             Assert.Equal(new[] { "1", "2", "3", "4" }, editor.Marks);
             Assert.True(PrefabJsonStorage.GetStorage(assembly).IsIgnored(model.Pipes[1]));
             Assert.Equal(6, Tags());
+
+            editor.Cancel();
+            Assert.Equal(new[] { "1", "2", "3", "4", "5" }, editor.Marks);
+            Assert.Equal(7, Tags());
         }
 
         [Fact]
