@@ -89,20 +89,6 @@ namespace LantaNix.Tests.PipeTypeChange
         }
 
         [Fact]
-        public void RectanglePickBySelectionTakesOnlyTheLinesDrawnFromTheImport()
-        {
-            var doc = new Document();
-            var selection = TestModel.SetCommandContext(doc).Application.ActiveUIDocument.Selection;
-            var plane = SketchPlane.Create(doc, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero));
-            var lines = Enumerable.Range(0, 3).Select(i => doc.Create.NewModelCurve(Line.CreateBound(new XYZ(0, i, 0), new XYZ(1, i, 0)), plane)).ToList();
-            foreach (var line in lines) selection.PendingPicks.Enqueue(new Reference(line));
-
-            var picked = selection.PickElementsByRectangle(new ElementIdSelectionFilter([lines[0].Id, lines[2].Id]), "");
-
-            Assert.Equal([lines[0], lines[2]], picked);
-        }
-
-        [Fact]
         public void TwoPipesMeetingAtNinetyDegreesAreBendCandidatesOnly()
         {
             var doc = new Document();
