@@ -187,8 +187,8 @@ namespace LantaNix.Utilities
         }
 
         /// <summary>
-        /// A GUID can be read only from a Parameter on a real element, so the first element of each
-        /// bound category, or its type, is tried; parameters on categories with no elements keep an
+        /// A GUID can be read only from a Parameter on a real element, so the first instance of each
+        /// bound category, or its type, is tried; parameters on categories with no instances keep an
         /// empty GUID.
         /// </summary>
         private void FindGuid(SingleProjectParameterInfo pinfo)
@@ -197,6 +197,7 @@ namespace LantaNix.Utilities
             {
                 var element = new FilteredElementCollector(Doc)
                     .OfCategory((BuiltInCategory)cat.Id.IntegerValue)
+                    .WhereElementIsNotElementType()
                     .FirstOrDefault();
 
                 if (element != null)

@@ -105,6 +105,17 @@ namespace LantaNix.Tests.Prefab
         }
 
         [Fact]
+        public void ASecondPrefabFindsTheProjectParametersAlreadyBound()
+        {
+            var model = new PrefabModel();
+            var assembly = model.CreateAssembly();
+            Context.Current.IProgDialogA = new TestModel.SilentProgress();
+            new BelvodorPrefab(model.Sorted(assembly), assembly).SetUpProjectParameters();
+
+            new BelvodorPrefab(model.Sorted(assembly), assembly).SetUpProjectParameters();
+        }
+
+        [Fact]
         public void PresetsFileIsReadWithADefaultPresetAndWrittenBack()
         {
             var model = new PrefabModel();
