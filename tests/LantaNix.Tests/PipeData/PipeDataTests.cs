@@ -1,4 +1,5 @@
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Plumbing;
 using LantaNix.PipeData.Data;
 using LantaNix.PipeData.Logic;
@@ -66,6 +67,20 @@ namespace LantaNix.Tests.PipeData
                 Text(pipe, Constants.BelvodorParameters["EAN_code"]), Text(pipe, CatalogueCode)));
             Assert.Equal("6 m", Text(plain, ItemDescription));
             Assert.Equal((PipeDataDict.LengthNotAvailable, PipeDataDict.LengthNotAvailable), (Text(tooLong, ItemDescription), Text(tooLong, CatalogueCode)));
+        }
+
+        [Fact]
+        public void ConduitIsFilledFromItsTypesCatalogue()
+        {
+            var type = new ConduitType(doc, "EMT");
+            type.AddParameter(BuiltInParameter.ALL_MODEL_MANUFACTURER, "Belvodor");
+            type.StoreObjectInElement(new SegmentData { PipeRecords = new[] { new PipeRecord { Do = 20, L = 4000, Description = "EMT 20" } } });
+            var conduit = Conduit.Create(doc, type.Id, XYZ.Zero, new XYZ(10, 0, 0), levelId);
+            DocPipeDataCache.CacheIfNeeded(doc, new[] { conduit });
+
+            PipeDataUpdater.This.UpdateSinglePipe(doc, conduit, false);
+
+            Assert.Equal("EMT 20", Text(conduit, ItemDescription));
         }
 
         [Fact]

@@ -171,7 +171,7 @@ namespace LantaNix.PipeData.Logic
         {
             double innerD = 0.0;
             if (pipe is Pipe) innerD = pipe.get_Parameter(BuiltInParameter.RBS_PIPE_OUTER_DIAMETER).AsDouble();
-            if (pipe is Conduit) innerD = pipe.get_Parameter(BuiltInParameter.RBS_CONDUIT_OUTER_DIAMETER_PARAM).AsDouble();
+            if (pipe is Conduit) innerD = pipe.get_Parameter(BuiltInParameter.RBS_CONDUIT_OUTER_DIAM_PARAM).AsDouble();
             // Rectangular and oval ducts use their larger side as the diameter. For example, 400 x
             // 250 gives 400.
             if (pipe is Duct)
