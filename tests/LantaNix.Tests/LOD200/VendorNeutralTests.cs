@@ -4,7 +4,9 @@ using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Plumbing;
 using Autodesk.Revit.UI;
+using LantaNix.App;
 using LantaNix.LOD200.Translations;
+using LantaNix.PipeData.Data;
 using LantaNix.PipeData.Logic;
 using LantaNix.Tests.Core;
 using LantaNix.Utilities;
@@ -23,6 +25,7 @@ namespace LantaNix.Tests.LOD200
         private readonly Document doc = new();
         private readonly PipeType pipeType, unknownType;
         private readonly PipeSegment segment;
+        private readonly Pipe pipe;
         private readonly DuctType ductType;
         private readonly ConduitType conduitType;
         private readonly Family fitting;
@@ -58,7 +61,7 @@ namespace LantaNix.Tests.LOD200
             conduitType = Branded(new ConduitType(doc, "Zenritia Conduit 20"), "ZENRITIA", "Zenritia Conduit");
             fitting = new Family(doc, "Belvodor PP-R Elbow", BuiltInCategory.OST_PipeFitting, PartType.Elbow);
             fittingSymbol = Branded(new FamilySymbol(fitting, "20"), "BELVODOR", "Belvodor PP-R");
-            Pipe.Create(doc, new PipingSystemType(doc, "Water").Id, pipeType.Id, Level.Create(doc, 0).Id, XYZ.Zero, new XYZ(10, 0, 0));
+            pipe = Pipe.Create(doc, new PipingSystemType(doc, "Water").Id, pipeType.Id, Level.Create(doc, 0).Id, XYZ.Zero, new XYZ(10, 0, 0));
 
             schedule = ViewSchedule.CreateSchedule(doc, new ElementId(BuiltInCategory.OST_PipeCurves));
             schedule.Name = "BELVODOR pipes";
@@ -125,6 +128,21 @@ namespace LantaNix.Tests.LOD200
             foreach (Element e in new Element[] { pipeType, ductType, conduitType, fitting, schedule })
                 Assert.False(e.GetBoolValue(SchemaBoolFields.IsManufacturerHidden));
             Assert.DoesNotContain(TaskDialog.Shown.Skip(shown), d => d.Title == LOD200Dict.RenameConflicts);
+        }
+
+        [Fact]
+        public void RestoreRefillsThePipesOfARestoredType()
+        {
+            AppSettings.FillPipeData = true;
+            segment.StoreObjectInElement(new SegmentData { PipeRecords = new[] { new PipeRecord { Do = 50, L = 4000, Description = "PP-R 20x3.4 4m" } } });
+            DocPipeDataCache.CacheIfNeeded(doc, new[] { pipe });
+            PipeDataUpdater.This.UpdateSinglePipe(doc, pipe, false);
+
+            command.SwitchLOD(false);
+            command.SwitchLOD(true);
+            AppSettings.FillPipeData = false;
+
+            Assert.Equal("PP-R 20x3.4 4m", pipe.get_Parameter(Constants.BelvodorParameters["item_description"]).AsString());
         }
 
         [Fact]

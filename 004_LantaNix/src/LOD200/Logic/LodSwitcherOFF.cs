@@ -100,11 +100,6 @@ public class LodSwitcherOFF
 
         foreach (Element el in hiddenPipeTypes.Keys)
         {
-            Log.AppendLine("Restoring instance parameters of PipeType - " + el.Name);
-            // Instance data is refreshed before the type is restored; this runs even when the type
-            // has no stored JSON.
-            RestorePipesInstanceParameters(el.Id);
-
             // The JSON is read again from the element rather than taken from the dictionary value,
             // so it reflects the stored state at this moment.
             string value = el.GetJsonValue();
@@ -115,6 +110,11 @@ public class LodSwitcherOFF
                 RestoreBrandData(el, storage);
                 el.StoreBoolInElement(SchemaBoolFields.Hidden, false);
             }
+
+            Log.AppendLine("Restoring instance parameters of PipeType - " + el.Name);
+            // Instance data is refreshed after the type is restored, so the refill sees the
+            // brand; this runs even when the type has no stored JSON.
+            RestorePipesInstanceParameters(el.Id);
         }
     }
 
@@ -124,9 +124,6 @@ public class LodSwitcherOFF
 
         foreach (Element el in hiddenPipeTypes.Keys)
         {
-            Log.AppendLine("Restoring instance parameters of PipeType - " + el.Name);
-            RestoreDuctsInstanceParameters(el.Id);
-
             string value = el.GetJsonValue();
             if (value != null)
             {
@@ -135,6 +132,9 @@ public class LodSwitcherOFF
                 RestoreBrandData(el, storage);
                 el.StoreBoolInElement(SchemaBoolFields.Hidden, false);
             }
+
+            Log.AppendLine("Restoring instance parameters of PipeType - " + el.Name);
+            RestoreDuctsInstanceParameters(el.Id);
         }
     }
 
@@ -144,9 +144,6 @@ public class LodSwitcherOFF
 
         foreach (Element el in hiddenConduitsTypes.Keys)
         {
-            Log.AppendLine("Restoring instance parameters of Conduit - " + el.Name);
-            RestoreConduitsInstanceParameters(el.Id);
-
             string value = el.GetJsonValue();
             if (value != null)
             {
@@ -155,6 +152,9 @@ public class LodSwitcherOFF
                 RestoreBrandData(el, storage);
                 el.StoreBoolInElement(SchemaBoolFields.Hidden, false);
             }
+
+            Log.AppendLine("Restoring instance parameters of Conduit - " + el.Name);
+            RestoreConduitsInstanceParameters(el.Id);
         }
     }
 
