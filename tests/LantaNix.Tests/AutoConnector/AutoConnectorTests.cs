@@ -77,6 +77,23 @@ namespace LantaNix.Tests.AutoConnector
         }
 
         [Fact]
+        public void CapOnTheFacingEndIsReplacedByTheJoin()
+        {
+            var doc = MepModel.NewDocument(out var type);
+            var p0 = MepModel.NewPipe(doc, type, P(0, 0, 0), P(10, 0, 0));
+            var p1 = MepModel.NewPipe(doc, type, P(12, 0, 0), P(20, 0, 0));
+            var cap = MepModel.NewFitting(MepModel.Symbol(doc, "Cap", BuiltInCategory.OST_PipeFitting), P(11, 0, 0), -XYZ.BasisX);
+            p0.ConnectorManager.Lookup(1).ConnectTo(cap.MEPModel.ConnectorManager.Lookup(0));
+
+            Connect(doc, KindOfConnection.BothPipes, p0, p1);
+
+            Assert.False(cap.IsValidObject);
+            var merged = Assert.Single(new FilteredElementCollector(doc).OfClass(typeof(Pipe)).Cast<Pipe>());
+            var ends = new[] { 0, 1 }.Select(i => ((LocationCurve)merged.Location).Curve.GetEndPoint(i)).OrderBy(p => p.X).ToList();
+            Assert.True(ends[0].IsAlmostEqualTo(P(0, 0, 0)) && ends[1].IsAlmostEqualTo(P(20, 0, 0)));
+        }
+
+        [Fact]
         public void CommandStopsOnAForeignPairAndOnARepeatedPick()
         {
             var doc = MepModel.NewDocument(out var type);

@@ -56,7 +56,7 @@ namespace LantaNix.AutoConnector.Logic {
                 // These are the connectors that face each other. Whatever is already attached to
                 // them is deleted before joining, because an occupied connector cannot take a new
                 // connection.
-                Tuple<Connector, Connector> closestConnectors = e0.GetClosestConnectorsFrom(e1);
+                Tuple<Connector, Connector> closestConnectors = e0.GetClosestConnectorsFrom(e1, null);
 
                 // With remove set to true, the element on the far side is deleted, not just
                 // disconnected. Each call passes true here, so an existing fitting or segment at
