@@ -56,6 +56,9 @@ namespace LantaNix.Tests.Hangers
             var equal = new UserDefinedHangerSettingInternalUnits { SpacingMethod = SpacingMethod.Equal, NumberOfHangers = 4 };
             Assert.Equal(2.5, SpacingCalculator.FindSpacingForSpecifiedCurve(horizontal, equal), 9);
             Assert.Equal(4, SpacingCalculator.CalcNoOfHangers(horizontal.CurveLength, 3));
+            var odd = new HangerValuesToInsert(NewPipe(doc, XYZ.Zero, new XYZ(3.41, 0, 0)));
+            var thirteen = new UserDefinedHangerSettingInternalUnits { SpacingMethod = SpacingMethod.Equal, NumberOfHangers = 13 };
+            Assert.Equal(13, SpacingCalculator.CalcNoOfHangers(odd.CurveLength, SpacingCalculator.FindSpacingForSpecifiedCurve(odd, thirteen)));
 
             var byUser = new UserDefinedHangerSettingInternalUnits { SpacingMethod = SpacingMethod.DefinedByUser, SpacingDistance = 3 };
             Assert.Equal(3, SpacingCalculator.FindSpacingForSpecifiedCurve(horizontal, byUser));

@@ -33,9 +33,9 @@ namespace LantaNix.Hangers.Logic
 
         public static int CalcNoOfHangers(double length, double spacing)
         {
-            // Rounds up so that no gap is longer than the spacing; a spacing of zero gives an
-            // infinite quotient.
-            return (int)Math.Ceiling(length / spacing);
+            // Rounds up so that no gap is longer than the spacing; rounding to 8 decimals first
+            // keeps float noise from adding a hanger. A spacing of zero gives an infinite quotient.
+            return (int)Math.Ceiling(Math.Round(length / spacing, 8));
         }
 
         public static double CalcSpacing(double length, int noOfHangers)
