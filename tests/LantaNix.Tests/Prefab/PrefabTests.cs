@@ -128,7 +128,7 @@ namespace LantaNix.Tests.Prefab
             Assert.True(preset.IsDefaultPreset);
             Assert.Equal("Belvodor A3", preset.SelectedSheetSize.Name);
 
-            utils.AddPreset("Mine");
+            utils.AddPreset("Alpha");
             utils.SelectedPreset.SelectedScale = "1:50";
             var threeD = utils.ViewSettings.Single(v => v.BelvodorPrefabViewOrientation == BelvodorPrefabViewOrientation.ThreeD);
             threeD.SelectedViewTemplateInfo = threeD.AvailableViewTemplates[1];
@@ -138,7 +138,8 @@ namespace LantaNix.Tests.Prefab
             again.InitializePresetOptions(model.Doc);
             again.SelectPreset(again.PrefabPresets.SelectedIndex);
             File.Delete(PresetSettingsUtils.FilePath);
-            Assert.Equal(new[] { "Belvodor_default_preset", "Mine" }, again.PrefabPresets.SourcePresets.Select(p => p.Name));
+            Assert.Equal(new[] { "Alpha", "Belvodor_default_preset" }, again.PrefabPresets.SourcePresets.Select(p => p.Name));
+            Assert.Equal("Alpha", again.SelectedPreset.Name);
             Assert.Equal("1:50", again.SelectedPreset.SelectedScale);
             Assert.Equal("Belvodor 3D", again.ViewSettings.Single(v => v.BelvodorPrefabViewOrientation == BelvodorPrefabViewOrientation.ThreeD).SelectedViewTemplateInfo.Name);
         }

@@ -45,14 +45,14 @@ namespace LantaNix.Prefab
                 var defaultPreset = MakeDefaultPreset(activeDoc);
                 PrefabPresets.SourcePresets.Add(defaultPreset);
             }
-            // SelectedIndex is copied from the file before the list is re-sorted by name and after
-            // a default preset may have been added, so it indexes the file's order, not the final
-            // order.
-            PrefabPresets.SelectedIndex = presetsFromFile.SelectedIndex;
+            // SelectedIndex in the file indexes the file's order, so the chosen preset is taken
+            // before the list is re-sorted by name and found again after.
+            var chosenPreset = PrefabPresets.SourcePresets.ElementAtOrDefault(presetsFromFile.SelectedIndex);
 
             // Sorting builds a new list, so any reference taken to SourcePresets earlier in this
             // method no longer points at the list being shown.
             PrefabPresets.SourcePresets = PrefabPresets.SourcePresets.OrderBy(i => i.Name).ToList();
+            PrefabPresets.SelectedIndex = PrefabPresets.SourcePresets.IndexOf(chosenPreset);
         }
 
         Preset MakeDefaultPreset(Document activeDoc)
