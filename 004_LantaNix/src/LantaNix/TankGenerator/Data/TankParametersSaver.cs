@@ -81,7 +81,11 @@ internal class TankParametersSaver
                                 Side = GetSide(box, wall),
                                 ConnFamily = symbolId,
                                 Bottom = connection.Location is WallConnectionLocation.BottomLeft or WallConnectionLocation.BottomRight,
-                                Left = connection.Location is WallConnectionLocation.TopLeft or WallConnectionLocation.BottomLeft
+                                // A long wall holds two connections, each on its own half, so there Left
+                                // tells which of the two it is; on other walls it comes from the corner.
+                                Left = wall.WallConnectionType == WallConnectionType.LongSide
+                                    ? connection == wall.ConnectionLeft
+                                    : connection.Location is WallConnectionLocation.TopLeft or WallConnectionLocation.BottomLeft
                             });
                         }
                     }
