@@ -1,5 +1,4 @@
 #region Namespaces
-using System.ComponentModel;
 using System.Diagnostics;
 using System.Text;
 using System.Windows;
