@@ -103,9 +103,13 @@ namespace Installer.Communication
             // Backslashes are doubled first so the newline step below doesn't get its own escapes
             // doubled again.
             tempContents = LogContents.Replace("\\", "\\\\");
-            // Only Environment.NewLine pairs are replaced; a lone "\n" or a quote in the log stays
-            // in the output unescaped.
+            // Environment.NewLine pairs and lone "\n" are sent the same way; lone "\r", tabs and
+            // quotes are escaped as well.
             tempContents = tempContents.Replace(Environment.NewLine, "\\\\\\n");
+            tempContents = tempContents.Replace("\n", "\\\\\\n");
+            tempContents = tempContents.Replace("\r", "\\r");
+            tempContents = tempContents.Replace("\t", "\\t");
+            tempContents = tempContents.Replace("\"", "\\\"");
 
             // Built by hand: apart from LogContents, values go in exactly as they are, so a quote
             // in the e-mail or a comment breaks the JSON.
