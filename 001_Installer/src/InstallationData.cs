@@ -107,7 +107,7 @@ namespace Installer
             // Only XXXX is replaced here; backslashes and hyphens stay, so "M_View Title_XXXX.rfa"
             // lands as "M_View Title_2020.rfa" under the version folder.
             res = res.Replace("XXXX", PlugInVersion);
-            if (target == TargetFolderType.AllUsers)
+            if (target == TargetFolderType.AllUserFolder)
                 return $@"{AllUserPlugInFolderPath}\{PlugInVersion}\{res}";
             else
                 return $@"{CurrentUserPlugInFolder}\{PlugInVersion}\{res}";
@@ -115,7 +115,7 @@ namespace Installer
 
         public static String GetPlugInFolderPath(TargetFolderType target)
         {
-            if (target == TargetFolderType.AllUsers)
+            if (target == TargetFolderType.AllUserFolder)
                 return $@"{AllUserPlugInFolderPath}\{PlugInVersion}\{PlugInFolderName}";
             else
                 return $@"{CurrentUserPlugInFolder}\{PlugInVersion}\{PlugInFolderName}";
