@@ -121,7 +121,7 @@ namespace Installer
             // Only the version placeholder is replaced here. The path keeps its backslashes, so
             // the subfolders listed in Files must already exist under the target.
             res = res.Replace("XXXX", PlugInVersion);
-            if (target == TargetFolderType.AllUsers)
+            if (target == TargetFolderType.AllUserFolder)
             {
                 // For example, "LantaNix.addin" installed for all users goes to
                 // "C:\ProgramData\Autodesk\Revit\Addins\2021\LantaNix.addin", next to the
@@ -137,7 +137,7 @@ namespace Installer
         /// </summary>
         public static string GetPlugInFolderPath(TargetFolderType target)
         {
-            if (target == TargetFolderType.AllUsers)
+            if (target == TargetFolderType.AllUserFolder)
             {
                 return $"{AllUserPlugInFolderPath}\\{PlugInVersion}\\{PlugInFolderName}";
             }
