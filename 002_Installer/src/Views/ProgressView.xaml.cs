@@ -24,7 +24,7 @@ namespace Installer.Views
 
         // Using a DependencyProperty as the backing store for Title.  This enables animation, styling, binding, etc...
         public static readonly DependencyProperty TitleProperty =
-            DependencyProperty.Register("SetText", typeof(string), typeof(ProgressView), new PropertyMetadata("", new PropertyChangedCallback(OnTitleChanged)));
+            DependencyProperty.Register("Title", typeof(string), typeof(ProgressView), new PropertyMetadata("", new PropertyChangedCallback(OnTitleChanged)));
 
         private static void OnTitleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
