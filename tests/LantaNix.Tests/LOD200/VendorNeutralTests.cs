@@ -21,6 +21,7 @@ namespace LantaNix.Tests.LOD200
     public class VendorNeutralTests : CommandContextTests
     {
         private static readonly Guid Serie = new("bdd0bf55-494a-49e3-9be0-c9ec4444374d");
+        private static readonly Guid LodState = new("640e43a6-969d-45fe-9579-394fbd4b50f7");
 
         private readonly Document doc = new();
         private readonly PipeType pipeType, unknownType;
@@ -42,6 +43,7 @@ namespace LantaNix.Tests.LOD200
                 $"PARAM\t{Serie}\tproduct_serie\tTEXT\t\t1",
                 "PARAM\ta186a6b0-bf28-4645-9b48-1d4953b1858f\tgeneral_description\tTEXT\t\t1",
                 "PARAM\t506cda0f-2d06-4e59-91a7-1a4f2cbde4fa\titem_description\tTEXT\t\t1",
+                "PARAM\t640e43a6-969d-45fe-9579-394fbd4b50f7\tlod_state\tINTEGER\t\t1",
             });
             doc.Application.SharedParametersFilename = file;
             var definitions = doc.Application.OpenSharedParameterFile().Groups["Test"].Definitions;
@@ -51,6 +53,9 @@ namespace LantaNix.Tests.LOD200
             doc.ParameterBindings.Insert(definitions["product_serie"], new TypeBinding(categories));
             doc.ParameterBindings.Insert(definitions["general_description"], new InstanceBinding(categories));
             doc.ParameterBindings.Insert(definitions["item_description"], new InstanceBinding(categories));
+            var fittings = new CategorySet();
+            fittings.Insert(doc.Settings.Categories.get_Item(BuiltInCategory.OST_PipeFitting));
+            doc.ParameterBindings.Insert(definitions["lod_state"], new TypeBinding(fittings));
             File.Delete(file);
 
             segment = new PipeSegment(doc, "Belvodor PP-R - SDR 6") { Description = "Belvodor PP-R pipe" };
@@ -61,6 +66,7 @@ namespace LantaNix.Tests.LOD200
             conduitType = Branded(new ConduitType(doc, "Zenritia Conduit 20"), "ZENRITIA", "Zenritia Conduit");
             fitting = new Family(doc, "Belvodor PP-R Elbow", BuiltInCategory.OST_PipeFitting, PartType.Elbow);
             fittingSymbol = Branded(new FamilySymbol(fitting, "20"), "BELVODOR", "Belvodor PP-R");
+            fittingSymbol.get_Parameter(LodState).Set(0);
             pipe = Pipe.Create(doc, new PipingSystemType(doc, "Water").Id, pipeType.Id, Level.Create(doc, 0).Id, XYZ.Zero, new XYZ(10, 0, 0));
 
             schedule = ViewSchedule.CreateSchedule(doc, new ElementId(BuiltInCategory.OST_PipeCurves));

@@ -345,7 +345,7 @@ namespace LOD200.Commands
                             }
                         }
                         // if there isn't 'isVariable' param ( which occurs only on families )
-                        if ((isVariableParameter is null && element is Family) &&
+                        if ((isVariableParameter is null && element is FamilySymbol) &&
                                     manufacturerParam != null && manufacturerParam.HasValue &&
                                     allManufrcturers.Any(x => x.Equals(manufacturerParam.AsString(), StringComparison.OrdinalIgnoreCase)))
                         {
