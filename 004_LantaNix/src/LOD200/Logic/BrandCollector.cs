@@ -134,7 +134,7 @@ namespace LOD200.Logic
             // SingleOrDefault throws if the definition holds more than one field bound to the
             // ProductSerie parameter.
             var pserieField = definition.GetFieldOrder().Select(id => definition.GetField(id))
-                .SingleOrDefault(f => f.HasSchedulableField && f.GetSchedulableField().ParameterId == ProductSerie.Id);
+                .SingleOrDefault(f => ProductSerie != null && f.HasSchedulableField && f.GetSchedulableField().ParameterId == ProductSerie.Id);
             if (pserieField == null)
             {
                 return false;
@@ -362,7 +362,7 @@ namespace LOD200.Logic
                         .Where(x => x.Manufacturer.Equals(manufacturer, StringComparison.OrdinalIgnoreCase))
                         .Where(x => x.Category.Equals(builtInCategory));
 
-                    if (replaceSettings.FirstOrDefault() != null)
+                    if (replaceSettings.FirstOrDefault() != null && !belvodorFam.ContainsKey(fam))
                     {
                         belvodorFam.Add(fam, replaceSettings);
                     }
