@@ -137,6 +137,15 @@ namespace LantaNix.Tests.LOD200
         }
 
         [Fact]
+        public void HideRunsOnAModelWithoutTheDescriptionParameters()
+        {
+            doc.Delete(SharedParameterElement.Lookup(doc, new Guid("a186a6b0-bf28-4645-9b48-1d4953b1858f")).Id);
+
+            Assert.Equal(Result.Succeeded, command.SwitchLOD(false));
+            Assert.Equal("PP-R pipe system 20", pipeType.Name);
+        }
+
+        [Fact]
         public void RestoreRefillsThePipesOfARestoredType()
         {
             AppSettings.FillPipeData = true;

@@ -30,13 +30,13 @@ internal class FittingScheduleHider : ScheduleHider
     private void InitializeSchedulableFieldsInOrder()
     {
         Guid guid = new Guid("a186a6b0-bf28-4645-9b48-1d4953b1858f");
-        // Lookup returns null when the shared parameter is missing from the document, so .Id
-        // throws.
-        ElementId sharedParamID = SharedParameterElement.Lookup(ActiveDoc, guid).Id;
+        // Lookup returns null when the shared parameter is missing from the document; an invalid
+        // id is used then.
+        ElementId sharedParamID = SharedParameterElement.Lookup(ActiveDoc, guid)?.Id ?? ElementId.InvalidElementId;
         ElementId paraDescId = new ElementId(BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
 
         var itemDescpId = new Guid("506cda0f-2d06-4e59-91a7-1a4f2cbde4fa");
-        var itemdescPID = SharedParameterElement.Lookup(ActiveDoc, itemDescpId).Id;
+        var itemdescPID = SharedParameterElement.Lookup(ActiveDoc, itemDescpId)?.Id ?? ElementId.InvalidElementId;
 
         _itemDescFieldInOrder = new SchedulableField(ScheduleFieldType.Instance, itemdescPID);
         _descriptionFieldInOrder = new SchedulableField(ScheduleFieldType.ElementType, paraDescId); //Comments
