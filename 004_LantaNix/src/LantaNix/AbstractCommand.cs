@@ -130,6 +130,7 @@ namespace LantaNix
             // FinalizeWithCancel with a null context.
             Result result = Result.Cancelled;
             var currentCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            var currentUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
             try
             {
                 // Set customized culture
@@ -174,7 +175,7 @@ namespace LantaNix
                 // Restores the caller's culture even after an exception, since Revit's thread is
                 // shared with other add-ins.
                 System.Threading.Thread.CurrentThread.CurrentCulture = currentCulture;
-                System.Threading.Thread.CurrentThread.CurrentUICulture = currentCulture;
+                System.Threading.Thread.CurrentThread.CurrentUICulture = currentUICulture;
             }
             return result;
         }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using LantaNix.App;
@@ -13,9 +14,13 @@ namespace LantaNix.Tests.Core
         public void InactiveAccountCancelsTheCommandWithTheReason()
         {
             string message = null;
+            var uiCulture = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo("fr-FR");
 
             var result = new LantaNix.TegraStraightener.TegraStraightenerCmd().Execute(TestModel.NewCommandData(), ref message, new ElementSet());
 
+            Assert.Equal("fr-FR", CultureInfo.CurrentUICulture.Name);
+            CultureInfo.CurrentUICulture = uiCulture;
             Assert.Equal(Result.Cancelled, result);
             Assert.Equal(simpleText.LantaNixNotActive, TaskDialog.Shown.Last().Title);
             Assert.Null(Context.Current);
