@@ -78,6 +78,11 @@ namespace LantaNix.Communication
                 // JSON.
                 if (typeof(T) == typeof(DownloadLinkResponse))
                 {
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        return GetDefaultResponse<T>();
+                    }
+
                     T data = new T();
                     ((DownloadLinkResponse)(object)data).DownloadLink = responseString;
                     return data;
