@@ -75,7 +75,8 @@ namespace LantaNix.Compensation.Data
             union = fi;
             var conns = fi.MEPModel.ConnectorManager.Connectors.Cast<Connector>().Where(x => x.Id != toConnector.Id);
             if (conns.Count() > 1) return null;
-            toConnector = conns.First().AllRefs.Cast<Connector>().First() ;
+            toConnector = conns.FirstOrDefault()?.AllRefs.Cast<Connector>().FirstOrDefault(x => x.Owner is Pipe);
+            if (toConnector == null) return null;
             owner = toConnector.Owner;
             if (owner is Pipe) return owner as Pipe;
             return null;
