@@ -118,7 +118,7 @@ internal class HangerData : NotifyPropertyChangeBase
         }
         HangerCandidates = data.HangerCandidates;
         // Only the chosen index of the source settings pack is carried into the new pack.
-        ChosenHangerSettingsData = new(data.ChosenHangerSettingsData.ChosenDataIndex);
+        ChosenHangerSettingsData = data.ChosenHangerSettingsData is null ? null : new HangerSettingsDataPack(data.ChosenHangerSettingsData.ChosenDataIndex);
         Name = name;
         ChosenSpacingMethod = data.ChosenSpacingMethod; ;
         LevelSelected = data.LevelSelected;
@@ -194,10 +194,20 @@ internal class HangerData : NotifyPropertyChangeBase
             foreach (var id in item.GetFamilySymbolIds())
             {
                 var symbol = doc.GetElement(id) as ElementType;
-                var image = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                symbol.GetPreviewImage(new System.Drawing.Size(125, 125)).GetHbitmap(), IntPtr.Zero,
-                System.Windows.Int32Rect.Empty,
-                System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                using var preview = symbol.GetPreviewImage(new System.Drawing.Size(125, 125));
+                var hBitmap = preview.GetHbitmap();
+                System.Windows.Media.Imaging.BitmapSource image;
+                try
+                {
+                    image = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                    hBitmap, IntPtr.Zero,
+                    System.Windows.Int32Rect.Empty,
+                    System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
 
                 selectHangerList.Add(new HangerCandidate(symbol.FamilyName + ": " + symbol.Name, symbol.Id.Value, (ImageSource)image));
             }
@@ -348,6 +358,9 @@ internal class HangerData : NotifyPropertyChangeBase
 
         return model;
     }
+    [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+    private static extern bool DeleteObject(IntPtr hObject);
+
     public static IEnumerable<Family> FindHangerFamilies(Document doc)
     {
         return new FilteredElementCollector(doc).OfClass(typeof(Family)).Where(x => ValidationUtils.IsBelvodorHanger(x)).Cast<Family>();
