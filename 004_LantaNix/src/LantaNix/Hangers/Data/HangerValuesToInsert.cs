@@ -130,7 +130,7 @@ namespace LantaNix.Hangers.Data
                     switch (ductConnector.Shape)
                     {
                         case ConnectorProfileType.Round:
-                            OutsideDiameter = duct.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.RBS_PIPE_OUTER_DIAMETER).AsDouble();
+                            OutsideDiameter = ductConnector.Radius * 2;
                             break;
                         case ConnectorProfileType.Rectangular:
                         case ConnectorProfileType.Oval:
