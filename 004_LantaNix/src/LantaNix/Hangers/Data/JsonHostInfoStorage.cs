@@ -143,10 +143,8 @@ namespace LantaNix.Hangers.Data
 
             if (hostInfo != null)
             {
-                // Removal is by reference, so it takes effect only if hostInfo is the very object
-                // in the list just read. A copy from an earlier read matches nothing, and the list
-                // is stored unchanged.
-                storage.JsonHostInfos.Remove(hostInfo);
+                // Removal is by host Id, so a copy from an earlier read also matches.
+                storage.JsonHostInfos.RemoveAll(x => x.Id == hostInfo.Id);
 
                 Save(activeDoc, storage.JsonHostInfos, false);
             }
