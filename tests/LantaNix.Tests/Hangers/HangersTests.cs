@@ -81,6 +81,8 @@ namespace LantaNix.Tests.Hangers
             var last = Build(pipe, setting, 3);
             Assert.True(last.HangerPosition.InsertionPoint.IsAlmostEqualTo(new XYZ(11, 0, 0)));
             Assert.Equal(0.0033, last.HangerValuesToInsert.MountingDistance);
+            // A sloped pipe is measured from its lower end.
+            Assert.Equal(1, Build(NewPipe(new Document(), new XYZ(0, 0, 1), new XYZ(12, 0, 0)), setting, 1).HangerPosition.StartPointIndex);
         }
 
         [Fact]

@@ -86,13 +86,12 @@ namespace LantaNix.Hangers.Logic
                 }
                 else if (end.Z > start.Z)
                 {
-                    // A higher end point means endpoint 0 is the lower one. The index that is
-                    // returned, 1, is returned no matter which end was passed in.
-                    return startPointIndex = 1;
+                    // A higher end point means the given start is the lower one, so it is kept.
+                    return startPointIndex;
                 }
                 else if (start.Z > end.Z)
                 {
-                    return startPointIndex = 0;
+                    return CalcOppositePoint(startPointIndex);
                 }
             }
             return startPointIndex;
