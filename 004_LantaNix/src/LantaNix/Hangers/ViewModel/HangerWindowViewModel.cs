@@ -96,6 +96,10 @@ internal class HangerWindowViewModel : FunctionButtonsViewModelBase
     {
         // The prompt is prefilled from the chosen entry's name, so a chosen entry must exist
         // before copying.
+        if (ChosenData == null)
+        {
+            return;
+        }
         if (GuiUtilities.InputText(ChosenData.Name + HangersDict.CopyText, HangersDict.NewName, out string newName))
         {
 
@@ -111,11 +115,12 @@ internal class HangerWindowViewModel : FunctionButtonsViewModelBase
                 var result = System.Windows.Forms.MessageBox.Show(HangersDict.HangerOverwrite, HangersDict.Warning, MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                 if (result == DialogResult.Yes)
                 {
+                    var sourceData = ChosenData;
                     // Usuń istniejący element
                     Data.Hangers.Remove(elementToRemove);
 
                     // Dodaj nowy element
-                    Data.Hangers.Add(new HangerData(newName, ChosenData));
+                    Data.Hangers.Add(new HangerData(newName, sourceData));
                     // The copy is appended last, so the new selection is the final index.
                     ChosenIndex = Data.Hangers.Count - 1;
                 }
@@ -150,6 +155,10 @@ internal class HangerWindowViewModel : FunctionButtonsViewModelBase
     {
         // Settings data is created first so the distance editor always receives a chosen settings
         // object.
+        if (ChosenData == null)
+        {
+            return;
+        }
         ChosenData.CreateMissingHangerSettingsData();
         HangerDistanceEditorService.EditHangerDistanceTable(ChosenData.ChosenHangerSettingsData, ChosenData.IsInch);
         OnPropertyChanged(nameof(ChosenData));
@@ -159,12 +168,16 @@ internal class HangerWindowViewModel : FunctionButtonsViewModelBase
 
     private void OpenLevelWindow(object obj)
     {
+        if (ChosenData == null)
+        {
+            return;
+        }
         LevelEditorService.EditLevels(ChosenData.LevelTypes);
         OnPropertyChanged(nameof(ChosenData));
     }
     private void CheckAllCategories(object obj)
     {
-        if (obj is bool b)
+        if (obj is bool b && ChosenData != null)
         {
             foreach (var cat in ChosenData.CategoryTypes)
             {
