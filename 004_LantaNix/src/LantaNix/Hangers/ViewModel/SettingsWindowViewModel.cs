@@ -88,7 +88,10 @@ namespace LantaNix.Hangers.ViewModel
     private void AddNewHangerData(object obj)
     {
       string newName;
-      if (!GuiUtilities.InputText(this.ChosenData.Name + HangersDict.CopyText, HangersDict.NewName, out newName))
+      HangerSettingsData chosenData = this.ChosenData;
+      if (chosenData == null)
+        return;
+      if (!GuiUtilities.InputText(chosenData.Name + HangersDict.CopyText, HangersDict.NewName, out newName))
         return;
       // Names are compared ignoring case, so "abc" clashes with "ABC".
       HangerSettingsData hangerSettingsData = this.Data.DataTable.HangerDataList.Where<HangerSettingsData>((Func<HangerSettingsData, bool>) (x => string.Equals(x.Name, newName, StringComparison.OrdinalIgnoreCase))).FirstOrDefault<HangerSettingsData>();
@@ -102,7 +105,7 @@ namespace LantaNix.Hangers.ViewModel
         // The replacement is appended, not put back in place, so the selection moves to the last
         // index.
         this.Data.DataTable.HangerDataList.Remove(hangerSettingsData);
-        this.Data.DataTable.HangerDataList.Add(new HangerSettingsData(this.ChosenData, false, newName));
+        this.Data.DataTable.HangerDataList.Add(new HangerSettingsData(chosenData, false, newName));
         this.ChosenIndex = this.Data.DataTable.HangerDataList.Count - 1;
       }
       else
@@ -120,13 +123,13 @@ namespace LantaNix.Hangers.ViewModel
 
     private void AddNewHangerDataRow(object obj)
     {
-      this.ChosenData.HangerSettingsDataTable.Add(new HangerSettingsDataRow(0.0, 0.0, 0.0));
+      this.ChosenData?.HangerSettingsDataTable.Add(new HangerSettingsDataRow(0.0, 0.0, 0.0));
     }
 
     private void RemoveHangerDataRow(object obj)
     {
       // Does nothing on an empty table; otherwise drops the last row.
-      if (this.ChosenData.HangerSettingsDataTable.Count <= 0)
+      if (this.ChosenData == null || this.ChosenData.HangerSettingsDataTable.Count <= 0)
         return;
       ChosenData.HangerSettingsDataTable.RemoveAt(ChosenData.HangerSettingsDataTable.Count - 1);
     }
