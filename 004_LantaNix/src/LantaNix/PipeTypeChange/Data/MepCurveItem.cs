@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using System.Windows;
+using System.Runtime.InteropServices;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 
@@ -47,11 +48,23 @@ public class MepCurveItem
     public ConnectorProfileType ConnectorProfileType { get; set; }
 
     /// <summary>
-    /// GetHbitmap creates a GDI handle that this code never deletes.
+    /// GetHbitmap creates a GDI handle that is deleted once the source is built.
     /// </summary>
     private static BitmapSource ConvertBitmapToBitmapSource(System.Drawing.Bitmap bmp)
     {
-        return Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
-            BitmapSizeOptions.FromEmptyOptions());
+        var hBitmap = bmp.GetHbitmap();
+        try
+        {
+            return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
+                BitmapSizeOptions.FromEmptyOptions());
+        }
+        finally
+        {
+            DeleteObject(hBitmap);
+        }
     }
+
+    [DllImport("gdi32.dll")]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    private static extern bool DeleteObject(IntPtr hObject);
 }
