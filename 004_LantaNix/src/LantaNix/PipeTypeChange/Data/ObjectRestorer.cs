@@ -253,6 +253,7 @@ public class ObjectRestorer
 
             _ = ProgressWindow.AbortFlag;
 
+            var oldTransitionId = transitionInfo.Id;
             using var st = new Transaction(ActiveDoc, "restore transition");
             st.Start();
             var newId = ElementId.InvalidElementId;
@@ -319,8 +320,8 @@ public class ObjectRestorer
                 var e1 = ActiveDoc.GetElement(e1Id);
 
                 // The first neighbour may have been replaced earlier. The other family of that
-                // pipe is looked up and mapped through Replacements, whose indexer throws if that
-                // family was never replaced.
+                // pipe is looked up and mapped through Replacements when that family was
+                // replaced.
                 if (e0 is null)
                 {
                     var joinedPipe =
@@ -330,7 +331,8 @@ public class ObjectRestorer
 
                     if (joinedPipe?.FirstOrDefault(id => id != transitionInfo.Id) is { } pipeParentBendId)
                     {
-                        pipeParentBendId = Replacements[pipeParentBendId];
+                        if (Replacements.TryGetValue(pipeParentBendId, out var replacedId))
+                            pipeParentBendId = replacedId;
                         e0 = ActiveDoc.GetElement(pipeParentBendId);
                     }
                 }
@@ -411,7 +413,7 @@ public class ObjectRestorer
             // Recorded so later lookups can reach the new transition through the old id.
             if (newId != ElementId.InvalidElementId && newId != null)
             {
-                Replacements[transitionInfo.Id] = newId;
+                Replacements[oldTransitionId] = newId;
             }
         }
     }
@@ -735,7 +737,7 @@ public class ObjectRestorer
                     var point0 = connector.Origin;
                     var v2 = connector.CoordinateSystem.BasisZ;
 
-                    var endPoint = GetPointAtDistance(point0, -v2, 5);
+                    var endPoint = GetPointAtDistance(point0, v2, 5);
 
                     var newPipe =
                         Pipe.Create(ActiveDoc, systemTypeId, SelectedPipeType.Id, levelId, point0, endPoint);
