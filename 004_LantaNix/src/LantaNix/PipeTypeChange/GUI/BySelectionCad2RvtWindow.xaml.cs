@@ -65,7 +65,7 @@ namespace LantaNix.PipeTypeChange.GUI
             selPipeItem = null;
             Context.Current.LogFile.AppendLine("Display type change dialog");
             var curWindow = new BySelectionCad2RvtWindow(pipeItems);
-            curWindow.Show();
+            curWindow.ShowDialog();
             // A null CanProceed, meaning no button set it, counts as cancel.
             if (curWindow.CanProceed.GetValueOrDefault())
             {
