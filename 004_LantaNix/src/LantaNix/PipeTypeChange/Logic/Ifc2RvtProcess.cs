@@ -140,6 +140,7 @@ namespace LantaNix.PipeTypeChange.Logic
 
                 foreach (GeometryObject go in elem.get_Geometry(opt))
                 {
+                    if (farthestCenterPoints != null) break;
                     Solid geomSolid = null;
                     if (go is GeometryInstance geomInst)
                     {
@@ -148,6 +149,7 @@ namespace LantaNix.PipeTypeChange.Logic
                         .Select(x => x as Solid)
                         .Where(x => x.Volume != 0)
                         .FirstOrDefault();
+                        if (geomSolid is null) continue;
                     }
                     else
                     {
@@ -212,7 +214,7 @@ namespace LantaNix.PipeTypeChange.Logic
                                         }
                                     }
                                 }
-                                var notEqualArmLength = triangleCurves.Except(arms).FirstOrDefault().Length;
+                                var notEqualArmLength = triangleCurves.Except(arms).FirstOrDefault()?.Length ?? 0;
 
                                 ifcAproxDiam = arms.FirstOrDefault().Length * 2;
 
