@@ -778,14 +778,14 @@ namespace LantaNix.PipeTypeChange.Logic
                 }
                 if (originalParam.RadiusParam is not null)
                 {
-                    var testUnknown = GetAssociatedParameter(con, BuiltInParameter.CONNECTOR_DIAMETER);
+                    var testUnknown = GetAssociatedParameter(con, BuiltInParameter.CONNECTOR_RADIUS);
                     // A radius-driven connector is looked up by its doubled value, for example
-                    // radius 0.25 becomes key 0.5, but the value is written to the diameter
-                    // parameter.
+                    // radius 0.25 becomes key 0.5, and the new diameter is halved before it is
+                    // written to the radius parameter.
                     if (PipesDiametersFromTo.TryGetValue(originalParam.Radius * 2.0, out var diameterNewValue) && 
                         testUnknown != null && !testUnknown.IsReadOnly)
                     {
-                        testUnknown.Set(diameterNewValue);
+                        testUnknown.Set(diameterNewValue / 2.0);
                     }
                 }
                 if(originalParam.AngleParam is not null)
