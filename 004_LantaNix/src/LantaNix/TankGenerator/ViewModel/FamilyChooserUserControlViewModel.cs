@@ -437,11 +437,13 @@ public class FamilyChooserUserControlViewModel : FunctionButtonsViewModelBase
     }
 
     /// <summary>
-    /// This only ever sets one flag per connection to true and never clears the others, so flags
-    /// left over from an earlier setup can win in CalculateLocation.
+    /// This clears all flags first and then sets one flag per connection to true, so flags
+    /// left over from an earlier setup cannot win in CalculateLocation.
     /// </summary>
     private void SetLocation(WallConnectionLocation location1, WallConnectionLocation location2)
     {
+        TopLeft = TopRight = BottomLeft = BottomRight = false;
+        TopLeft2 = TopRight2 = BottomLeft2 = BottomRight2 = false;
         if (location1 == WallConnectionLocation.TopLeft)
         {
             TopLeft = true;
@@ -499,13 +501,21 @@ public class FamilyChooserUserControlViewModel : FunctionButtonsViewModelBase
 
         // EditFamily opens a separate family document, which makes this the costly part of the
         // check, and it runs on every change to ChosenFamily, ChosenFamily2, Family1 or Family2.
-        var manager = ActiveDoc.EditFamily(family).FamilyManager;
-        if (manager.get_Parameter("Connector Position Down") != null)
-            return true;
-        if (manager.get_Parameter("Total Height") != null)
-            return true;
+        var familyDoc = ActiveDoc.EditFamily(family);
+        try
+        {
+            var manager = familyDoc.FamilyManager;
+            if (manager.get_Parameter("Connector Position Down") != null)
+                return true;
+            if (manager.get_Parameter("Total Height") != null)
+                return true;
 
-        return false;
+            return false;
+        }
+        finally
+        {
+            familyDoc.Close(false);
+        }
     }
 
     /// <summary>
