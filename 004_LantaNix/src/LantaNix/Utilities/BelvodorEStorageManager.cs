@@ -201,10 +201,10 @@ namespace LantaNix.Utilities
             dynamic existingStorage;
 
             // Get serialized object to write to existing storage
-            if (jsonStorage == null)
+            if (string.IsNullOrEmpty(jsonStorage))
                 existingStorage = new ExpandoObject();
             else
-                existingStorage = JsonConvert.DeserializeObject<ExpandoObject>(jsonStorage);
+                existingStorage = JsonConvert.DeserializeObject<ExpandoObject>(jsonStorage) ?? new ExpandoObject();
 
             // Edit dynamic object with new values
             EditDynamicObject(existingStorage, obj);
