@@ -101,6 +101,7 @@ namespace LantaNix.Utilities.GUI
                 {
                     this.Window.Close();
                     _signalEvent2.Set();
+                    this.Window.Dispatcher.BeginInvokeShutdown(System.Windows.Threading.DispatcherPriority.Background);
                 }
             );
         }
