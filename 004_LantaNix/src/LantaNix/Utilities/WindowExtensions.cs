@@ -46,7 +46,7 @@ namespace LantaNix.Utilities
             {
                 // The frame is created while the stream is open, because the using block disposes
                 // it next.
-                thisWindow.Icon = BitmapFrame.Create(iconUri);
+                thisWindow.Icon = BitmapFrame.Create(iconUri, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
             }
 
             // Centered on the owner since size is not known before show; without an owner it falls
