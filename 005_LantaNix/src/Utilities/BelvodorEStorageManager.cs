@@ -212,7 +212,8 @@ namespace LantaNix.Utilities
         public static T GetJsonValue<T>(this Element el)
         {
             var json = GetJsonValue(el);
-            // No stored data gives a null string here, which JsonConvert rejects.
+            // No stored data gives a null string here, which JsonConvert rejects, so the default is returned.
+            if (json == null) return default(T);
             return JsonConvert.DeserializeObject<T>(json);
         }
 
