@@ -602,7 +602,9 @@ namespace LantaNix.Utilities
         public static ElementId CreateTeeFrom3Pipes(Document activeDoc, Pipe p0, Pipe p1, Pipe p2)
         {
             var closestCons = GetClosestConnectors(p0, p1, p2);
+            if (closestCons == null || closestCons[2] == null) return ElementId.InvalidElementId;
             var connectors = GetTeeConnectorsInOrder(closestCons.ToList());
+            if (connectors == null) return ElementId.InvalidElementId;
 
             return CreateTeeFrom3OrderedConnectors(activeDoc, connectors[0], connectors[1], connectors[2]);
         }
@@ -697,8 +699,8 @@ namespace LantaNix.Utilities
                 }
                 else
                 {
-                    newPipe.get_Parameter(BuiltInParameter.RIBBON_COVERING_WIDTH).Set(mc2.Width);
-                    newPipe.get_Parameter(BuiltInParameter.RIBBON_COVERING_HEIGHT).Set(mc2.Height);
+                    newPipe.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM).Set(mc2.Width);
+                    newPipe.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM).Set(mc2.Height);
                 }
             }
             // Now the connectors are sorted relative to our new pipe.
