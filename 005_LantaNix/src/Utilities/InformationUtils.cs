@@ -135,11 +135,12 @@ namespace LantaNix.Utilities
             // radius is doubled to give the diameter in internal units.
             var connectorsRadius = ConnectionUtils.GetConnectors(el).First().Radius * 2;
             var connectorDiameter = UnitConversionUtils.ConvertFromInternalUnits(connectorsRadius, BelvodorUnit.Millimeters);
-            // The key is matched exactly against the converted diameter, so a value with a
-            // rounding residue finds no entry and stays the connector diameter. For example, 100
-            // maps to 110, but 99.9999 stays as is.
-            if (OutsideDiameters.ContainsKey(connectorDiameter))
-                connectorDiameter = OutsideDiameters[connectorDiameter];
+            // The key is matched against the converted diameter rounded to whole millimetres, so a
+            // value with a rounding residue still finds its entry. A diameter with no entry stays
+            // the connector diameter. For example, 100 and 99.9999 both map to 110.
+            var diameterKey = Math.Round(connectorDiameter);
+            if (OutsideDiameters.ContainsKey(diameterKey))
+                connectorDiameter = OutsideDiameters[diameterKey];
             // Approximates the pipe that a super bend can carry: a cylinder of outside diameter d
             // and length 0.8 * d, in cubic millimetres. For d = 110 this is about 9503 * 88,
             // roughly 836,000 mm³.
@@ -230,8 +231,8 @@ namespace LantaNix.Utilities
                 // With no valid level, the level is matched to the bottom of the bounding box in
                 // the active view. A level within 1e-5 feet of it is reused, and otherwise a new
                 // level is created at that height. Creating one needs an open transaction. An
-                // element not shown in the active view has no bounding box here.
-                var bb = importInstance.get_BoundingBox(importInstance.Document.ActiveView);
+                // element not shown in the active view uses its model bounding box instead.
+                var bb = importInstance.get_BoundingBox(importInstance.Document.ActiveView) ?? importInstance.get_BoundingBox(null);
                 var collector = new FilteredElementCollector(importInstance.Document);
                 var allLevels = collector.OfClass(typeof(Level)).Cast<Level>();
                 var levelMatch = allLevels.Where(x => Math.Abs(x.Elevation - bb.Min.Z) < 1e-5).FirstOrDefault();
@@ -460,10 +461,10 @@ namespace LantaNix.Utilities
             var pipeTypesWithData = from pt in new FilteredElementCollector(doc).OfClass(typeof(PipeType))
                                     where HasJson(pt)
                                     select pt;
-            // This query is built but never included in the result, and being deferred, it never
-            // runs.
+            // The segments used by those pipe types that carry their own data are returned along
+            // with the types. Rule ids that resolve to no element are skipped.
             var pipesWithData = from pt in pipeTypesWithData.SelectMany(pt => GetPipeSegments(pt as PipeType))
-                                where HasJson(pt)
+                                where pt != null && HasJson(pt)
                                 select pt;
             var ductTypesWithData = from pt in new FilteredElementCollector(doc).OfClass(typeof(DuctType))
                                     where HasJson(pt)
@@ -471,7 +472,7 @@ namespace LantaNix.Utilities
             var conduitTypesWithData = from pt in new FilteredElementCollector(doc).OfClass(typeof(ConduitType))
                                        where HasJson(pt)
                                        select pt;
-            var result = pipeTypesWithData.Concat(ductTypesWithData).Concat(conduitTypesWithData);
+            var result = pipeTypesWithData.Concat(pipesWithData).Concat(ductTypesWithData).Concat(conduitTypesWithData);
             return result;
         }
         public static IEnumerable<Element> GetPipeSegments(PipeType pt)
