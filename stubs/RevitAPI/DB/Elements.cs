@@ -29,6 +29,11 @@ namespace Autodesk.Revit.DB
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
     }
 
+    public static class NamingUtils
+    {
+        public static bool IsValidName(string name) => !string.IsNullOrEmpty(name) && name.IndexOfAny(@"\:{}[]|;<>?`~".ToCharArray()) < 0;
+    }
+
     public partial class Element
     {
         internal List<Parameter> parameters = new();
@@ -54,7 +59,15 @@ namespace Autodesk.Revit.DB
 
         public Document Document { get; }
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
-        public virtual string Name { get => name; set { var old = name; Document?.Record(() => name = old, this); name = value; } }
+        public virtual string Name
+        {
+            get => name;
+            set
+            {
+                if (!NamingUtils.IsValidName(value)) throw new Autodesk.Revit.Exceptions.ArgumentException("Invalid name.");
+                var old = name; Document?.Record(() => name = old, this); name = value;
+            }
+        }
         public Category Category { get; set; }
         public ElementId LevelId { get; set; } = ElementId.InvalidElementId;
         public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
