@@ -36,7 +36,7 @@ namespace LantaNix.Utilities
             // and BitmapFrame.Create throws.
             using (Stream iconStream = asm.GetManifestResourceStream("LantaNix.Utilities.GUILibrary.Resources.belvodor.ico"))
             {
-                thisWindow.Icon = BitmapFrame.Create(iconStream);
+                thisWindow.Icon = BitmapFrame.Create(iconStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
             }
 
             // Centres only when Owner is set before showing.
