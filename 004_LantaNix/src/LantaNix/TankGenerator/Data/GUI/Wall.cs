@@ -122,7 +122,7 @@ namespace LantaNix.TankGenerator.Data.GUI
         DiffuseMaterial _highlightedDotMaterial = new DiffuseMaterial(new SolidColorBrush(Colors.Green));
         DiffuseMaterial _dotMaterial = new DiffuseMaterial(new SolidColorBrush(Colors.Red));
 
-        public double SphereDistancestance { get; private set; }
+        public double SphereDistance { get; private set; }
 
         private Material DefaultMaterial { get; set; }
 
@@ -542,8 +542,8 @@ namespace LantaNix.TankGenerator.Data.GUI
                     // The current point gets the same wall offset the stored point got, so both
                     // points are in one frame before measuring.
                     currentPoint = new Point3D(currentPoint.X + translateTransform3D.OffsetX, currentPoint.Y + translateTransform3D.OffsetY, currentPoint.Z + translateTransform3D.OffsetZ);
-                    SphereDistancestance = CalculateDistance(new Point3D(lastClickedPoint.X, lastClickedPoint.Y, lastClickedPoint.Z), currentPoint) / 2;
-                    Autodesk.Revit.UI.TaskDialog.Show("Distance", $"Distance: {SphereDistancestance:F2} [m] = {UnitConversionUtils.Convert(SphereDistancestance, BelvodorUnit.Meters, BelvodorUnit.Feet):F2} [ft]");
+                    SphereDistance = CalculateDistance(new Point3D(lastClickedPoint.X, lastClickedPoint.Y, lastClickedPoint.Z), currentPoint) / 2;
+                    Autodesk.Revit.UI.TaskDialog.Show("Distance", $"Distance: {SphereDistance:F2} [m] = {UnitConversionUtils.Convert(SphereDistance, BelvodorUnit.Meters, BelvodorUnit.Feet):F2} [ft]");
                     lastClickedPoint.IsValid = false;
                     lastClickedSphere = null;
                 }
