@@ -94,7 +94,7 @@ namespace LantaNix.Hangers.ViewModel
       if (!GuiUtilities.InputText(chosenData.Name + HangersDict.CopyText, HangersDict.NewName, out newName))
         return;
       // Names are compared ignoring case, so "abc" clashes with "ABC".
-      HangerSettingsData hangerSettingsData = this.Data.DataTable.HangerDataList.Where<HangerSettingsData>((Func<HangerSettingsData, bool>) (x => string.Equals(x.Name, newName, StringComparison.OrdinalIgnoreCase))).FirstOrDefault<HangerSettingsData>();
+      HangerSettingsData hangerSettingsData = this.Data.DataTable.HangerDataList.Where(x => string.Equals(x.Name, newName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
       if (hangerSettingsData == null)
       {
         this.Data.DataTable.HangerDataList.Add(new HangerSettingsData(this.ChosenData, false, newName));
