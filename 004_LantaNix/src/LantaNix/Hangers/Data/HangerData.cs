@@ -195,19 +195,7 @@ internal class HangerData : NotifyPropertyChangeBase
             {
                 var symbol = doc.GetElement(id) as ElementType;
                 using var preview = symbol.GetPreviewImage(new System.Drawing.Size(125, 125));
-                var hBitmap = preview.GetHbitmap();
-                System.Windows.Media.Imaging.BitmapSource image;
-                try
-                {
-                    image = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    hBitmap, IntPtr.Zero,
-                    System.Windows.Int32Rect.Empty,
-                    System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                }
-                finally
-                {
-                    DeleteObject(hBitmap);
-                }
+                var image = Utils.ConvertBitmapToBitmapSource(preview);
 
                 selectHangerList.Add(new HangerCandidate(symbol.FamilyName + ": " + symbol.Name, symbol.Id.Value, (ImageSource)image));
             }
@@ -358,9 +346,6 @@ internal class HangerData : NotifyPropertyChangeBase
 
         return model;
     }
-    [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-    private static extern bool DeleteObject(IntPtr hObject);
-
     public static IEnumerable<Family> FindHangerFamilies(Document doc)
     {
         return new FilteredElementCollector(doc).OfClass(typeof(Family)).Where(x => ValidationUtils.IsBelvodorHanger(x)).Cast<Family>();

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using System.Windows;
-using System.Runtime.InteropServices;
-using System.Windows.Interop;
+using LantaNix.Utilities;
 using System.Windows.Media.Imaging;
 
 namespace LantaNix.PipeTypeChange.Data;
@@ -17,7 +15,7 @@ public class MepCurveItem
         ConnectorProfileType connectorProfileType)
     {
         Id = id;
-        Image = ConvertBitmapToBitmapSource(bmp);
+        Image = Utils.ConvertBitmapToBitmapSource(bmp);
         Name = name;
         DisplayUnit = displayUnit;
         ConnectorProfileType = connectorProfileType;
@@ -31,7 +29,7 @@ public class MepCurveItem
         ConnectorProfileType connectorProfileType)
     {
         Id = id;
-        Image = ConvertBitmapToBitmapSource(bmp);
+        Image = Utils.ConvertBitmapToBitmapSource(bmp);
         Name = name;
         MepSystemTypes = pipingSystemTypes;
         InternalDiameters = internalDiameters;
@@ -46,25 +44,4 @@ public class MepCurveItem
     public List<double> InternalDiameters { get; set; }
     public DisplayUnit DisplayUnit { get; set; }
     public ConnectorProfileType ConnectorProfileType { get; set; }
-
-    /// <summary>
-    /// GetHbitmap creates a GDI handle that is deleted once the source is built.
-    /// </summary>
-    private static BitmapSource ConvertBitmapToBitmapSource(System.Drawing.Bitmap bmp)
-    {
-        var hBitmap = bmp.GetHbitmap();
-        try
-        {
-            return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
-                BitmapSizeOptions.FromEmptyOptions());
-        }
-        finally
-        {
-            DeleteObject(hBitmap);
-        }
-    }
-
-    [DllImport("gdi32.dll")]
-    [return: MarshalAs(UnmanagedType.Bool)]
-    private static extern bool DeleteObject(IntPtr hObject);
 }

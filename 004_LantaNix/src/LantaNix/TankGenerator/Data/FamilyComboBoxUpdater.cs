@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Windows;
-using System.Windows.Interop;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using Autodesk.Revit.DB;
 using LantaNix.TankGenerator.Data.GUI;
 using LantaNix.TankGenerator.Translations;
@@ -88,7 +85,6 @@ internal class FamilyComboBoxUpdater
             return null;
         }
 
-        return Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
-            BitmapSizeOptions.FromEmptyOptions());
+        return Utils.ConvertBitmapToBitmapSource(bitmap);
     }
 }
