@@ -22,6 +22,7 @@ namespace LantaNix.Tests.LOD200
     {
         private static readonly Guid Serie = new("bdd0bf55-494a-49e3-9be0-c9ec4444374d");
         private static readonly Guid LodState = new("640e43a6-969d-45fe-9579-394fbd4b50f7");
+        private static readonly Guid GeneralDescription = new("a186a6b0-bf28-4645-9b48-1d4953b1858f");
 
         private readonly Document doc = new();
         private readonly PipeType pipeType, unknownType;
@@ -41,9 +42,9 @@ namespace LantaNix.Tests.LOD200
             {
                 "*GROUP\tID\tNAME", "GROUP\t1\tTest", "*PARAM\tGUID\tNAME\tDATATYPE\tDATACATEGORY\tGROUP",
                 $"PARAM\t{Serie}\tproduct_serie\tTEXT\t\t1",
-                "PARAM\ta186a6b0-bf28-4645-9b48-1d4953b1858f\tgeneral_description\tTEXT\t\t1",
+                $"PARAM\t{GeneralDescription}\tgeneral_description\tTEXT\t\t1",
                 "PARAM\t506cda0f-2d06-4e59-91a7-1a4f2cbde4fa\titem_description\tTEXT\t\t1",
-                "PARAM\t640e43a6-969d-45fe-9579-394fbd4b50f7\tlod_state\tINTEGER\t\t1",
+                $"PARAM\t{LodState}\tlod_state\tINTEGER\t\t1",
             });
             doc.Application.SharedParametersFilename = file;
             var definitions = doc.Application.OpenSharedParameterFile().Groups["Test"].Definitions;
@@ -139,7 +140,7 @@ namespace LantaNix.Tests.LOD200
         [Fact]
         public void HideRunsOnAModelWithoutTheDescriptionParameters()
         {
-            doc.Delete(SharedParameterElement.Lookup(doc, new Guid("a186a6b0-bf28-4645-9b48-1d4953b1858f")).Id);
+            doc.Delete(SharedParameterElement.Lookup(doc, GeneralDescription).Id);
 
             Assert.Equal(Result.Succeeded, command.SwitchLOD(false));
             Assert.Equal("PP-R pipe system 20", pipeType.Name);
