@@ -71,7 +71,16 @@ namespace Autodesk.Revit.DB
         public IList<Element> ToElements() => this.ToList();
         public ICollection<ElementId> ToElementIds() => this.Select(e => e.Id).ToList();
         public Element FirstElement() => this.FirstOrDefault();
-        public IEnumerator<Element> GetEnumerator() => source.Where(e => filters.All(f => f.PassesFilter(e))).OrderBy(e => e.Id).ToList().GetEnumerator();
+        // Like Revit's, the iterator stops with an error once an element is added or deleted while it runs.
+        public IEnumerator<Element> GetEnumerator()
+        {
+            var version = document.ElementsVersion;
+            foreach (var e in source.Where(e => filters.All(f => f.PassesFilter(e))).OrderBy(e => e.Id).ToList())
+            {
+                if (document.ElementsVersion != version) throw new Exceptions.InvalidOperationException("The iterator cannot proceed due to changes made to the Element table in Revit's database.");
+                yield return e;
+            }
+        }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
     }

@@ -295,12 +295,14 @@ namespace Autodesk.Revit.DB
         public Creation.Document Create => new(this);
 
         internal IEnumerable<Element> Elements => elements.Values.ToList();
+        internal int ElementsVersion { get; private set; }
         internal bool ContainsElement(Element e) => e.Id != ElementId.InvalidElementId && elements.TryGetValue(e.Id, out var x) && x == e;
 
         internal void AddElement(Element element)
         {
             element.Id = new ElementId(nextId++);
             elements[element.Id] = element;
+            ElementsVersion++;
             added.Add(element.Id);
             Record(() => elements.Remove(element.Id), null);
         }
@@ -334,6 +336,7 @@ namespace Autodesk.Revit.DB
                 if (e is MEPCurve or FamilyInstance)
                     foreach (var c in ConnectorsOf(e)) foreach (var other in c.AllRefs.Cast<Connector>().ToList()) c.DisconnectFrom(other);
                 elements.Remove(id);
+                ElementsVersion++;
                 deleted[id] = e;
                 Record(() => elements[id] = e, null);
             }

@@ -67,6 +67,9 @@ namespace LantaNix.Tests.PipeTypeChange
                 OnLayer(Line.CreateBound(new XYZ(5, 0, 0), new XYZ(5, -5, 0)), pipes),
                 OnLayer(Line.CreateBound(new XYZ(0, 20, 0), new XYZ(10, 20, 0)), other),
                 OnLayer(Line.CreateBound(new XYZ(0, 30, 0), new XYZ(0.1, 30, 0)), pipes),
+                // A tee on a slant, whose meeting point carries rounding on both lines.
+                OnLayer(Line.CreateBound(new XYZ(5.3, 12.9, 10.2), new XYZ(13.3, 18.9, 10.2)), pipes),
+                OnLayer(Line.CreateBound(new XYZ(7.3, 14.4, 10.2), new XYZ(1.3, 22.4, 10.2)), pipes),
             };
             var dwg = new ImportInstance(doc, geometry) { LevelId = new Level(doc, 0).Id };
             var type = FittedPipeType(doc);
@@ -77,14 +80,14 @@ namespace LantaNix.Tests.PipeTypeChange
             var layers = DwgElementsCollector.CollectCadLayers(dwg);
             Assert.Equal([pipes.GraphicsStyleCategory, other.GraphicsStyleCategory], layers);
             Run(process, "CollectCandidatesFromCadLayers", new List<Category> { layers[0] }, Transform.Identity);
-            Assert.Equal(4, process.CadCandidates.Count);
+            Assert.Equal(6, process.CadCandidates.Count);
             Run(process, "DrawMepCurves", item);
             Run(process, "CreateBends");
             Run(process, "CreateTees");
 
             var fittings = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToList();
-            Assert.Equal(["Elbow", "Tee"], fittings.Select(f => f.Symbol.Name).OrderBy(n => n));
-            Assert.Equal(4, new FilteredElementCollector(doc).OfClass(typeof(Pipe)).ToElements().Count);
+            Assert.Equal(["Elbow", "Tee", "Tee"], fittings.Select(f => f.Symbol.Name).OrderBy(n => n));
+            Assert.Equal(7, new FilteredElementCollector(doc).OfClass(typeof(Pipe)).ToElements().Count);
             Assert.All(fittings.SelectMany(f => f.MEPModel.ConnectorManager.Connectors), c => Assert.True(c.IsConnected));
         }
 

@@ -582,7 +582,7 @@ namespace LantaNix.Prefab
             private void RemoveObsoleteTags(View view)
             {
                 var tags = new FilteredElementCollector(Doc, view.Id).OfClass(typeof(IndependentTag))
-                    .Cast<IndependentTag>().Where(tg => !tg.IsOrphaned && tg.IsMulticategoryTag);
+                    .Cast<IndependentTag>().Where(tg => !tg.IsOrphaned && tg.IsMulticategoryTag).ToList();
 
                 foreach (var tg in tags)
                 {

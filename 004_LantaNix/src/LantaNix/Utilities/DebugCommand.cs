@@ -7,6 +7,7 @@ using Autodesk.Revit.UI;
 using LantaNix.Communication;
 using LantaNix.ErrorManagement;
 using LantaNix.Utilities.GUI;
+using LantaNix.Utilities.Exceptions;
 
 namespace LantaNix.Utilities
 {
@@ -62,20 +63,27 @@ namespace LantaNix.Utilities
             var prog = ProgWindowWrapper.DisplayProgWindow(Translations.UtilitiesDict.SomeProcess, true);
 
             // The first pass sends text only; the second passes i out of 10 for a progress value.
-            for (var i = 0; i < 10; i++)
+            // Reading AbortFlag after an abort throws, which ends both passes.
+            try
             {
-                if (prog.AbortFlag) break;
+                for (var i = 0; i < 10; i++)
+                {
+                    if (prog.AbortFlag) break;
 
-                prog.UpdateProgressInfo(Translations.UtilitiesDict.SomeIndeterminateProcess + i);
-                Thread.Sleep(200);
+                    prog.UpdateProgressInfo(Translations.UtilitiesDict.SomeIndeterminateProcess + i);
+                    Thread.Sleep(200);
+                }
+
+                for (var i = 0; i < 10; i++)
+                {
+                    if (prog.AbortFlag) break;
+
+                    prog.UpdateProgressInfo(Translations.UtilitiesDict.SomeDeterminateProcess + i, i, 10);
+                    Thread.Sleep(200);
+                }
             }
-
-            for (var i = 0; i < 10; i++)
+            catch (ProcessAbortedByUserException)
             {
-                if (prog.AbortFlag) break;
-
-                prog.UpdateProgressInfo(Translations.UtilitiesDict.SomeDeterminateProcess + i, i, 10);
-                Thread.Sleep(200);
             }
 
             prog.Close();

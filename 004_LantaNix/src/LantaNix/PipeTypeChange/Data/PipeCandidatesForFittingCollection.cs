@@ -41,8 +41,8 @@ namespace LantaNix.PipeTypeChange.Data
 
         #region VerifyCandidates
         /// <summary>
-        /// Every ordered pair is visited, so A,B and B,A are both checked and a bend or transition
-        /// between them can be recorded twice.
+        /// Every ordered pair is visited for tees; a bend or transition is checked for one ordering
+        /// of each pair only, so it is recorded once.
         /// </summary>
         private void VeryfiCandidates()
         {
@@ -55,7 +55,8 @@ namespace LantaNix.PipeTypeChange.Data
                 foreach (IfcCurveInfo curveInfo1 in IfcCurveInfos.Where(x => x.CreatedCurveId != curveInfo0.CreatedCurveId))
                 {
                     IEnumerable<XYZ> closestPoints2 = GetClosestPoints(curveInfo0, curveInfo1);
-                    Check2ConsFittings(curveInfo0, curveInfo1, closestPoints2);
+                    if (curveInfo0.CreatedCurveId.Value < curveInfo1.CreatedCurveId.Value)
+                        Check2ConsFittings(curveInfo0, curveInfo1, closestPoints2);
                     Check3ConsFittings(curveInfo0, curveInfo1, closestPoints2);
                 } 
             }
@@ -67,7 +68,8 @@ namespace LantaNix.PipeTypeChange.Data
             if (IsDistanceAcceptable(closestPoints2, divider))
             {
                 IEnumerable<ElementId> listOfCandidates = new List<ElementId>() { curveInfo0.CreatedCurveId, curveInfo1.CreatedCurveId };
-                if (IsBendAngleAcceptable(closestPoints2))
+                IEnumerable<XYZ> directions = ConnectionUtils.GetClosestConnectors(ActiveDoc.GetElement(curveInfo0.CreatedCurveId) as Pipe, ActiveDoc.GetElement(curveInfo1.CreatedCurveId) as Pipe).Select(x => x.CoordinateSystem.BasisZ);
+                if (IsBendAngleAcceptable(directions))
                 {
                     Log.AppendLine("Bend Candidates Accepted");
                     Log.AppendLine(string.Join(",", listOfCandidates.Select(x => x.Value.ToString())) ?? "");
@@ -77,10 +79,10 @@ namespace LantaNix.PipeTypeChange.Data
                     PipeCandidatesForFittings pipeCandidatesForBend = new PipeCandidatesForFittings(listOfCandidates, closestConnectors);
                     PipeCandidatesForBend.Add(pipeCandidatesForBend);
                 }
-                // Only exactly straight pairs whose diameters differ count as transitions; a pair
-                // can be both a bend and a transition only if both tests pass, which the angle
-                // rules exclude.
-                if (IsTransitionnAgleAcceptable(closestPoints2) && curveInfo0.Diameter != curveInfo1.Diameter)
+                // Only straight pairs whose diameters differ count as transitions; a pair can be
+                // both a bend and a transition only if both tests pass, which the angle rules
+                // exclude.
+                if (IsTransitionnAgleAcceptable(directions) && curveInfo0.Diameter != curveInfo1.Diameter)
                 {
                     Log.AppendLine("Transition Candidates Accepted");
                     Log.AppendLine(string.Join(",", listOfCandidates.Select(x => x.Value.ToString())) ?? "");
@@ -116,9 +118,8 @@ namespace LantaNix.PipeTypeChange.Data
                         if (listConsInOrder != null && AreTeeAnglesAcceptable(listConsInOrder.ToList()))
                         {
                             IEnumerable<ElementId> listOfCandidates = new List<ElementId>() { pipe0.Id, pipe1.Id, pipe2.Id };
-                            // Compares sequence references, not contents, and each list is new, so
-                            // this never finds a match and duplicate triples are all added.
-                            if (PipeCandidatesForTee.Where(x => x.PipesToBuildIds == listOfCandidates).Count() <= 0)
+                            // The same three pipes found from another ordered pair are one tee.
+                            if (PipeCandidatesForTee.Where(x => x.PipesToBuildIds.OrderBy(id => id).SequenceEqual(listOfCandidates.OrderBy(id => id))).Count() <= 0)
                             {
                                 Log.AppendLine("Tee Candidates Accepted");
                                 Log.AppendLine(string.Join(",", listOfCandidates.Select(x => x.Value.ToString())) ?? "");
@@ -161,22 +162,22 @@ namespace LantaNix.PipeTypeChange.Data
             return true;
         }
         /// <summary>
-        /// Works on the two nearest end points as vectors from the origin, not on pipe directions;
-        /// under 5 degrees from opposite counts as straight and is no bend.
+        /// Works on the outward directions of the two nearest pipe ends; under 5 degrees from
+        /// opposite counts as straight and is no bend.
         /// </summary>
-        private bool IsBendAngleAcceptable(IEnumerable<XYZ> closestPoints)
+        private bool IsBendAngleAcceptable(IEnumerable<XYZ> directions)
         {
-            double angle = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(closestPoints.First().AngleTo(closestPoints.Last()) - Math.PI), BelvodorUnit.Degrees);
+            double angle = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(directions.First().AngleTo(directions.Last()) - Math.PI), BelvodorUnit.Degrees);
             if (angle < 5) return false;
             return true;
         }
         /// <summary>
-        /// Requires exactly zero after conversion, so any rounding in the points rejects the pair.
+        /// Under 5 degrees from opposite counts as straight, as for bends.
         /// </summary>
-        private bool IsTransitionnAgleAcceptable(IEnumerable<XYZ> closestPoints)
+        private bool IsTransitionnAgleAcceptable(IEnumerable<XYZ> directions)
         {
-            double angle = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(closestPoints.First().AngleTo(closestPoints.Last()) - Math.PI), BelvodorUnit.Degrees);
-            if (angle == 0)
+            double angle = UnitConversionUtils.ConvertFromInternalUnits(Math.Abs(directions.First().AngleTo(directions.Last()) - Math.PI), BelvodorUnit.Degrees);
+            if (angle < 5)
             {
                 return true;
             }

@@ -539,8 +539,8 @@ namespace LantaNix.PipeTypeChange.Logic
                 XYZ intersectPoint = interSectRes.get_Item(0).XYZPoint;
 
                 // The point lies on pipe2's segment when the two partial distances add up to its
-                // full length. For example, 3 + 7 = 10 on a segment of length 10.
-                if (Math.Abs(start0.DistanceTo(end0) - (start0.DistanceTo(intersectPoint) + intersectPoint.DistanceTo(end0))) == 0)
+                // full length, within rounding. For example, 3 + 7 = 10 on a segment of length 10.
+                if (Math.Abs(start0.DistanceTo(end0) - (start0.DistanceTo(intersectPoint) + intersectPoint.DistanceTo(end0))) <= 0.00001)
                 {
                     pipesIntersection = new MEPCurvesIntersection();
                     pipesIntersection.IntersectionPoint = intersectPoint;

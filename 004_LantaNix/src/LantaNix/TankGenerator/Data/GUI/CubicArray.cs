@@ -244,13 +244,14 @@ public class CubicArray
             // by the plate height.
             if (k == Cubics.GetLength(2) - 1) // Bovenste box
             {
-                // Top and bottom faces count only on the outer Z levels, so a gap in a column adds
-                // no horizontal faces.
+                // Top and bottom faces count on the outer Z levels and, like side faces, where the
+                // neighbour above or below is hidden.
                 area += system.LengthMm * system.WidthMmm;
                 height += system.BottomPlateHeigthMm;
             }
+            else if (!Cubics[i, j, k + 1].Visible) area += system.LengthMm * system.WidthMmm;
 
-            if (k == 0) // Onderste box
+            if (k == 0 || !Cubics[i, j, k - 1].Visible) // Onderste box
             {
                 area += system.LengthMm * system.WidthMmm;
             }
